@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class GameCenterLeaderboardReport : MonoBehaviour 
+{	
+	// Use this for initialization
+	private void Start () 
+	{				
+	}
+}
