@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using P2T;
 using System.Xml.Serialization;
 
 using UnityEngine;
