@@ -46,7 +46,7 @@ public class BackgroundObjectSwitcher : MonoBehaviour
 	{
 		// Area changes are ignored on the menu and the legal screens, so the objects shown at
 		// start stay in place there.
-		if(GameController.CurrentGameState != GameController.GameState.Menu
+		if(GameController.CurrentGameState != GameController.GameState.CharacterSelect
 		   && GameController.CurrentGameState != GameController.GameState.LegalScreen
 		   && GameController.CurrentGameState != GameController.GameState.LegalScreen2)
 		{

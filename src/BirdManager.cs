@@ -237,7 +237,7 @@ public class BirdManager : MonoBehaviour {
 						{
 							birdTransform.parent = m_Transform;
 							Vector3 pos;
-							if( GameController.CurrentGameState == GameController.GameState.Menu )
+							if( GameController.CurrentGameState == GameController.GameState.CharacterSelect )
 							{
 								// In the menu the height range widens to 1.5x the min and 4x the
 								// max height.
@@ -261,7 +261,7 @@ public class BirdManager : MonoBehaviour {
 							m_NumBirdsToSpawn--;
 						}
 						
-						if( GameController.CurrentGameState == GameController.GameState.Menu )
+						if( GameController.CurrentGameState == GameController.GameState.CharacterSelect )
 						{
 							m_Timer = Random.Range( 2.0f, 4.0f );
 						}

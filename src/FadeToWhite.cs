@@ -99,7 +99,7 @@ public class FadeToWhite : MonoBehaviour
 	public void FadeToState(GameController.GameState targetState)
 	{
 		// Legal and start screens switch without the transition sound.
-		if (targetState != GameController.GameState.LegalScreen && targetState != GameController.GameState.LegalScreen2 && targetState != GameController.GameState.Start)
+		if (targetState != GameController.GameState.LegalScreen && targetState != GameController.GameState.LegalScreen2 && targetState != GameController.GameState.Intro)
 		{
 			SFXManager.SharedManager.m_MenuTransition.volume = SFXManager.SharedManager.SFXVolume * 0.75f;
 			SFXManager.SharedManager.m_MenuTransition.Play();

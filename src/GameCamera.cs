@@ -279,7 +279,7 @@ public class GameCamera : MonoBehaviour
         }
 
         bool introSequence = false;
-        if(GameController.CurrentGameState == GameController.GameState.LoadingScreen || GameController.CurrentGameState == GameController.GameState.LegalScreen || GameController.CurrentGameState == GameController.GameState.LegalScreen2)
+        if(GameController.CurrentGameState == GameController.GameState.Intro || GameController.CurrentGameState == GameController.GameState.LegalScreen || GameController.CurrentGameState == GameController.GameState.LegalScreen2)
         {
             introSequence = true;
         }
@@ -318,7 +318,7 @@ public class GameCamera : MonoBehaviour
 
         // The chest sequence comes before everything else and skips the filters, so the filtered
         // state stays frozen until it ends.
-        if (GameController.ChestOpenState != GameController.ChestSequenceState.None)
+        if (GameController.ChestOpenState != GameController.ChestOpenSequenceState.Inactive)
         {
             UpdateChestSequence();
             return;

@@ -21,6 +21,13 @@ public class GameController : MonoBehaviour
     {
         Inactive, SlowDown, ZoomIn, Apply, ZoomOut
     }
+    /// <summary>
+    /// Named values of CurrentDifficulty, an int that rises by one each area.
+    /// </summary>
+    public static class DifficultyType
+    {
+        public const int Easy = 0, Normal = 1, Hard = 2;
+    }
 
     public delegate void AreaChangeFunction(int direction);
     public delegate void GameControllerFunction();
@@ -703,7 +710,7 @@ public class GameController : MonoBehaviour
             m_PlayerHorse.ApplyPowerUp(m_ActivePowerupChest.SelectedPowerupType);
 
             float waitTime = 0.5f;
-            if(m_ActivePowerupChest.SelectedPowerupType == ChestScript.PowerupType.Coin)
+            if(m_ActivePowerupChest.SelectedPowerupType == ChestScript.PowerupType.Magnet)
             {
                 waitTime = 1f;
             }

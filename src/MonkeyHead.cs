@@ -212,7 +212,7 @@ public class MonkeyHead : UnityEngine.MonoBehaviour
                     SetHeadState(MonkeyHead.MonkeyHeadState.Grinning);
                 } else if (m_LaughTimer < 0.0f && m_AllowLaugh) {
                     // On the title screen only monkeys that are visible start laughing.
-                    if (GameController.CurrentGameState != GameController.GameState.Title || m_Renderer.isVisible)
+                    if (GameController.CurrentGameState != GameController.GameState.Intro || m_Renderer.isVisible)
                         SetHeadState(MonkeyHead.MonkeyHeadState.Laughing);
                 }
             break;
@@ -293,7 +293,7 @@ public class MonkeyHead : UnityEngine.MonoBehaviour
                 if (GameController.SharedController != null) {
                     float soundPan = GameController.SharedController.CalculateUnClampedSoundPan(m_Transform.position.x);
 
-                    if (GameController.CurrentGameState == GameController.GameState.Title) {
+                    if (GameController.CurrentGameState == GameController.GameState.Intro) {
                         // The title screen allows a wider pan window and 1.5 times the volume, and
                         // skips the sound while the fade-to-white overlay is showing.
                         if (soundPan >= -1.2f && soundPan <= 2.0f && !GameController.SharedController.m_FadeToWhite.renderer.enabled)

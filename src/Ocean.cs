@@ -38,6 +38,14 @@ public class OceanGridPoint
 	}
 }
 
+/// <summary>
+/// What makes a wake; each value indexes OceanScript.m_WakeSettings.
+/// </summary>
+public enum WakeType
+{
+    Horse, Boat
+}
+
 [System.Serializable]
 public class WakeSettings
 {

@@ -307,10 +307,10 @@ public class ParallaxObject : MonoBehaviour {
 		// Hack for force move in
 		
 		if(m_IntroScale != 0f) {
-			if((GameController.CurrentGameState != GameController.GameState.Preload) || 
-				((GameController.CurrentGameState == GameController.GameState.Preload) && (GameController.SharedController.GameCamera.m_IntroCameraSequence.CameraZoom > 0.5f) && (m_CameraTransform.position.x > GameController.SharedController.m_SeahorseCove.transform.position.x))) {
+			if((GameController.CurrentGameState != GameController.GameState.Intro) || 
+				((GameController.CurrentGameState == GameController.GameState.Intro) && (GameController.SharedController.GameCamera.m_IntroCameraSequence.CameraZoom > 0.5f) && (m_CameraTransform.position.x > GameController.SharedController.m_SeahorseCove.transform.position.x))) {
 				
-				if(GameController.SharedController.CurrentAreaType == GameController.AreaType.Reef && GameController.CurrentGameState == GameController.GameState.Preload) {
+				if(GameController.SharedController.CurrentAreaType == GameController.AreaType.beach && GameController.CurrentGameState == GameController.GameState.Intro) {
 					spritePosition += m_IntroOffset;
 					
 					Vector3 scaleVec = new Vector3(m_IntroScale, m_IntroScale, 1f);

@@ -173,7 +173,7 @@ public class ScriptedCameraSequence : MonoBehaviour
 
         m_Transform.position = newCameraPosition;
 
-        if(currentCameraPosition.m_Skippable && Input.GetMouseButtonDown(0) && GameController.CurrentGameState == GameController.GameState.LoadingScreen)
+        if(currentCameraPosition.m_Skippable && Input.GetMouseButtonDown(0) && GameController.CurrentGameState == GameController.GameState.Intro)
         {
             SFXManager.SharedManager.FadeOutIntro();
             // Called without a null check, so a subscriber must exist whenever a skippable step
@@ -183,9 +183,9 @@ public class ScriptedCameraSequence : MonoBehaviour
 
         if(m_Timer > m_CameraPositions[m_CurrentCameraPosition].m_StateTime)
         {
-            if(!currentCameraPosition.m_TapToAdvance || (Input.GetMouseButtonDown(0) && GameController.CurrentGameState == GameController.GameState.LoadingScreen))
+            if(!currentCameraPosition.m_TapToAdvance || (Input.GetMouseButtonDown(0) && GameController.CurrentGameState == GameController.GameState.Intro))
             {
-                if(Input.GetMouseButtonDown(0) && currentCameraPosition.m_TapToAdvance && GameController.CurrentGameState == GameController.GameState.LoadingScreen)
+                if(Input.GetMouseButtonDown(0) && currentCameraPosition.m_TapToAdvance && GameController.CurrentGameState == GameController.GameState.Intro)
                 {
                     SFXManager.SharedManager.PlayIntroStreamSound();
                 }

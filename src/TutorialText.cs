@@ -72,7 +72,7 @@ public class TutorialText : MonoBehaviour
 		if (playerHorse)
 		{
 			// Powerups take priority over the control state.
-			if (playerHorse.PowerUpState == ChestScript.PowerupType.Puff)
+			if (playerHorse.PowerUpState == ChestScript.PowerupType.Balloon)
 			{
 				return TutorialTextState.Puff;
 			}
