@@ -323,6 +323,12 @@ public class GameCamera : MonoBehaviour
             UpdateChestSequence();
             return;
         }
+
+        if (playerHorse != null && playerHorse.CurrentControlState == Horse.ControlState.Dead && (playerHorse.CurrentVelocity.y < 0.0f || playerHorse.HasHitWater))
+        {
+            UpdateDeadSequence();
+            return;
+        }
        
         if (GameController.CurrentGameState == GameController.GameState.GameOver)
         {
