@@ -210,7 +210,16 @@ namespace UnityEngine
 		public static void LogException(Exception exception)
 		{
 			++sm_ExceptionCount;
-			Console.WriteLine("Exception: " + exception);
+			string where = "";
+			foreach (string frame in (exception.StackTrace ?? "").Split('\n'))
+			{
+				if (!frame.Trim().StartsWith("at System."))
+				{
+					where = " " + frame.Trim();
+					break;
+				}
+			}
+			Console.WriteLine("Exception: " + exception.GetType().Name + ": " + exception.Message + where);
 		}
 	}
 

@@ -66,7 +66,7 @@ namespace UnityEngine
 		internal readonly List<Component> m_Components = new List<Component>();
 		internal bool m_ActiveSelf = true;
 		internal bool m_IsPrefab;
-		internal bool m_Blank;
+		internal int m_BlankDepth;
 		private Transform m_Transform;
 
 		public string tag = "Untagged";
@@ -78,7 +78,10 @@ namespace UnityEngine
 		{
 			this.name = name;
 			m_IsPrefab = Scene.sm_MakingPrefabs;
-			m_Transform = AddComponent<Transform>();
+			m_Transform = new Transform();
+			m_Transform.m_GameObject = this;
+			m_Components.Add(m_Transform);
+			Scene.OnComponentAdded(m_Transform);
 			Scene.sm_GameObjects.Add(this);
 		}
 

@@ -1,6 +1,7 @@
 // Stand-in for the game engine's (UnityEngine) player loop: the simulated scene that holds every
 // GameObject, runs the lifecycle messages, coroutines, fixed steps and deferred destruction, and
-// the scene filler that gives null serialized references an object, as a scene file would.
+// the scene filler that gives null serialized references an object, as a scene file would
+// (and null fields of serializable classes an instance, as the engine's serializer does).
 // The start (host/) drives it one frame at a time.
 using System;
 using System.Collections;
@@ -40,10 +41,7 @@ namespace UnityEngine
 		/// </summary>
 		public static void EndLoad()
 		{
-			for (int i = 0; i < sm_Loaded.Count; ++i)
-			{
-				Fill(sm_Loaded[i]);
-			}
+			FillReferences();
 			sm_Loading = false;
 			List<Component> loaded = new List<Component>(sm_Loaded);
 			sm_Loaded.Clear();
@@ -54,6 +52,33 @@ namespace UnityEngine
 					Wake(c);
 				}
 			}
+		}
+
+		/// <summary>
+		/// Gives what was built since BeginLoad its null serialized references; EndLoad does it too.
+		/// </summary>
+		public static void FillReferences()
+		{
+			for (int i = 0; i < sm_Loaded.Count; ++i)
+			{
+				Fill(sm_Loaded[i]);
+			}
+		}
+
+		/// <summary>
+		/// Every live component of a type in the scene, active or not, in creation order.
+		/// </summary>
+		public static List<T> Components<T>() where T : Component
+		{
+			List<T> found = new List<T>();
+			foreach (Component c in sm_Components)
+			{
+				if (c is T && Object.IsAlive(c) && c.gameObject.InScene)
+				{
+					found.Add((T)c);
+				}
+			}
+			return found;
 		}
 
 		private static bool IsSerialized(FieldInfo field)
@@ -74,6 +99,11 @@ namespace UnityEngine
 				foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					Type fieldType = field.FieldType;
+					if (IsSerialized(field) && fieldType.IsClass && fieldType.Assembly != typeof(string).Assembly && fieldType.IsDefined(typeof(SerializableAttribute), false) && field.GetValue(owner) == null)
+					{
+						field.SetValue(owner, Activator.CreateInstance(fieldType, true));
+						continue;
+					}
 					bool isReference = fieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(fieldType);
 					if (!isReference || fieldType.IsAbstract || !IsSerialized(field) || Object.IsAlive((Object)field.GetValue(owner)))
 					{
@@ -82,10 +112,16 @@ namespace UnityEngine
 					Component single = fieldType == typeof(GameObject) || fieldType == typeof(Transform) ? null : FindSingle(fieldType, owner);
 					if (single == null)
 					{
+						// Blanks are filled a few levels deep, so that types naming each other end.
+						int depth = owner.gameObject.m_BlankDepth + 1;
+						if (depth > 3)
+						{
+							continue;
+						}
 						GameObject blank = new GameObject(field.Name);
 						blank.transform.SetParent(owner.transform, false);
+						blank.m_BlankDepth = depth;
 						single = fieldType == typeof(GameObject) || fieldType == typeof(Transform) ? blank.transform : blank.AddComponent(fieldType);
-						blank.m_Blank = true;
 					}
 					field.SetValue(owner, fieldType == typeof(GameObject) ? (object)single.gameObject : single);
 				}
@@ -99,7 +135,7 @@ namespace UnityEngine
 			foreach (Component c in sm_Components)
 			{
 				bool candidate = inScene ? c.gameObject.InScene : c.transform.root == owner.transform.root;
-				if (Object.IsAlive(c) && type.IsInstanceOfType(c) && candidate && !c.gameObject.m_Blank)
+				if (Object.IsAlive(c) && type.IsInstanceOfType(c) && candidate && c.gameObject.m_BlankDepth == 0)
 				{
 					if (found != null)
 					{

@@ -1,0 +1,448 @@
+// The engine's part that a scene file and the editor would play: builds the objects the game's
+// scripts look up, sets the few serialized values without which a script cannot run, and
+// registers the prefabs the game loads by name. Art and sound stay blank.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public static class GameScene
+{
+	/// <summary>
+	/// Store item ids of the power-up buttons, by PowerupButton.PowerUpType.
+	/// </summary>
+	private static readonly string[] PowerupItemIds = { "rocketBoostItem", "jockeyItem", "coinMultiplierItem", "magnetItem", "bombbounce", "extraLifeItem" };
+
+	/// <summary>
+	/// Every sprite name the scripts and the data ask for; the first stays unused so that no real
+	/// sprite has id 0.
+	/// </summary>
+	private static IEnumerable<string> SpriteNames()
+	{
+		List<string> names = new List<string> { "blank", "none", "coconut", "coinPack", "headNormal", "headSquint", "headPuff", "headGasp",
+			"eyesOpen", "eyesClosed", "eyesEvil", "mouthNormal", "mouthGrin", "mouthGasp", "mouthGrinAlt", "balloonRed", "balloonGreen",
+			"balloonBlue", "GoldfishEyes", "GoldfishEyesClosed", "UniChainedFrontend", "UniChained", "powerupBalloon", "rocket",
+			"powerupCarrot", "magnet" };
+		foreach (string colour in new string[] { "Blue", "Brown" })
+		{
+			foreach (string part in new string[] { "Eyes", "WingFlying", "BodyFlying", "Wing", "Body" })
+			{
+				names.Add("bird" + colour + part);
+			}
+		}
+		for (GameController.HorseType horse = GameController.HorseType.Horace; horse < GameController.HorseType.Max; ++horse)
+		{
+			names.Add("shopHead" + horse);
+			names.Add("shopItemBg" + horse);
+			names.Add(horse + "LockedCrate");
+		}
+		names.AddRange(PowerupItemIds);
+		names.AddRange(CurrencyStoreAssets.ACCESSORY_CATEGORY.GoodItemIds);
+		return names;
+	}
+
+	private static GameObject Make(string name, Transform parent, params Type[] components)
+	{
+		GameObject go = new GameObject(name);
+		if (parent != null)
+		{
+			go.transform.SetParent(parent, false);
+		}
+		foreach (Type type in components)
+		{
+			if (go.GetComponent(type) == null)
+			{
+				go.AddComponent(type);
+			}
+		}
+		return go;
+	}
+
+	private static T Make<T>(string name, Transform parent, params Type[] components) where T : Component
+	{
+		GameObject go = Make(name, parent, components);
+		return go.GetComponent<T>() ?? go.AddComponent<T>();
+	}
+
+	private static T Need<T>(Component owner) where T : Component
+	{
+		return owner.GetComponent<T>() ?? owner.gameObject.AddComponent<T>();
+	}
+
+	/// <summary>
+	/// Makes a prefab: kept out of the scene and copied by Instantiate.
+	/// </summary>
+	private static GameObject Prefab(string name, params Type[] components)
+	{
+		bool making = Scene.sm_MakingPrefabs;
+		Scene.sm_MakingPrefabs = true;
+		GameObject go = Make(name, null, components);
+		Scene.sm_MakingPrefabs = making;
+		return go;
+	}
+
+	private static T Prefab<T>(string name, params Type[] components) where T : Component
+	{
+		GameObject go = Prefab(name, components);
+		return go.GetComponent<T>() ?? go.AddComponent<T>();
+	}
+
+	private static void SetLayer(GameObject go, string layer)
+	{
+		go.layer = LayerMask.NameToLayer(layer);
+	}
+
+	/// <summary>
+	/// Builds the scene and wakes it, as loading the game's one scene does.
+	/// </summary>
+	public static GameController Build()
+	{
+		tk2dSpriteCollectionData.sm_Default = new tk2dSpriteCollectionData("Game Sprites", SpriteNames());
+		Scene.sm_MakingPrefabs = true;
+		LevelPrefabs();
+		HorsePrefabs();
+		TutorialFishPrefab();
+		Scene.sm_MakingPrefabs = false;
+
+		Scene.BeginLoad();
+
+		GameController controller = Make<GameController>("GameController", null);
+		controller.m_LegalText = Make<tk2dTextMesh>("Legal Text", Make("Legal Screen", null).transform);
+		Make("Legal Text Shadow", controller.m_LegalText.transform, typeof(MeshRenderer));
+		controller.m_BigFontMaterial = new Material((Shader)null);
+		controller.m_SmallFontMaterial = new Material((Shader)null);
+		controller.m_Tutorial = Make("Tutorial Anchor", null, typeof(UIAnchor));
+		controller.m_AccessorySprite = Make<tk2dSprite>("Accessory Image", Make("Accessory Selector", null).transform);
+		controller.m_CharacterSelectCoinStashText = Make<tk2dTextMesh>("Coin Stash", Make("Coin Stash Label", null).transform);
+		controller.m_CharacterSelectCoinStashText.text = "0";
+		controller.m_HorseSpawnPosition = Make("Horse Spawn", null).transform;
+		controller.m_HorseSpawnPosition.position = new Vector3(0f, 3f, 0f);
+		controller.m_DeadPauseTime = 0.5f;
+		controller.m_HitPauseTime = 0.1f;
+		controller.m_HitPauseTimeScale = 0.1f;
+
+		OceanScript ocean = Make<OceanScript>("Ocean", null, typeof(MeshFilter), typeof(MeshRenderer));
+		ocean.gameObject.tag = "Ocean";
+		GameObject oceanCollider = Make("Ocean Collider", ocean.transform, typeof(BoxCollider2D), typeof(Rigidbody2D));
+		SetLayer(oceanCollider, "GroundOcean");
+		oceanCollider.transform.localPosition = new Vector3(0f, -1f, 0f);
+		oceanCollider.GetComponent<BoxCollider2D>().size = new Vector2(400f, 2f);
+		oceanCollider.GetComponent<Rigidbody2D>().isKinematic = true;
+		ocean.m_WakeSettings = new WakeSettings[] { new WakeSettings(), new WakeSettings() };
+		ocean.m_WakeSettings[(int)WakeType.Boat].type = WakeType.Boat;
+		for (int i = 0; i < ocean.m_BackgroundWaveDefinitions.Length; ++i)
+		{
+			ocean.m_BackgroundWaveDefinitions[i] = new OceanSineWaveDef();
+			ocean.m_BackgroundWaveDefinitions[i].m_Amplitude = 0.1f;
+			ocean.m_BackgroundWaveDefinitions[i].m_Stretch = 0.5f * (i + 1);
+			ocean.m_BackgroundWaveDefinitions[i].m_WaveSpeed = 1f;
+		}
+
+		GameObject camera = Make("Main Camera", null, typeof(Camera), typeof(GameCamera));
+		camera.tag = "MainCamera";
+		camera.GetComponent<GameCamera>().m_IntroCameraSequence = IntroSequence();
+		Make("UI Camera", null, typeof(Camera)).tag = "UICamera";
+		controller.m_FadeToWhite = Make<FadeToWhite>("Fade To White", null, typeof(MeshRenderer));
+		controller.m_FadeToWhite.tag = "Fade To White";
+		Make("Fade To Black", null, typeof(MeshRenderer), typeof(FadeToWhite)).tag = "Fade To Black";
+
+		Make("SFXManager", null, typeof(SFXManager));
+		ParticleManager particles = Make<ParticleManager>("ParticleManager", null);
+		particles.m_ParticleDefinitions = new List<ParticleManager.ParticleDefinition>();
+		foreach (string effect in new string[] { "MonkeySmoke", "Water Bubbles", "Hit Marker", "Hit Marker Player", "Feathers", "Balloon Explosion", "Cannon Fire", "CoinCollect", "Mine Explosion", "Explosion" })
+		{
+			ParticleManager.ParticleDefinition definition = new ParticleManager.ParticleDefinition();
+			definition.m_Identifier = effect;
+			definition.m_MaxInstances = 4;
+			definition.m_Prefab = Prefab(effect, typeof(ParticleSystem));
+			particles.m_ParticleDefinitions.Add(definition);
+		}
+		Make("PopupTextManager", null, typeof(PopupTextManager));
+		CoinManager coins = Make<CoinManager>("CoinManager", null);
+		coins.m_OriginalCoin = Prefab("Coin", typeof(Collectable), typeof(MeshRenderer), typeof(CircleCollider2D));
+		coins.m_OriginalCoin.GetComponent<CircleCollider2D>().isTrigger = true;
+
+		ObjectPool pool = Make<ObjectPool>("ObjectPool", null);
+		pool.m_PooledObjectTypes = new List<ObjectPool.ObjectType>();
+		foreach (string type in new string[] { "MovementTrail", "Sliced Sprite", "Cannon Ball", "MonkeyMine", "Coin" })
+		{
+			ObjectPool.ObjectType pooled = new ObjectPool.ObjectType();
+			pooled.name = type;
+			pooled.maxIntances = 4;
+			pooled.prefab = Prefab(type, typeof(Rigidbody2D), typeof(CircleCollider2D));
+			pool.m_PooledObjectTypes.Add(pooled);
+		}
+		Make("WarningManager", null, typeof(WarningManager));
+		Make("GameCenterInit", null, typeof(GameCenterInit));
+		LevelComponentManager levels = Make<LevelComponentManager>("LevelComponentManager", null);
+		controller.m_LevelComponentManager = levels;
+		levels.m_BGParallaxObjects = new ParallaxObject[(int)GameController.AreaType.Max + 1];
+		levels.m_DistantBGParallaxObjects = new ParallaxObject[(int)GameController.AreaType.Max + 1];
+
+		GradientSky sky = Make<GradientSky>("GradientSky", null);
+		controller.m_Sky = sky;
+		sky.m_SkySettings = new GradientSky.SkySettings[] { new GradientSky.SkySettings() };
+		sky.m_SkySettings[0].m_Name = "day";
+		sky.m_SkyMappings = new GradientSky.SkyMapping[(int)GameController.AreaType.Max];
+		for (int i = 0; i < sky.m_SkyMappings.Length; ++i)
+		{
+			sky.m_SkyMappings[i] = new GradientSky.SkyMapping();
+			sky.m_SkyMappings[i].m_AreaType = (GameController.AreaType)i;
+			sky.m_SkyMappings[i].skyType = "day";
+		}
+		sky.m_BackgroundObject = Make("Background", sky.transform, typeof(MeshRenderer));
+		sky.m_DistantBackgroundObject = Make("Distant Background", sky.transform, typeof(MeshRenderer));
+		sky.m_WorldColorObject = Make("World Color", sky.transform, typeof(MeshRenderer));
+		Make("MonkeyShip", null, typeof(MonkeyShip), typeof(OceanObject), typeof(Rigidbody2D));
+
+		Screens(controller);
+
+		controller.m_RocketPowerupButton = MakePowerupButton(PowerupButton.PowerUpType.Rocket);
+		controller.m_JockeyPowerupButton = MakePowerupButton(PowerupButton.PowerUpType.Jockey);
+		controller.m_CoinBoostPowerupButton = MakePowerupButton(PowerupButton.PowerUpType.CoinMultiplier);
+		controller.m_MagnetPowerupButton = MakePowerupButton(PowerupButton.PowerUpType.Magnet);
+		controller.m_ExtraLifePowerupButton = MakePowerupButton(PowerupButton.PowerUpType.ExtraLife);
+		MakePowerupButton(PowerupButton.PowerUpType.BombBounce).transform.parent.GetComponent<UIAnchor>().m_DeadSpecific = true;
+
+		Scene.FillReferences();
+		Complete();
+		Scene.EndLoad();
+		return controller;
+	}
+
+	/// <summary>
+	/// The menus: shop, options, game over with its stats and rank wheel, unlock screen and message
+	/// box. Screens that read the store start inactive, as the game shows them by state.
+	/// </summary>
+	private static void Screens(GameController controller)
+	{
+		GameObject shopRow = Prefab("Shop Row", typeof(ShopObject), typeof(tk2dSprite), typeof(tk2dButton));
+		ShopObject row = shopRow.GetComponent<ShopObject>();
+		shopRow.GetComponent<tk2dButton>().messageName = "Clicked";
+		shopRow.GetComponent<tk2dButton>().targetObject = shopRow;
+		row.m_ItemCount = Make<tk2dTextMesh>("Item Count", shopRow.transform);
+		row.m_PositionOrdinal = Make<tk2dTextMesh>("Position", shopRow.transform);
+
+		controller.m_Shop = Make("Shop", null, typeof(ShopScreen));
+		ShopScreen shop = controller.m_Shop.GetComponent<ShopScreen>();
+		shop.m_HorseList = List("Horses", shop.transform, shopRow, "Lists/ShopHorses");
+		shop.m_ItemList = List("Items", shop.transform, shopRow, "Lists/ShopItems");
+		shop.m_AccessoryList = List("Accessories", shop.transform, shopRow, "Lists/ShopAccessories");
+		foreach (string tab in new string[] { "Horses", "Items", "Accessories" })
+		{
+			GameObject button = Make(tab + " Tab", shop.transform, typeof(tk2dButton));
+			GameObject label = Make(tab + " Label", button.transform, typeof(tk2dSprite));
+			if (tab == "Horses") shop.m_HorsesButton = label;
+			if (tab == "Items") shop.m_ItemsButton = label;
+			if (tab == "Accessories") shop.m_AccessoriesButton = label;
+		}
+		controller.m_Shop.SetActive(false);
+
+		controller.m_OptionsScreen = Make("Options", null);
+		List("Options List", controller.m_OptionsScreen.transform, shopRow, "Lists/Options");
+		controller.m_OptionsScreen.SetActive(false);
+
+		controller.m_GameOverScreen = Make("Game Over", null).transform;
+		PostGameStatList stats = Make<PostGameStatList>("Post Game Stats", controller.m_GameOverScreen);
+		stats.m_SourceFile = "Lists/PostGameStats";
+		stats.m_IsPostGameScreen = true;
+		stats.m_ListItemPrefab = Prefab("Stat Row", typeof(PostGameStat));
+		stats.m_RestartButton = Make("Restart Button", controller.m_GameOverScreen, typeof(UIAnchor));
+		Transform wheel = Make<RouletteWheel>("Rank Wheel", controller.m_GameOverScreen).transform;
+		for (int i = 0; i < 8; ++i)
+		{
+			Make<tk2dTextMesh>("Rank " + i, Make("Spoke " + i, wheel).transform).text = "Rank " + i;
+		}
+		controller.m_GameOverScreen.gameObject.SetActive(false);
+	}
+
+	/// <summary>
+	/// A power-up button on its own anchor, named after its store item, e.g. "rocketBoostItem Button".
+	/// </summary>
+	private static PowerupButton MakePowerupButton(PowerupButton.PowerUpType type)
+	{
+		GameObject anchor = Make(PowerupItemIds[(int)type] + " Anchor", null, typeof(UIAnchor));
+		anchor.GetComponent<UIAnchor>().m_ValidGameState = GameController.GameState.Playing;
+		PowerupButton button = Make<PowerupButton>(PowerupItemIds[(int)type] + " Button", anchor.transform, typeof(tk2dButton));
+		button.m_PowerupType = type;
+		button.GetComponent<tk2dButton>().messageName = "Toggle";
+		button.GetComponent<tk2dButton>().targetObject = button.gameObject;
+		return button;
+	}
+
+	private static GameObject List(string name, Transform parent, GameObject rowPrefab, string source)
+	{
+		ShopObjectList list = Make<ShopObjectList>(name, parent);
+		list.m_ListItemPrefab = rowPrefab;
+		list.m_SourceFile = source;
+		list.m_Spacing = 1f;
+		return list.gameObject;
+	}
+
+	/// <summary>
+	/// Gives the objects the scene filler made what their scripts take from the same object.
+	/// </summary>
+	private static void Complete()
+	{
+		foreach (PannedVolumeSound sound in Scene.Components<PannedVolumeSound>())
+		{
+			Need<AudioSource>(sound);
+		}
+		foreach (FadeToWhite fade in Scene.Components<FadeToWhite>())
+		{
+			Need<MeshRenderer>(fade);
+		}
+		foreach (MonkeyHead head in Scene.Components<MonkeyHead>())
+		{
+			if (head.transform.Find("Mouth") == null)
+			{
+				Make("Mouth", head.transform, typeof(tk2dSprite));
+			}
+		}
+		foreach (CoinEmitter emitter in Scene.Components<CoinEmitter>())
+		{
+			emitter.m_ParticleName = "Coin";
+		}
+		foreach (MineEmitter emitter in Scene.Components<MineEmitter>())
+		{
+			emitter.m_ParticleName = "MonkeyMine";
+		}
+		foreach (PowerupButton button in Scene.Components<PowerupButton>())
+		{
+			Need<tk2dButton>(button);
+			button.m_SaveGameID = PowerupItemIds[(int)button.m_PowerupType];
+		}
+		foreach (OceanObject floating in Scene.Components<OceanObject>())
+		{
+			floating.m_AttachedBodies = floating.m_AttachedBodies ?? new Rigidbody2D[0];
+		}
+		foreach (LevelComponentManager levels in Scene.Components<LevelComponentManager>())
+		{
+			Need<MeshRenderer>(levels.m_BGObject.transform);
+			Need<MeshRenderer>(levels.m_DistantBGObject.transform);
+		}
+		foreach (RandomizedSound sound in Scene.Components<RandomizedSound>())
+		{
+			sound.m_AudioClips = new AudioClip[] { new AudioClip() };
+		}
+	}
+
+	/// <summary>
+	/// The intro's camera path: a skippable opening, a step that waits for a tap, and the ship's
+	/// approach.
+	/// </summary>
+	private static ScriptedCameraSequence IntroSequence()
+	{
+		ScriptedCameraSequence sequence = Make<ScriptedCameraSequence>("Intro Camera Sequence", null);
+		sequence.m_CameraPositions = new ScriptedCameraSequence.CameraPostion[3];
+		for (int i = 0; i < sequence.m_CameraPositions.Length; ++i)
+		{
+			ScriptedCameraSequence.CameraPostion step = new ScriptedCameraSequence.CameraPostion();
+			step.m_TargetTransform = Make("Intro Camera Target " + i, null).transform;
+			step.m_TargetTransform.position = new Vector3(i * 20f, 5f, -10f);
+			step.m_TargetZoom = 0.25f;
+			step.m_StateTime = 2f;
+			step.m_TransitionTime = 1f;
+			step.m_SequenceEvents = new ScriptedCameraSequence.SequenceEvent[0];
+			step.m_SlowdownPoints = new ScriptedCameraSequence.SlowdownPoint[0];
+			sequence.m_CameraPositions[i] = step;
+		}
+		sequence.m_CameraPositions[0].m_Skippable = true;
+		sequence.m_CameraPositions[1].m_TapToAdvance = true;
+		ScriptedCameraSequence.SequenceEvent approach = new ScriptedCameraSequence.SequenceEvent();
+		approach.m_EventName = "approach";
+		approach.m_TimeFraction = 0.5f;
+		sequence.m_CameraPositions[2].m_SequenceEvents = new ScriptedCameraSequence.SequenceEvent[] { approach };
+		return sequence;
+	}
+
+	/// <summary>
+	/// One prefab per horse: the Horse and its body on the root, the body collider below it and the
+	/// head two levels down; and the crate shown for a locked horse.
+	/// </summary>
+	private static void HorsePrefabs()
+	{
+		for (GameController.HorseType type = GameController.HorseType.Horace; type < GameController.HorseType.Max; ++type)
+		{
+			GameObject root = Prefab(type.ToString(), typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(Horse));
+			SetLayer(root, "Horse Leg");
+			GameObject body = Make("Body", root.transform, typeof(PolygonCollider2D), typeof(tk2dSprite));
+			SetLayer(body, "Horse Body");
+			Horse horse = root.GetComponent<Horse>();
+			horse.m_BodySprite = body.GetComponent<tk2dSprite>();
+			HorseHead head = Make<HorseHead>("Head", body.transform, typeof(tk2dSprite));
+			head.transform.localPosition = new Vector3(0.8f, 0.8f, 0f);
+			head.m_HeadPuffSprite = Make<tk2dSprite>("Head Puff", head.transform);
+			horse.m_AccessorySprite = Make<tk2dSprite>("Accessory", head.transform);
+			Resources.Register("Prefabs/Horses/" + type, root);
+		}
+		Resources.Register("Prefabs/Horses/Horse Locked Crate", Prefab("Horse Locked Crate", typeof(tk2dSprite)));
+	}
+
+	/// <summary>
+	/// The tutorial's fish with its speech screens, each printing a line and ending the screen.
+	/// </summary>
+	private static void TutorialFishPrefab()
+	{
+		TutorialFish fish = Prefab<TutorialFish>("Tutorial Fish", typeof(AudioSource));
+		fish.m_Background = Make<MeshRenderer>("Background", fish.transform);
+		fish.m_AltBackground = Make("Alt Background", fish.transform, typeof(MeshRenderer));
+		fish.m_Mouth = Make("Mouth", fish.transform, typeof(tk2dSprite)).transform;
+		fish.m_SpeechBubble = Make("Speech Bubble", fish.transform, typeof(tk2dSprite)).transform;
+		fish.m_ContinueButton = Make("Continue Button", fish.transform, typeof(tk2dSprite));
+		fish.m_LeftFin = Make<TransformOscillator>("Left Fin", fish.transform);
+		fish.m_LeftFin.m_Oscillator = new Oscillator();
+		fish.m_RightFin = Make<TransformOscillator>("Right Fin", fish.transform);
+		fish.m_RightFin.m_Oscillator = new Oscillator();
+		string[] lines = { "Hold to accelerate, release to jump.", "Touch in the air to hover.", "Collect coins and open chests!" };
+		fish.m_TutorialScreens = new GameObject[lines.Length];
+		for (int i = 0; i < lines.Length; ++i)
+		{
+			GameTutorialText text = Make<GameTutorialText>("Screen " + i, fish.transform, typeof(tk2dTextMesh));
+			text.GetComponent<tk2dTextMesh>().text = lines[i];
+			text.m_AutoActivate = true;
+			text.m_IsFinalText = true;
+			text.m_PrintRate = 0.02f;
+			text.m_LinkedSprites = new GameObject[0];
+			fish.m_TutorialScreens[i] = text.gameObject;
+		}
+		Resources.Register("Prefabs/Tutorial/Tutorial Fish", fish.gameObject);
+	}
+
+	/// <summary>
+	/// One prefab for each kind of level object the level data names.
+	/// </summary>
+	private static void LevelPrefabs()
+	{
+		ChestScript chest = Prefab<ChestScript>("Chest", typeof(BoxCollider2D));
+		chest.GetComponent<BoxCollider2D>().isTrigger = true;
+		chest.GetComponent<BoxCollider2D>().size = new Vector2(2f, 2f);
+		chest.m_ChestLid = Make("Lid", chest.transform, typeof(tk2dSprite)).transform;
+		chest.m_LidInside = Make("Lid Inside", chest.transform, typeof(tk2dSprite)).transform;
+		chest.m_LidLight = Make("Lid Light", chest.transform, typeof(tk2dSprite)).transform;
+		chest.m_Powerup = Make("Powerup", chest.transform, typeof(tk2dSprite)).transform;
+		chest.m_Confetti = Make<ParticleSystem>("Confetti", chest.transform);
+		chest.m_RayParticles = Make<ParticleSystem>("Rays", chest.transform);
+		chest.m_PowerupType = ChestScript.PowerupType.RandomPowerup;
+		Resources.Register("Prefabs/Level/Chest", chest.gameObject);
+
+		ExplodeScript mine = Prefab<ExplodeScript>("Mine", typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(tk2dSprite));
+		mine.GetComponent<Rigidbody2D>().isKinematic = true;
+		mine.m_ExplodeEffect = "Mine Explosion";
+		SetLayer(mine.gameObject, "Physics Object");
+		Resources.Register("Prefabs/Level/Mine", mine.gameObject);
+
+		IslandScript island = Prefab<IslandScript>("Island", typeof(MeshFilter), typeof(MeshRenderer), typeof(RageSpline));
+		SetLayer(island.gameObject, "Ground");
+		Mesh mesh = new Mesh();
+		mesh.vertices = new Vector3[] { new Vector3(-25f, -2f, 0f), new Vector3(25f, -2f, 0f), new Vector3(0f, 4f, 0f) };
+		mesh.RecalculateBounds();
+		island.GetComponent<MeshFilter>().sharedMesh = mesh;
+		island.GetComponent<RageSpline>().m_Points = new Vector3[] { new Vector3(-25f, -1f, 0f), new Vector3(-15f, 2.5f, 0f), new Vector3(0f, 3f, 0f), new Vector3(15f, 2.5f, 0f), new Vector3(25f, -1f, 0f) };
+		Resources.Register("Prefabs/Level/Island", island.gameObject);
+
+		EndgameTrigger end = Prefab<EndgameTrigger>("Endgame Trigger", typeof(BoxCollider2D));
+		end.GetComponent<BoxCollider2D>().isTrigger = true;
+		end.GetComponent<BoxCollider2D>().size = new Vector2(2f, 40f);
+		Resources.Register("Prefabs/Level/Endgame Trigger", end.gameObject);
+	}
+}

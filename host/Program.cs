@@ -1,0 +1,145 @@
+// The start: does the engine's part (GameScene builds the scene), then runs frames at 60 per
+// simulated second and reads typed commands from standard input, one a line:
+//   wait SECONDS | hold | release | tap | press NAME METHOD | state | quit
+// It prints each game-state change and what the game logs.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+
+public static class Program
+{
+	private const float FrameTime = 1f / 60f;
+
+	private static GameController.GameState sm_State;
+
+	public static int Main(string[] args)
+	{
+		GameScene.Build();
+		sm_State = GameController.CurrentGameState;
+		Console.WriteLine("state: " + sm_State);
+		Run(Console.In);
+		PlayerPrefs.Save();
+		Console.WriteLine("exceptions: " + Debug.sm_ExceptionCount);
+		return Debug.sm_ExceptionCount > 0 ? 1 : 0;
+	}
+
+	/// <summary>
+	/// Carries out the commands until quit or the end of the input.
+	/// </summary>
+	public static void Run(TextReader input)
+	{
+		string line;
+		while ((line = input.ReadLine()) != null)
+		{
+			string[] words = line.Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0 || words[0].StartsWith("#"))
+			{
+				continue;
+			}
+			Console.WriteLine("> " + line.Trim());
+			switch (words[0])
+			{
+			case "wait":
+				Frames(Mathf.RoundToInt(float.Parse(words[1], CultureInfo.InvariantCulture) / FrameTime));
+				break;
+			case "hold":
+				Touch(true);
+				break;
+			case "release":
+				Touch(false);
+				break;
+			case "tap":
+				Touch(true);
+				Frames(3);
+				Touch(false);
+				Frames(1);
+				break;
+			case "press":
+				Press(words[1], words[2]);
+				Frames(1);
+				break;
+			case "state":
+				PrintState();
+				break;
+			case "quit":
+				return;
+			default:
+				Console.WriteLine("unknown command: " + words[0]);
+				break;
+			}
+		}
+	}
+
+	public static void Frames(int count)
+	{
+		for (int i = 0; i < count; ++i)
+		{
+			Scene.Frame(FrameTime);
+			if (GameController.CurrentGameState != sm_State)
+			{
+				sm_State = GameController.CurrentGameState;
+				Console.WriteLine("state: " + sm_State);
+			}
+		}
+	}
+
+	private static void Touch(bool down)
+	{
+		Input.SetMouse(down, new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f));
+	}
+
+	/// <summary>
+	/// What a touch on a button does: the active object NAME, or the list row whose save-game id
+	/// is NAME, gets METHOD through its button, or as a message when it has no button for it.
+	/// </summary>
+	public static void Press(string name, string method)
+	{
+		GameObject target = GameObject.Find(name);
+		if (target == null)
+		{
+			FieldInfo id = typeof(ShopObject).GetField("m_SaveGameID", BindingFlags.Instance | BindingFlags.NonPublic);
+			foreach (ShopObject row in Scene.Components<ShopObject>())
+			{
+				if (row.gameObject.activeInHierarchy && (string)id.GetValue(row) == name)
+				{
+					target = row.gameObject;
+				}
+			}
+		}
+		if (target == null)
+		{
+			Console.WriteLine("no active object " + name);
+			return;
+		}
+		tk2dButton button = target.GetComponent<tk2dButton>();
+		if (button != null && button.messageName == method)
+		{
+			if (!button.Press())
+			{
+				Console.WriteLine("button " + name + " does not respond");
+			}
+			return;
+		}
+		target.SendMessage(method);
+	}
+
+	private static void PrintState()
+	{
+		GameController controller = GameController.SharedController;
+		Horse horse = controller.PlayerHorse;
+		string line = "state: " + GameController.CurrentGameState + (GameController.IsPaused ? " (paused)" : "")
+			+ ", coins " + controller.CoinTotal
+			+ ", score " + (horse != null ? horse.Score : 0)
+			+ ", distance " + controller.DistanceTravelled.ToString("0.0", CultureInfo.InvariantCulture)
+			+ ", x " + GameController.CurrentPlayerPosition.x.ToString("0.0", CultureInfo.InvariantCulture)
+			+ ", horse " + controller.SelectedHorse + (controller.IsCurrentHorseUnlocked() ? "" : " (locked)")
+			+ (horse != null ? ", " + horse.CurrentControlState + ", power-up " + horse.PowerUpState : "");
+		foreach (string item in new string[] { "rocketBoostItem", "jockeyItem", "coinMultiplierItem", "magnetItem", "extraLifeItem", "bombbounce" })
+		{
+			line += ", " + item + " " + Soomla.Store.StoreInfo.GetItemByItemId(item).GetBalance();
+		}
+		Console.WriteLine(line);
+	}
+}
