@@ -115,7 +115,7 @@ public static class GameScene
 		controller.m_CharacterSelectCoinStashText = Make<tk2dTextMesh>("Coin Stash", Make("Coin Stash Label", null).transform);
 		controller.m_CharacterSelectCoinStashText.text = "0";
 		controller.m_HorseSpawnPosition = Make("Horse Spawn", null).transform;
-		controller.m_HorseSpawnPosition.position = new Vector3(0f, 3f, 0f);
+		controller.m_HorseSpawnPosition.position = new Vector3(0f, 0.3f, 0f);
 		controller.m_DeadPauseTime = 0.5f;
 		controller.m_HitPauseTime = 0.1f;
 		controller.m_HitPauseTimeScale = 0.1f;
@@ -158,7 +158,9 @@ public static class GameScene
 		}
 		Make("PopupTextManager", null, typeof(PopupTextManager));
 		CoinManager coins = Make<CoinManager>("CoinManager", null);
-		coins.m_OriginalCoin = Prefab("Coin", typeof(Collectable), typeof(MeshRenderer), typeof(CircleCollider2D));
+		coins.m_OriginalCoin = Prefab("Coin", typeof(Collectable), typeof(MeshRenderer), typeof(CircleCollider2D), typeof(Rigidbody2D));
+		coins.m_OriginalCoin.GetComponent<Rigidbody2D>().isKinematic = true;
+		coins.m_OriginalCoin.GetComponent<Collectable>().m_Value = 1;
 		coins.m_OriginalCoin.GetComponent<CircleCollider2D>().isTrigger = true;
 
 		ObjectPool pool = Make<ObjectPool>("ObjectPool", null);
@@ -210,17 +212,12 @@ public static class GameScene
 	}
 
 	/// <summary>
-	/// The menus: shop, options, game over with its stats and rank wheel, unlock screen and message
-	/// box. Screens that read the store start inactive, as the game shows them by state.
+	/// The menus: shop, options, and game over with its stats and rank wheel. Screens that read the
+	/// store start inactive; the game-over screen starts active and the intro hides it.
 	/// </summary>
 	private static void Screens(GameController controller)
 	{
-		GameObject shopRow = Prefab("Shop Row", typeof(ShopObject), typeof(tk2dSprite), typeof(tk2dButton));
-		ShopObject row = shopRow.GetComponent<ShopObject>();
-		shopRow.GetComponent<tk2dButton>().messageName = "Clicked";
-		shopRow.GetComponent<tk2dButton>().targetObject = shopRow;
-		row.m_ItemCount = Make<tk2dTextMesh>("Item Count", shopRow.transform);
-		row.m_PositionOrdinal = Make<tk2dTextMesh>("Position", shopRow.transform);
+		GameObject shopRow = ShopRowPrefab();
 
 		controller.m_Shop = Make("Shop", null, typeof(ShopScreen));
 		ShopScreen shop = controller.m_Shop.GetComponent<ShopScreen>();
@@ -245,14 +242,16 @@ public static class GameScene
 		PostGameStatList stats = Make<PostGameStatList>("Post Game Stats", controller.m_GameOverScreen);
 		stats.m_SourceFile = "Lists/PostGameStats";
 		stats.m_IsPostGameScreen = true;
-		stats.m_ListItemPrefab = Prefab("Stat Row", typeof(PostGameStat));
-		stats.m_RestartButton = Make("Restart Button", controller.m_GameOverScreen, typeof(UIAnchor));
+		stats.m_ListItemPrefab = StatRowPrefab();
+		stats.m_RestartButton = Make("RestartButton", controller.m_GameOverScreen, typeof(UIAnchor), typeof(tk2dButton));
+		stats.m_RestartButton.GetComponent<UIAnchor>().m_ValidGameState = GameController.GameState.GameOver;
+		stats.m_RestartButton.GetComponent<tk2dButton>().messageName = "RestartButtonPressed";
+		stats.m_RestartButton.GetComponent<tk2dButton>().targetObject = controller.gameObject;
 		Transform wheel = Make<RouletteWheel>("Rank Wheel", controller.m_GameOverScreen).transform;
 		for (int i = 0; i < 8; ++i)
 		{
 			Make<tk2dTextMesh>("Rank " + i, Make("Spoke " + i, wheel).transform).text = "Rank " + i;
 		}
-		controller.m_GameOverScreen.gameObject.SetActive(false);
 	}
 
 	/// <summary>
@@ -267,6 +266,41 @@ public static class GameScene
 		button.GetComponent<tk2dButton>().messageName = "Toggle";
 		button.GetComponent<tk2dButton>().targetObject = button.gameObject;
 		return button;
+	}
+
+	/// <summary>
+	/// A shop or options row: its box, icons and texts, and the button that sends it Clicked.
+	/// </summary>
+	private static GameObject ShopRowPrefab()
+	{
+		ShopObject row = Prefab<ShopObject>("Shop Row", typeof(tk2dSprite), typeof(tk2dButton));
+		Scene.sm_MakingPrefabs = true;
+		row.GetComponent<tk2dButton>().messageName = "Clicked";
+		row.GetComponent<tk2dButton>().targetObject = row.gameObject;
+		row.m_HorseColorCircle = Make<tk2dSprite>("Horse Colour", row.transform);
+		row.m_HorseHeadSprite = Make<tk2dSprite>("Horse Head", row.transform);
+		row.m_ObjectSprite = Make<tk2dSprite>("Icon", row.transform);
+		row.m_CoinSprite = Make<tk2dSprite>("Coin", row.transform);
+		row.m_ObjectName = Make<tk2dTextMesh>("Name", row.transform);
+		row.m_ObjectCost = Make<tk2dTextMesh>("Cost", row.transform);
+		row.m_ObjectDescription = Make<tk2dTextMesh>("Description", row.transform);
+		row.m_ItemCount = Make<tk2dTextMesh>("Item Count", row.transform);
+		row.m_PositionOrdinal = Make<tk2dTextMesh>("Position", row.transform);
+		Scene.sm_MakingPrefabs = false;
+		return row.gameObject;
+	}
+
+	private static GameObject StatRowPrefab()
+	{
+		PostGameStat row = Prefab<PostGameStat>("Stat Row");
+		Scene.sm_MakingPrefabs = true;
+		row.m_ObjectSprite = Make<tk2dSprite>("Icon", row.transform);
+		row.m_CoinSprite = Make<tk2dSprite>("Coin", row.transform);
+		row.m_ObjectName = Make<tk2dTextMesh>("Name", row.transform);
+		row.m_ObjectCost = Make<tk2dTextMesh>("Value", row.transform);
+		row.m_ObjectMultiplier = Make<tk2dTextMesh>("Multiplier", row.transform);
+		Scene.sm_MakingPrefabs = false;
+		return row.gameObject;
 	}
 
 	private static GameObject List(string name, Transform parent, GameObject rowPrefab, string source)
@@ -428,6 +462,7 @@ public static class GameScene
 		ExplodeScript mine = Prefab<ExplodeScript>("Mine", typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(tk2dSprite));
 		mine.GetComponent<Rigidbody2D>().isKinematic = true;
 		mine.m_ExplodeEffect = "Mine Explosion";
+		mine.m_IgnoreGroundCollisions = true;
 		SetLayer(mine.gameObject, "Physics Object");
 		Resources.Register("Prefabs/Level/Mine", mine.gameObject);
 

@@ -54,7 +54,7 @@ public class Horse : MonoBehaviour
 	public float m_HoverVelocity = 8.0f;
 	public float m_HoverGravityScale = 0.3f;
 	public float m_BoostBuildRate = 0.75f;
-	public float m_CharacterSelectHeightOffset = 0.0f;
+	public float m_CharacterSelectHeightOffset = 0.5f;
 
 	public float m_RocketVelocity = 30.0f;
 	public float m_RocketDuration = 4.0f;
@@ -190,8 +190,6 @@ public class Horse : MonoBehaviour
 			if (!m_HasHitWater && controller.Ocean.HasObjectFallenInWater(m_Transform.position.y))
 			{
 				m_HasHitWater = true;
-				m_RigidBody.velocity = Vector2.zero;
-				m_RigidBody.gravityScale = 0.1f;
 			}
 			return;
 		}
@@ -285,9 +283,11 @@ public class Horse : MonoBehaviour
 		}
 
 		float gravity = 1.0f;
-		if (!alive)
+		if (!alive && m_HasHitWater)
 		{
-			gravity = m_HasHitWater ? 0.1f : 1.0f;
+			// A dead horse in the water sinks slowly.
+			velocity = new Vector2(0.0f, -1.0f);
+			gravity = 0.0f;
 		}
 		else if (m_PowerUpState == ChestScript.PowerupType.Rocket)
 		{

@@ -1,6 +1,7 @@
 // Stand-in for the game engine's (UnityEngine) 2D physics: bodies integrate velocity and gravity in
 // fixed steps; when two enabled colliders first overlap (circles exactly, other shapes by their
-// bounds) the engine's enter messages are sent, and stay messages while they keep touching.
+// bounds) the engine's enter messages are sent, and stay messages while they keep touching. As in
+// the engine, a trigger needs a body on one side and a collision a moving (non-kinematic) one.
 // There is no collision response and joints only keep their settings.
 using System.Collections.Generic;
 
@@ -294,9 +295,14 @@ namespace UnityEngine
 					{
 						continue;
 					}
+					bool trigger = a.isTrigger || b.isTrigger;
+					if (!trigger && !IsDynamic(bodies[i]) && !IsDynamic(bodies[j]))
+					{
+						continue;
+					}
 					touching.Add(key);
 					bool entered = !sm_Touching.Contains(key);
-					if (a.isTrigger || b.isTrigger)
+					if (trigger)
 					{
 						if (entered)
 						{
@@ -315,6 +321,8 @@ namespace UnityEngine
 			}
 			sm_Touching = touching;
 		}
+
+		private static bool IsDynamic(Rigidbody2D body) { return body != null && !body.isKinematic; }
 
 		private static bool Overlap(Collider2D a, Collider2D b)
 		{

@@ -324,6 +324,11 @@ namespace UnityEngine
 		public float cutoffFrequency = 5000f;
 	}
 
+	public class ParticleSystemRenderer : Renderer
+	{
+	}
+
+	[RequireComponent(typeof(ParticleSystemRenderer))]
 	public class ParticleSystem : Component
 	{
 		private bool m_Playing;

@@ -22,7 +22,8 @@ namespace UnityEngine
 		private static float sm_FixedTimeAccumulator;
 
 		/// <summary>
-		/// While set, new GameObjects are prefabs: kept out of the scene and its lifecycle.
+		/// While set, new GameObjects are prefabs: kept out of the scene and its lifecycle, and out
+		/// of the filler, as the start builds them whole.
 		/// </summary>
 		public static bool sm_MakingPrefabs;
 
@@ -232,7 +233,7 @@ namespace UnityEngine
 		internal static void OnComponentAdded(Component c)
 		{
 			sm_Components.Add(c);
-			if (sm_Loading)
+			if (sm_Loading && !c.gameObject.m_IsPrefab)
 			{
 				sm_Loaded.Add(c);
 				return;
