@@ -14,8 +14,15 @@ public static class Program
 
 	private static GameController.GameState sm_State;
 
+	/// <summary>
+	/// The optional argument is the file the save is kept in.
+	/// </summary>
 	public static int Main(string[] args)
 	{
+		if (args.Length > 0)
+		{
+			PlayerPrefs.FilePath = args[0];
+		}
 		GameScene.Build();
 		sm_State = GameController.CurrentGameState;
 		Console.WriteLine("state: " + sm_State);

@@ -84,7 +84,7 @@ namespace UnityEngine
 
 		private static bool IsSerialized(FieldInfo field)
 		{
-			return !field.IsStatic && !field.IsNotSerialized && !field.IsInitOnly
+			return !field.IsStatic && !field.IsDefined(typeof(NonSerializedAttribute), false) && !field.IsInitOnly
 				&& (field.IsPublic || field.IsDefined(typeof(SerializeField), false));
 		}
 

@@ -96,18 +96,10 @@ public class tk2dSprite : MonoBehaviour
 
 public class tk2dSpriteAnimator : MonoBehaviour
 {
-	private bool m_Playing;
-	private float m_ClipTime;
+	/// <summary>
+	/// Plays the clip from a point in it; nothing is animated here.
+	/// </summary>
+	public void PlayFrom(float clipStartTime) { }
 
-	public void PlayFrom(float clipStartTime)
-	{
-		m_Playing = true;
-		m_ClipTime = clipStartTime;
-	}
-
-	public void StopAndResetFrame()
-	{
-		m_Playing = false;
-		m_ClipTime = 0f;
-	}
+	public void StopAndResetFrame() { }
 }
