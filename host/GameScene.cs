@@ -424,9 +424,7 @@ public static class GameScene
 		fish.m_SpeechBubble = Make("Speech Bubble", fish.transform, typeof(tk2dSprite)).transform;
 		fish.m_ContinueButton = Make("Continue Button", fish.transform, typeof(tk2dSprite));
 		fish.m_LeftFin = Make<TransformOscillator>("Left Fin", fish.transform);
-		fish.m_LeftFin.m_Oscillator = new Oscillator();
 		fish.m_RightFin = Make<TransformOscillator>("Right Fin", fish.transform);
-		fish.m_RightFin.m_Oscillator = new Oscillator();
 		string[] lines = { "Hold to accelerate, release to jump.", "Touch in the air to hover.", "Collect coins and open chests!" };
 		fish.m_TutorialScreens = new GameObject[lines.Length];
 		for (int i = 0; i < lines.Length; ++i)
@@ -440,6 +438,55 @@ public static class GameScene
 			fish.m_TutorialScreens[i] = text.gameObject;
 		}
 		Resources.Register("Prefabs/Tutorial/Tutorial Fish", fish.gameObject);
+	}
+
+	/// <summary>
+	/// A level object's body: a physics object with its rigidbody, collider and renderer.
+	/// </summary>
+	private static T Body<T>(string name, params Type[] components) where T : PhysicsObject
+	{
+		T body = Prefab<T>(name, components);
+		Need<Rigidbody2D>(body).isKinematic = true;
+		Need<CircleCollider2D>(body);
+		Need<MeshRenderer>(body);
+		SetLayer(body.gameObject, "Physics Object");
+		return body;
+	}
+
+	/// <summary>
+	/// A monkey's head: its mouth, and eyes with pupils.
+	/// </summary>
+	private static MonkeyHead MonkeyHead(Transform parent)
+	{
+		MonkeyHead head = Make<MonkeyHead>("Head", parent, typeof(tk2dSprite));
+		Make("Mouth", head.transform, typeof(tk2dSprite));
+		Transform eyes = Make("Eyes", head.transform, typeof(MonkeyEyes)).transform;
+		Make("Pupil Left", eyes, typeof(Pupil), typeof(MeshRenderer));
+		Make("Pupil Right", eyes, typeof(Pupil), typeof(MeshRenderer));
+		Make("Eyebrow Left", eyes, typeof(tk2dSprite));
+		Make("Eyebrow Right", eyes, typeof(tk2dSprite));
+		return head;
+	}
+
+	/// <summary>
+	/// A balloon tied by a distance joint to what it holds up.
+	/// </summary>
+	private static Balloon Balloon(Transform parent)
+	{
+		Balloon balloon = Make<Balloon>("Balloon", parent, typeof(tk2dSprite), typeof(Rigidbody2D), typeof(DistanceJoint2D), typeof(CircleCollider2D));
+		balloon.transform.localPosition = new Vector3(0f, 3f, 0f);
+		balloon.GetComponent<Rigidbody2D>().isKinematic = true;
+		balloon.m_LineRenderer = Make<LineRenderer>("String", parent);
+		return balloon;
+	}
+
+	private static void Bird(Transform bird, out Transform eyes, out Transform wingLeft, out Transform wingRight, out Pupil pupilLeft, out Pupil pupilRight)
+	{
+		eyes = Make("Eyes", bird, typeof(tk2dSprite)).transform;
+		wingLeft = Make("Wing Left", bird, typeof(tk2dSprite)).transform;
+		wingRight = Make("Wing Right", bird, typeof(tk2dSprite)).transform;
+		pupilLeft = Make<Pupil>("Pupil Left", eyes, typeof(MeshRenderer));
+		pupilRight = Make<Pupil>("Pupil Right", eyes, typeof(MeshRenderer));
 	}
 
 	/// <summary>
@@ -474,6 +521,71 @@ public static class GameScene
 		island.GetComponent<MeshFilter>().sharedMesh = mesh;
 		island.GetComponent<RageSpline>().m_Points = new Vector3[] { new Vector3(-25f, -1f, 0f), new Vector3(-15f, 2.5f, 0f), new Vector3(0f, 3f, 0f), new Vector3(15f, 2.5f, 0f), new Vector3(25f, -1f, 0f) };
 		Resources.Register("Prefabs/Level/Island", island.gameObject);
+
+		BalloonMonkey monkey = Body<BalloonMonkey>("Balloon Monkey");
+		monkey.m_MonkeyHead = MonkeyHead(monkey.transform);
+		monkey.m_Legs = new List<Transform> { Make("Leg Left", monkey.transform, typeof(tk2dSprite)).transform, Make("Leg Right", monkey.transform, typeof(tk2dSprite)).transform };
+		monkey.m_Balloon = Balloon(monkey.transform);
+		monkey.m_Balloon.m_AttachedMonkey = monkey;
+		monkey.m_Balloon.GetComponent<DistanceJoint2D>().connectedBody = monkey.GetComponent<Rigidbody2D>();
+		Resources.Register("Prefabs/Level/Balloon Monkey", monkey.gameObject);
+
+		FlyingBird flyingBird = Body<FlyingBird>("Flying Bird", typeof(tk2dSprite));
+		Bird(flyingBird.transform, out flyingBird.m_Eyes, out flyingBird.m_WingLeft, out flyingBird.m_WingRight, out flyingBird.m_PupilLeft, out flyingBird.m_PupilRight);
+		Resources.Register("Prefabs/Level/Flying Bird", flyingBird.gameObject);
+
+		StationaryBird bird = Body<StationaryBird>("Stationary Bird", typeof(tk2dSprite));
+		Bird(bird.transform, out bird.m_Eyes, out bird.m_WingLeft, out bird.m_WingRight, out bird.m_PupilLeft, out bird.m_PupilRight);
+		Resources.Register("Prefabs/Level/Stationary Bird", bird.gameObject);
+
+		BouncyFish bouncy = Prefab<BouncyFish>("Bouncy Fish", typeof(CircleCollider2D), typeof(tk2dSprite));
+		bouncy.m_EyeLeft = Make("Eye Left", bouncy.transform, typeof(tk2dSprite)).transform;
+		bouncy.m_EyeRight = Make("Eye Right", bouncy.transform, typeof(tk2dSprite)).transform;
+		Make("Pupil", bouncy.m_EyeLeft, typeof(Pupil), typeof(MeshRenderer));
+		Make("Pupil", bouncy.m_EyeRight, typeof(Pupil), typeof(MeshRenderer));
+		bouncy.m_Mouth = Make("Mouth", bouncy.transform, typeof(tk2dSprite)).transform;
+		bouncy.m_FlipperLeft = Make("Flipper Left", bouncy.transform, typeof(tk2dSprite)).transform;
+		bouncy.m_FlipperRight = Make("Flipper Right", bouncy.transform, typeof(tk2dSprite)).transform;
+		Resources.Register("Prefabs/Level/Bouncy Fish", bouncy.gameObject);
+
+		PufferFish puffer = Prefab<PufferFish>("Puffer Fish", typeof(tk2dSprite), typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(AudioSource));
+		puffer.GetComponent<Rigidbody2D>().isKinematic = true;
+		puffer.m_EyeLid = Make("Eye Lid", puffer.transform, typeof(tk2dSprite)).transform;
+		Make("Pupil Left", puffer.transform, typeof(Pupil), typeof(MeshRenderer));
+		Make("Pupil Right", puffer.transform, typeof(Pupil), typeof(MeshRenderer));
+		Resources.Register("Prefabs/Level/Puffer Fish", puffer.gameObject);
+
+		Rocket rocket = Prefab<Rocket>("Rocket", typeof(tk2dSprite), typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(AudioSource));
+		rocket.m_ParticleSystem = Make<ParticleSystem>("Flame", rocket.transform);
+		Resources.Register("Prefabs/Level/Rocket", rocket.gameObject);
+
+		TrapDoorButton trapDoor = Prefab<TrapDoorButton>("Trap Door", typeof(BoxCollider2D));
+		trapDoor.GetComponent<BoxCollider2D>().isTrigger = true;
+		trapDoor.m_WheelTransform = Make("Wheel", trapDoor.transform, typeof(tk2dSprite)).transform;
+		trapDoor.m_TrapDoor = Make<Rigidbody2D>("Door", trapDoor.transform, typeof(BoxCollider2D));
+		trapDoor.m_GreenLight = Make<tk2dSprite>("Green Light", trapDoor.transform);
+		trapDoor.m_RedLight = Make<tk2dSprite>("Red Light", trapDoor.transform);
+		Resources.Register("Prefabs/Level/Trap Door", trapDoor.gameObject);
+
+		StageCounter counter = Prefab<StageCounter>("Stage Counter", typeof(BoxCollider2D));
+		counter.GetComponent<BoxCollider2D>().isTrigger = true;
+		counter.m_StageMesh = Make<tk2dTextMesh>("Stage", counter.transform);
+		Resources.Register("Prefabs/Level/Stage Counter", counter.gameObject);
+
+		OneWayPlatform platform = Prefab<OneWayPlatform>("One Way Platform", typeof(Rigidbody2D), typeof(BoxCollider2D));
+		platform.GetComponent<Rigidbody2D>().isKinematic = true;
+		platform.GetComponent<BoxCollider2D>().size = new Vector2(8f, 0.5f);
+		SetLayer(platform.gameObject, "Ground");
+		platform.m_PointA = Make("Point A", platform.transform).transform;
+		platform.m_PointA.localPosition = new Vector3(-4f, 0.25f, 0f);
+		platform.m_PointB = Make("Point B", platform.transform).transform;
+		platform.m_PointB.localPosition = new Vector3(4f, 0.25f, 0f);
+		Resources.Register("Prefabs/Level/One Way Platform", platform.gameObject);
+
+		HorseRaise raise = Prefab<HorseRaise>("Horse Raise", typeof(BoxCollider2D));
+		raise.GetComponent<BoxCollider2D>().isTrigger = true;
+		raise.GetComponent<BoxCollider2D>().size = new Vector2(6f, 6f);
+		Resources.Register("Prefabs/Level/Horse Raise", raise.gameObject);
 
 		EndgameTrigger end = Prefab<EndgameTrigger>("Endgame Trigger", typeof(BoxCollider2D));
 		end.GetComponent<BoxCollider2D>().isTrigger = true;

@@ -1,7 +1,7 @@
 // Stand-in for the game engine's (UnityEngine) player loop: the simulated scene that holds every
 // GameObject, runs the lifecycle messages, coroutines, fixed steps and deferred destruction, and
-// the scene filler that gives null serialized references an object, as a scene file would
-// (and null fields of serializable classes an instance, as the engine's serializer does).
+// the scene filler that gives null serialized references an object, as a scene file would.
+// Null fields of serializable classes get an instance, as the engine's serializer gives them.
 // The start (host/) drives it one frame at a time.
 using System;
 using System.Collections;
@@ -100,11 +100,6 @@ namespace UnityEngine
 				foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					Type fieldType = field.FieldType;
-					if (IsSerialized(field) && fieldType.IsClass && fieldType.Assembly != typeof(string).Assembly && fieldType.IsDefined(typeof(SerializableAttribute), false) && field.GetValue(owner) == null)
-					{
-						field.SetValue(owner, Activator.CreateInstance(fieldType, true));
-						continue;
-					}
 					bool isReference = fieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(fieldType);
 					if (!isReference || fieldType.IsAbstract || !IsSerialized(field) || Object.IsAlive((Object)field.GetValue(owner)))
 					{
@@ -230,8 +225,28 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>
+		/// Gives a new component's null fields of serializable classes an instance, as the
+		/// engine's serializer does.
+		/// </summary>
+		private static void InitSerializable(Component c)
+		{
+			for (Type type = c.GetType(); type != null && type.Assembly != typeof(Scene).Assembly; type = type.BaseType)
+			{
+				foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					Type fieldType = field.FieldType;
+					if (IsSerialized(field) && fieldType.IsClass && fieldType.Assembly != typeof(string).Assembly && fieldType.IsDefined(typeof(SerializableAttribute), false) && field.GetValue(c) == null)
+					{
+						field.SetValue(c, Activator.CreateInstance(fieldType, true));
+					}
+				}
+			}
+		}
+
 		internal static void OnComponentAdded(Component c)
 		{
+			InitSerializable(c);
 			sm_Components.Add(c);
 			if (sm_Loading && !c.gameObject.m_IsPrefab)
 			{
