@@ -179,6 +179,20 @@ public static class GameScene
 		controller.m_LevelComponentManager = levels;
 		levels.m_BGParallaxObjects = new ParallaxObject[(int)GameController.AreaType.Max + 1];
 		levels.m_DistantBGParallaxObjects = new ParallaxObject[(int)GameController.AreaType.Max + 1];
+		Make("ParallaxObjectManager", null, typeof(ParallaxObjectManager));
+		for (int i = 0; i < (int)GameController.AreaType.Max; ++i)
+		{
+			// Each area's background is the area switch: once it scrolls past, the transition comes.
+			ParallaxObject background = Make<ParallaxObject>("Area Background " + (GameController.AreaType)i, null);
+			Make("Sprite", background.transform, typeof(MeshRenderer));
+			background.m_Static = true;
+			background.m_IsAreaSwitchTrigger = true;
+			background.m_MinSpriteBounds = new Vector3(200f, 20f, 0f);
+			background.m_PressStartOffset = new Vector3(150f, 0f, 0f);
+			background.m_SpecificAreaTypes = new GameController.AreaType[0];
+			background.m_InvalidAreaTypes = new GameController.AreaType[0];
+			levels.m_BGParallaxObjects[i] = background;
+		}
 
 		GradientSky sky = Make<GradientSky>("GradientSky", null);
 		controller.m_Sky = sky;
