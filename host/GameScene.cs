@@ -112,6 +112,12 @@ public static class GameScene
 		controller.m_SmallFontMaterial = new Material((Shader)null);
 		controller.m_Tutorial = Make("Tutorial Anchor", null, typeof(UIAnchor));
 		controller.m_AccessorySprite = Make<tk2dSprite>("Accessory Image", Make("Accessory Selector", null).transform);
+		controller.m_MessageBox = Make<GameMessageBox>("Message Box", null);
+		controller.m_MessageBox.m_MessageText = Make<tk2dTextMesh>("Message", controller.m_MessageBox.transform);
+		controller.m_MessageBox.m_YesButton = Make<tk2dButton>("YesButton", controller.m_MessageBox.transform);
+		controller.m_MessageBox.m_YesButton.targetObject = controller.gameObject;
+		controller.m_MessageBox.m_NoButton = Make<tk2dButton>("NoButton", controller.m_MessageBox.transform);
+		controller.m_MessageBox.m_NoButton.targetObject = controller.gameObject;
 		controller.m_CharacterSelectCoinStashText = Make<tk2dTextMesh>("Coin Stash", Make("Coin Stash Label", null).transform);
 		controller.m_CharacterSelectCoinStashText.text = "0";
 		controller.m_HorseSpawnPosition = Make("Horse Spawn", null).transform;
@@ -240,7 +246,9 @@ public static class GameScene
 		shop.m_AccessoryList = List("Accessories", shop.transform, shopRow, "Lists/ShopAccessories");
 		foreach (string tab in new string[] { "Horses", "Items", "Accessories" })
 		{
-			GameObject button = Make(tab + " Tab", shop.transform, typeof(tk2dButton));
+			GameObject button = Make(tab + "Tab", shop.transform, typeof(tk2dButton));
+			button.GetComponent<tk2dButton>().targetObject = shop.gameObject;
+			button.GetComponent<tk2dButton>().messageName = tab == "Horses" ? "OnHorseButtonPressed" : (tab == "Items" ? "OnItemButtonPressed" : "OnAccessoriesButtonPressed");
 			GameObject label = Make(tab + " Label", button.transform, typeof(tk2dSprite));
 			if (tab == "Horses") shop.m_HorsesButton = label;
 			if (tab == "Items") shop.m_ItemsButton = label;
@@ -375,8 +383,8 @@ public static class GameScene
 	}
 
 	/// <summary>
-	/// The intro's camera path: a skippable opening, a step that waits for a tap, and the ship's
-	/// approach.
+	/// The intro's camera path: a long skippable opening (it starts under the legal screens), a step
+	/// that waits for a tap, and the ship's approach.
 	/// </summary>
 	private static ScriptedCameraSequence IntroSequence()
 	{
@@ -395,6 +403,7 @@ public static class GameScene
 			sequence.m_CameraPositions[i] = step;
 		}
 		sequence.m_CameraPositions[0].m_Skippable = true;
+		sequence.m_CameraPositions[0].m_StateTime = 12f;
 		sequence.m_CameraPositions[1].m_TapToAdvance = true;
 		ScriptedCameraSequence.SequenceEvent approach = new ScriptedCameraSequence.SequenceEvent();
 		approach.m_EventName = "approach";

@@ -1,6 +1,6 @@
 // The start: does the engine's part (GameScene builds the scene), then runs frames at 60 per
 // simulated second and reads typed commands from standard input, one a line:
-//   wait SECONDS | hold | release | tap | press NAME METHOD | state | quit
+//   wait SECONDS | hold [X Y] | release | tap | press NAME METHOD | state | quit
 // It prints each game-state change and what the game logs.
 using System;
 using System.Globalization;
@@ -15,7 +15,8 @@ public static class Program
 	private static GameController.GameState sm_State;
 
 	/// <summary>
-	/// The optional argument is the file the save is kept in.
+	/// Optional arguments: the file the save is kept in, and "developer" for the game's developer
+	/// mode (its inspector switch).
 	/// </summary>
 	public static int Main(string[] args)
 	{
@@ -23,7 +24,8 @@ public static class Program
 		{
 			PlayerPrefs.FilePath = args[0];
 		}
-		GameScene.Build();
+		GameController controller = GameScene.Build();
+		controller.m_DeveloperMode = Array.IndexOf(args, "developer") > 0;
 		sm_State = GameController.CurrentGameState;
 		Console.WriteLine("state: " + sm_State);
 		Run(Console.In);
@@ -52,7 +54,14 @@ public static class Program
 				Frames(Mathf.RoundToInt(float.Parse(words[1], CultureInfo.InvariantCulture) / FrameTime));
 				break;
 			case "hold":
-				Touch(true);
+				if (words.Length > 2)
+				{
+					Input.SetMouse(true, new Vector3(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture), 0f));
+				}
+				else
+				{
+					Touch(true);
+				}
 				break;
 			case "release":
 				Touch(false);
@@ -142,6 +151,7 @@ public static class Program
 			+ ", distance " + controller.DistanceTravelled.ToString("0.0", CultureInfo.InvariantCulture)
 			+ ", x " + GameController.CurrentPlayerPosition.x.ToString("0.0", CultureInfo.InvariantCulture)
 			+ ", horse " + controller.SelectedHorse + (controller.IsCurrentHorseUnlocked() ? "" : " (locked)")
+			+ (horse != null ? ", accessory " + horse.SelectedAccessoriesIndex : "")
 			+ (horse != null ? ", " + horse.CurrentControlState + ", power-up " + horse.PowerUpState : "");
 		foreach (string item in new string[] { "rocketBoostItem", "jockeyItem", "coinMultiplierItem", "magnetItem", "extraLifeItem", "bombbounce" })
 		{
