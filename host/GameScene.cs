@@ -176,7 +176,7 @@ public static class GameScene
 			ObjectPool.ObjectType pooled = new ObjectPool.ObjectType();
 			pooled.name = type;
 			pooled.maxIntances = 4;
-			pooled.prefab = Prefab(type, typeof(Rigidbody2D), typeof(CircleCollider2D));
+			pooled.prefab = type == "MovementTrail" ? Prefab(type, typeof(TrailRenderer)) : Prefab(type, typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(MeshRenderer));
 			pool.m_PooledObjectTypes.Add(pooled);
 		}
 		Make("WarningManager", null, typeof(WarningManager));
@@ -413,17 +413,16 @@ public static class GameScene
 	}
 
 	/// <summary>
-	/// One prefab per horse: the Horse and its body on the root, the body collider below it and the
-	/// head two levels down; and the crate shown for a locked horse.
+	/// One prefab per horse: the Horse, its body and both colliders on the root, the body sprite
+	/// below it and the head two levels down; and the crate shown for a locked horse.
 	/// </summary>
 	private static void HorsePrefabs()
 	{
 		for (GameController.HorseType type = GameController.HorseType.Horace; type < GameController.HorseType.Max; ++type)
 		{
-			GameObject root = Prefab(type.ToString(), typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(Horse));
-			SetLayer(root, "Horse Leg");
-			GameObject body = Make("Body", root.transform, typeof(PolygonCollider2D), typeof(tk2dSprite));
-			SetLayer(body, "Horse Body");
+			GameObject root = Prefab(type.ToString(), typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(PolygonCollider2D), typeof(Horse));
+			SetLayer(root, "Horse Body");
+			GameObject body = Make("Body", root.transform, typeof(tk2dSprite));
 			Horse horse = root.GetComponent<Horse>();
 			horse.m_BodySprite = body.GetComponent<tk2dSprite>();
 			HorseHead head = Make<HorseHead>("Head", body.transform, typeof(tk2dSprite));
@@ -464,12 +463,14 @@ public static class GameScene
 	}
 
 	/// <summary>
-	/// A level object's body: a physics object with its rigidbody, collider and renderer.
+	/// A level object's body: a physics object with its rigidbody (floating until something moves
+	/// it), collider and renderer.
 	/// </summary>
 	private static T Body<T>(string name, params Type[] components) where T : PhysicsObject
 	{
 		T body = Prefab<T>(name, components);
-		Need<Rigidbody2D>(body).isKinematic = true;
+		body.m_Kickable = true;
+		Need<Rigidbody2D>(body).gravityScale = 0f;
 		Need<CircleCollider2D>(body);
 		Need<MeshRenderer>(body);
 		SetLayer(body.gameObject, "Physics Object");
@@ -546,22 +547,29 @@ public static class GameScene
 		Resources.Register("Prefabs/Level/Island", island.gameObject);
 
 		BalloonMonkey monkey = Body<BalloonMonkey>("Balloon Monkey");
+		monkey.m_IsMonkey = true;
 		monkey.m_MonkeyHead = MonkeyHead(monkey.transform);
 		monkey.m_Legs = new List<Transform> { Make("Leg Left", monkey.transform, typeof(tk2dSprite)).transform, Make("Leg Right", monkey.transform, typeof(tk2dSprite)).transform };
 		monkey.m_Balloon = Balloon(monkey.transform);
 		monkey.m_Balloon.m_AttachedMonkey = monkey;
 		monkey.m_Balloon.GetComponent<DistanceJoint2D>().connectedBody = monkey.GetComponent<Rigidbody2D>();
+		monkey.m_Balloon.GetComponent<DistanceJoint2D>().distance = 3f;
+		monkey.GetComponent<Rigidbody2D>().gravityScale = 1f;
 		Resources.Register("Prefabs/Level/Balloon Monkey", monkey.gameObject);
 
 		FlyingBird flyingBird = Body<FlyingBird>("Flying Bird", typeof(tk2dSprite));
+		flyingBird.m_IsBird = true;
 		Bird(flyingBird.transform, out flyingBird.m_Eyes, out flyingBird.m_WingLeft, out flyingBird.m_WingRight, out flyingBird.m_PupilLeft, out flyingBird.m_PupilRight);
 		Resources.Register("Prefabs/Level/Flying Bird", flyingBird.gameObject);
 
 		StationaryBird bird = Body<StationaryBird>("Stationary Bird", typeof(tk2dSprite));
+		bird.m_IsBird = true;
 		Bird(bird.transform, out bird.m_Eyes, out bird.m_WingLeft, out bird.m_WingRight, out bird.m_PupilLeft, out bird.m_PupilRight);
 		Resources.Register("Prefabs/Level/Stationary Bird", bird.gameObject);
 
 		BouncyFish bouncy = Prefab<BouncyFish>("Bouncy Fish", typeof(CircleCollider2D), typeof(tk2dSprite));
+		bouncy.GetComponent<CircleCollider2D>().isTrigger = true;
+		bouncy.m_JumpForce = 15f;
 		bouncy.m_EyeLeft = Make("Eye Left", bouncy.transform, typeof(tk2dSprite)).transform;
 		bouncy.m_EyeRight = Make("Eye Right", bouncy.transform, typeof(tk2dSprite)).transform;
 		Make("Pupil", bouncy.m_EyeLeft, typeof(Pupil), typeof(MeshRenderer));
@@ -573,6 +581,7 @@ public static class GameScene
 
 		PufferFish puffer = Prefab<PufferFish>("Puffer Fish", typeof(tk2dSprite), typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(AudioSource));
 		puffer.GetComponent<Rigidbody2D>().isKinematic = true;
+		puffer.GetComponent<CircleCollider2D>().isTrigger = true;
 		puffer.m_EyeLid = Make("Eye Lid", puffer.transform, typeof(tk2dSprite)).transform;
 		Make("Pupil Left", puffer.transform, typeof(Pupil), typeof(MeshRenderer));
 		Make("Pupil Right", puffer.transform, typeof(Pupil), typeof(MeshRenderer));

@@ -330,7 +330,8 @@ public class GameController : MonoBehaviour
 
         //Initialize class static vars!
         PhysicsObject.InitClass();
-        PhysicsObject.InitClass();
+        Rocket.InitClass();
+        MonkeyPlane.InitClass();
         Balloon.InitClass();
         Dinghy.InitClass();
         Cannon.InitClass();

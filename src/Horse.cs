@@ -142,7 +142,7 @@ public class Horse : MonoBehaviour
 		m_Transform = transform;
 		m_RigidBody = GetComponent<Rigidbody2D>();
 		m_CircleCollider = GetComponent<CircleCollider2D>();
-		m_PolyCollider = GetComponentInChildren<PolygonCollider2D>();
+		m_PolyCollider = GetComponent<PolygonCollider2D>();
 		m_Head = GetComponentInChildren<HorseHead>().transform;
 		m_RigidBody.isKinematic = true;
 	}

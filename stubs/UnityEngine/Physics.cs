@@ -2,7 +2,8 @@
 // fixed steps; when two enabled colliders first overlap (circles exactly, other shapes by their
 // bounds) the engine's enter messages are sent, and stay messages while they keep touching. As in
 // the engine, a trigger needs a body on one side and a collision a moving (non-kinematic) one.
-// There is no collision response and joints only keep their settings.
+// There is no collision response; a distance joint holds like a rope, other joints only keep
+// their settings.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -216,6 +217,40 @@ namespace UnityEngine
 	public class DistanceJoint2D : Joint2D
 	{
 		public float distance = 1f;
+
+		/// <summary>
+		/// Keeps the two anchors no further apart than the distance, as a rope: the moving body is
+		/// pulled back and loses its speed away from the other.
+		/// </summary>
+		internal void Constrain()
+		{
+			Rigidbody2D own = GetComponent<Rigidbody2D>();
+			if (!enabled || own == null || connectedBody == null || !connectedBody.gameObject.activeInHierarchy)
+			{
+				return;
+			}
+			bool ownMoves = !own.isKinematic;
+			Rigidbody2D moving = ownMoves ? own : connectedBody;
+			if (moving.isKinematic)
+			{
+				return;
+			}
+			Vector2 fixedPoint = ownMoves ? (Vector2)connectedBody.transform.TransformPoint(connectedAnchor) : (Vector2)transform.TransformPoint(anchor);
+			Vector2 movingPoint = ownMoves ? (Vector2)transform.TransformPoint(anchor) : (Vector2)connectedBody.transform.TransformPoint(connectedAnchor);
+			Vector2 offset = movingPoint - fixedPoint;
+			float length = offset.magnitude;
+			if (length <= distance || length < 1e-5f)
+			{
+				return;
+			}
+			Vector2 direction = offset / length;
+			moving.transform.position -= (Vector3)(direction * (length - distance));
+			float outward = Vector2.Dot(moving.velocity, direction);
+			if (outward > 0f)
+			{
+				moving.velocity -= direction * outward;
+			}
+		}
 	}
 
 	public class HingeJoint2D : Joint2D
@@ -263,6 +298,10 @@ namespace UnityEngine
 				if (body != null)
 				{
 					body.Step(dt);
+				}
+				foreach (DistanceJoint2D joint in go.GetComponents<DistanceJoint2D>())
+				{
+					joint.Constrain();
 				}
 				foreach (Collider2D c in go.GetComponents<Collider2D>())
 				{

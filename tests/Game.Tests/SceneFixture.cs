@@ -13,11 +13,26 @@ public class SceneFixture
 {
 	public readonly GameController Controller;
 
+	/// <summary>
+	/// Objects a test placed; the next run starts without them.
+	/// </summary>
+	public readonly System.Collections.Generic.List<GameObject> Placed = new System.Collections.Generic.List<GameObject>();
+
 	public SceneFixture()
 	{
 		PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid() + ".txt");
 		Controller = GameScene.Build();
 		Frames(10);
+	}
+
+	private int m_Exceptions;
+
+	/// <summary>
+	/// The game threw nothing since the run started.
+	/// </summary>
+	public void AssertNoExceptions()
+	{
+		Assert.Equal(m_Exceptions, Debug.sm_ExceptionCount);
 	}
 
 	public void Frames(int count)
@@ -38,10 +53,17 @@ public class SceneFixture
 	/// </summary>
 	public Horse StartRun()
 	{
+		Input.SetMouse(false, Vector3.zero);
+		foreach (GameObject go in Placed)
+		{
+			UnityEngine.Object.Destroy(go);
+		}
+		Placed.Clear();
 		Controller.SetGameState(GameController.GameState.CharacterSelect);
-		Frames(2);
+		Seconds(1f);
 		Controller.SendMessage("PlayButtonPressed");
-		Frames(2);
+		Seconds(0.5f);
+		m_Exceptions = Debug.sm_ExceptionCount;
 		Assert.Equal(GameController.GameState.Playing, GameController.CurrentGameState);
 		return Controller.PlayerHorse;
 	}

@@ -1,0 +1,225 @@
+using System.Collections.Generic;
+using System.Reflection;
+using Soomla.Store;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// A run, from the play button on: riding, coins, chests, power-ups and what the level holds,
+/// through the scene the start builds. Level objects are placed ahead of the horse as the level
+/// components place them.
+/// </summary>
+[Collection("Scene")]
+public class RunTests
+{
+	private readonly SceneFixture m_Scene;
+
+	public RunTests(SceneFixture scene)
+	{
+		m_Scene = scene;
+	}
+
+	private void Hold(bool down)
+	{
+		Input.SetMouse(down, new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f));
+	}
+
+	/// <summary>
+	/// A prefab the level data names, placed this far ahead of the horse.
+	/// </summary>
+	private GameObject Ahead(string prefab, float dx, float dy)
+	{
+		GameObject go = (GameObject)Object.Instantiate(Resources.Load("Prefabs/Level/" + prefab));
+		go.transform.position = m_Scene.Controller.PlayerHorse.transform.position + new Vector3(dx, dy, 0f);
+		go.SetActive(false);
+		go.SetActive(true);
+		m_Scene.Placed.Add(go);
+		return go;
+	}
+
+	[Fact]
+	public void PlayStartsARunWithAnEmptyScoreAndLoadsTheLevelAhead()
+	{
+		Horse horse = m_Scene.StartRun();
+		Assert.Equal("x 0", m_Scene.Controller.m_ScoreText.text);
+		Assert.True(horse.m_IsEngineOn);
+		m_Scene.Seconds(2f);
+		Transform chunk = null;
+		foreach (Transform child in m_Scene.Controller.m_LevelComponentManager.transform)
+		{
+			if (child.gameObject.activeSelf && child.childCount > 0 && child.name != "Unused Objects")
+			{
+				chunk = child;
+			}
+		}
+		Assert.NotNull(chunk);
+		Assert.True(chunk.position.x > horse.transform.position.x);
+	}
+
+	[Fact]
+	public void HoldingAcceleratesReleasingJumpsATouchInTheAirHoversAndAHighJumpIsReported()
+	{
+		Horse horse = m_Scene.StartRun();
+		Hold(true);
+		m_Scene.Seconds(3f);
+		Assert.Equal(Horse.ControlState.Accelerating, horse.CurrentControlState);
+		Assert.Equal(horse.m_MaxHorizontalVelocity, horse.CurrentVelocity.x, 1);
+		int jump = horse.JumpIndex;
+		Hold(false);
+		m_Scene.Frames(2);
+		Assert.Equal(Horse.ControlState.Jumping, horse.CurrentControlState);
+		Assert.Equal(jump + 1, horse.JumpIndex);
+		m_Scene.Seconds(1.4f);
+		Hold(true);
+		m_Scene.Frames(2);
+		Assert.Equal(Horse.ControlState.DoubleJumping, horse.CurrentControlState);
+		m_Scene.Seconds(2.5f);
+		Hold(false);
+		m_Scene.Seconds(4f);
+		Assert.True(m_Scene.Controller.HighestJump > 17.5f);
+		Assert.Contains(CompletedAchievements(), id => id == GameCenterInit.GetAchievementString(GameCenterInit.AchievementType.HighJump));
+		Assert.True(horse.transform.position.x > 100f);
+	}
+
+	private static List<string> CompletedAchievements()
+	{
+		List<string> completed = new List<string>();
+		Social.LoadAchievements(all =>
+		{
+			foreach (UnityEngine.SocialPlatforms.IAchievement a in all)
+			{
+				if (a.completed)
+				{
+					completed.Add(a.id);
+				}
+			}
+		});
+		return completed;
+	}
+
+	[Fact]
+	public void CoinsAddToTheScoreAndItsTextAndTheMultiplierDoublesThem()
+	{
+		Horse horse = m_Scene.StartRun();
+		Transform coins = CoinManager.Instance.SpawnCoins(null, Vector3.zero, "i");
+		coins.position = horse.transform.position + new Vector3(4f, 1.5f, 0f);
+		coins.gameObject.SetActive(true);
+		m_Scene.Frames(1);
+		Hold(true);
+		m_Scene.Seconds(2f);
+		Hold(false);
+		Assert.True(horse.Score > 0);
+		Assert.Equal("x " + horse.Score, m_Scene.Controller.m_ScoreText.text);
+		int score = horse.Score;
+		horse.SetCoinMultiplierActive();
+		horse.AddScore(1);
+		Assert.Equal(score + 2, horse.Score);
+	}
+
+	[Fact]
+	public void ChestSequenceSlowsTimeAppliesItsPowerUpOnceAndCountsTheChest()
+	{
+		Horse horse = m_Scene.StartRun();
+		PlayerPrefs.SetInt("forceChestType", 4);
+		int chests = m_Scene.Controller.ChestsOpened;
+		int applied = 0;
+		horse.OnPowerupApply += () => ++applied;
+		Ahead("Chest", 1f, 0f);
+		m_Scene.Frames(3);
+		Assert.NotEqual(GameController.ChestOpenSequenceState.Inactive, GameController.ChestOpenState);
+		m_Scene.Seconds(0.5f);
+		Assert.True(Time.timeScale < 1f);
+		m_Scene.Seconds(3f);
+		PlayerPrefs.SetInt("forceChestType", 0);
+		Assert.Equal(GameController.ChestOpenSequenceState.Inactive, GameController.ChestOpenState);
+		Assert.Equal(chests + 1, m_Scene.Controller.ChestsOpened);
+		Assert.Equal(1, applied);
+		Assert.Equal(ChestScript.PowerupType.Magnet, horse.PowerUpState);
+		Assert.True(m_Scene.Controller.m_LightningBolts.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void PowerupButtonAppliesABoughtPowerUpTakesOneAndGreysOutAtZero()
+	{
+		CurrencyStoreAssets.COIN_CURRENCY.Give(7500);
+		((VirtualGood)StoreInfo.GetItemByItemId("jockeyItem")).Buy("jockeyItem");
+		Horse horse = m_Scene.StartRun();
+		PowerupButton button = m_Scene.Controller.m_JockeyPowerupButton;
+		Assert.False(button.GetComponent<tk2dButton>().m_ButtonInvalid);
+		Assert.True(button.GetComponent<tk2dButton>().Press());
+		m_Scene.Frames(2);
+		Assert.Equal(ChestScript.PowerupType.Jockey, horse.PowerUpState);
+		Assert.True(horse.m_ForceRunning);
+		Assert.Equal(0, StoreInfo.GetItemByItemId("jockeyItem").GetBalance());
+		Assert.True(button.GetComponent<tk2dButton>().m_ButtonInvalid);
+		Assert.False(button.GetComponent<tk2dButton>().Press());
+	}
+
+	[Fact]
+	public void HittingAMonkeyOrABirdPausesShakesAndCountsTheHit()
+	{
+		Horse horse = m_Scene.StartRun();
+		int hits = m_Scene.Controller.MonkeysHit;
+		Ahead("Balloon Monkey", 2f, 0.5f);
+		Ahead("Stationary Bird", 8f, 0.5f);
+		Hold(true);
+		bool paused = false;
+		for (int i = 0; i < 60 && !paused; ++i)
+		{
+			m_Scene.Frames(1);
+			paused = m_Scene.Controller.IsHitPaused;
+		}
+		Assert.True(paused);
+		Assert.Equal(hits + 1, m_Scene.Controller.MonkeysHit);
+		m_Scene.Seconds(2f);
+		Hold(false);
+		Assert.Equal(hits + 2, m_Scene.Controller.MonkeysHit);
+	}
+
+	[Fact]
+	public void MinesAndPufferFishKillUnlessAnExtraLifeSaves()
+	{
+		Horse horse = m_Scene.StartRun();
+		horse.ActivateExtraLife();
+		Ahead("Mine", 1.5f, 0.5f);
+		Hold(true);
+		m_Scene.Seconds(0.5f);
+		Assert.NotEqual(Horse.ControlState.Dead, horse.CurrentControlState);
+		Ahead("Puffer Fish", 1.5f, 0.5f);
+		m_Scene.Seconds(0.5f);
+		Hold(false);
+		Assert.Equal(Horse.ControlState.Dead, horse.CurrentControlState);
+	}
+
+	[Fact]
+	public void InvincibilityOptionKeepsTheHorseAlive()
+	{
+		PlayerPrefs.SetInt("invincibility", 1);
+		Horse horse = m_Scene.StartRun();
+		PlayerPrefs.SetInt("invincibility", 0);
+		Ahead("Mine", 1.5f, 0.5f);
+		Hold(true);
+		m_Scene.Seconds(0.5f);
+		Hold(false);
+		Assert.NotEqual(Horse.ControlState.Dead, horse.CurrentControlState);
+	}
+
+	[Fact]
+	public void BouncyFishLaunchesTheHorse()
+	{
+		Horse horse = m_Scene.StartRun();
+		int jump = horse.JumpIndex;
+		Ahead("Bouncy Fish", 1.5f, 0.5f);
+		Hold(true);
+		float rise = 0f;
+		for (int i = 0; i < 60; ++i)
+		{
+			m_Scene.Frames(1);
+			rise = Mathf.Max(rise, horse.CurrentVelocity.y);
+		}
+		Hold(false);
+		m_Scene.AssertNoExceptions();
+		Assert.True(horse.JumpIndex > jump);
+		Assert.True(rise > 10f);
+	}
+}
