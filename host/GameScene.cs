@@ -162,7 +162,12 @@ public static class GameScene
 			definition.m_Prefab = Prefab(effect, typeof(ParticleSystem));
 			particles.m_ParticleDefinitions.Add(definition);
 		}
-		Make("PopupTextManager", null, typeof(PopupTextManager));
+		PopupTextManager popups = Make<PopupTextManager>("PopupTextManager", null);
+		popups.m_TextObjects = new PopupText[3];
+		for (int i = 0; i < popups.m_TextObjects.Length; ++i)
+		{
+			popups.m_TextObjects[i] = Make<PopupText>("Popup Text " + i, popups.transform, typeof(tk2dTextMesh));
+		}
 		CoinManager coins = Make<CoinManager>("CoinManager", null);
 		coins.m_OriginalCoin = Prefab("Coin", typeof(Collectable), typeof(MeshRenderer), typeof(CircleCollider2D), typeof(Rigidbody2D));
 		coins.m_OriginalCoin.GetComponent<Rigidbody2D>().isKinematic = true;
@@ -202,14 +207,16 @@ public static class GameScene
 
 		GradientSky sky = Make<GradientSky>("GradientSky", null);
 		controller.m_Sky = sky;
-		sky.m_SkySettings = new GradientSky.SkySettings[] { new GradientSky.SkySettings() };
-		sky.m_SkySettings[0].m_Name = "day";
+		// One sky per area, named after it, in area order.
+		sky.m_SkySettings = new GradientSky.SkySettings[(int)GameController.AreaType.Max];
 		sky.m_SkyMappings = new GradientSky.SkyMapping[(int)GameController.AreaType.Max];
 		for (int i = 0; i < sky.m_SkyMappings.Length; ++i)
 		{
+			sky.m_SkySettings[i] = new GradientSky.SkySettings();
+			sky.m_SkySettings[i].m_Name = ((GameController.AreaType)i).ToString();
 			sky.m_SkyMappings[i] = new GradientSky.SkyMapping();
 			sky.m_SkyMappings[i].m_AreaType = (GameController.AreaType)i;
-			sky.m_SkyMappings[i].skyType = "day";
+			sky.m_SkyMappings[i].skyType = sky.m_SkySettings[i].m_Name;
 		}
 		sky.m_BackgroundObject = Make("Background", sky.transform, typeof(MeshRenderer));
 		sky.m_DistantBackgroundObject = Make("Distant Background", sky.transform, typeof(MeshRenderer));
@@ -587,8 +594,20 @@ public static class GameScene
 		Make("Pupil Right", puffer.transform, typeof(Pupil), typeof(MeshRenderer));
 		Resources.Register("Prefabs/Level/Puffer Fish", puffer.gameObject);
 
-		Rocket rocket = Prefab<Rocket>("Rocket", typeof(tk2dSprite), typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(AudioSource));
+		// A monkey riding a rocket that blows up on what it hits.
+		Rocket rocket = Prefab<Rocket>("Rocket", typeof(tk2dSprite), typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(AudioSource), typeof(ExplodeScript));
 		rocket.m_ParticleSystem = Make<ParticleSystem>("Flame", rocket.transform);
+		rocket.m_Speed = 8f;
+		rocket.GetComponent<ExplodeScript>().m_ExplodeEffect = "Explosion";
+		rocket.GetComponent<ExplodeScript>().m_IgnoreGroundCollisions = true;
+		RocketMonkey rider = Body<RocketMonkey>("Rocket Monkey", typeof(DistanceJoint2D));
+		rider.transform.SetParent(rocket.transform, false);
+		rider.m_IsMonkey = true;
+		rider.m_MonkeyHead = MonkeyHead(rider.transform);
+		rider.m_Legs = new List<Transform>();
+		rider.m_ExplodingObject = rocket.GetComponent<ExplodeScript>();
+		rider.GetComponent<DistanceJoint2D>().connectedBody = rocket.GetComponent<Rigidbody2D>();
+		rocket.m_AttachedMonkey = rider;
 		Resources.Register("Prefabs/Level/Rocket", rocket.gameObject);
 
 		TrapDoorButton trapDoor = Prefab<TrapDoorButton>("Trap Door", typeof(BoxCollider2D));
@@ -615,8 +634,8 @@ public static class GameScene
 		Resources.Register("Prefabs/Level/One Way Platform", platform.gameObject);
 
 		HorseRaise raise = Prefab<HorseRaise>("Horse Raise", typeof(BoxCollider2D));
-		raise.GetComponent<BoxCollider2D>().isTrigger = true;
 		raise.GetComponent<BoxCollider2D>().size = new Vector2(6f, 6f);
+		raise.m_Force = new Vector2(0f, 3600f);
 		Resources.Register("Prefabs/Level/Horse Raise", raise.gameObject);
 
 		EndgameTrigger end = Prefab<EndgameTrigger>("Endgame Trigger", typeof(BoxCollider2D));

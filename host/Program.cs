@@ -150,6 +150,7 @@ public static class Program
 			+ ", score " + (horse != null ? horse.Score : 0)
 			+ ", distance " + controller.DistanceTravelled.ToString("0.0", CultureInfo.InvariantCulture)
 			+ ", x " + GameController.CurrentPlayerPosition.x.ToString("0.0", CultureInfo.InvariantCulture)
+			+ ", area " + controller.CurrentAreaType + ", difficulty " + controller.CurrentDifficulty
 			+ ", horse " + controller.SelectedHorse + (controller.IsCurrentHorseUnlocked() ? "" : " (locked)")
 			+ (horse != null ? ", accessory " + horse.SelectedAccessoriesIndex : "")
 			+ (horse != null ? ", " + horse.CurrentControlState + ", power-up " + horse.PowerUpState : "");

@@ -222,4 +222,55 @@ public class RunTests
 		Assert.True(horse.JumpIndex > jump);
 		Assert.True(rise > 10f);
 	}
+
+	[Fact]
+	public void BalloonPopsAndDropsTheMonkeyItHeldUp()
+	{
+		Horse horse = m_Scene.StartRun();
+		GameObject monkey = Ahead("Balloon Monkey", 4f, -2.5f);
+		Balloon balloon = monkey.GetComponentInChildren<Balloon>();
+		Hold(true);
+		m_Scene.Seconds(1.5f);
+		Hold(false);
+		m_Scene.AssertNoExceptions();
+		Assert.False(balloon.gameObject.activeSelf);
+		Assert.False(balloon.DistanceJoint.enabled);
+	}
+
+	[Fact]
+	public void TrapDoorDropsAndStageCounterWobblesWhenTheHorsePasses()
+	{
+		Horse horse = m_Scene.StartRun();
+		TrapDoorButton trapDoor = Ahead("Trap Door", 2f, 0.5f).GetComponent<TrapDoorButton>();
+		StageCounter counter = Ahead("Stage Counter", 4f, 0.5f).GetComponent<StageCounter>();
+		Assert.Equal((m_Scene.Controller.CurrentDifficulty + 1).ToString(), counter.m_StageMesh.text);
+		float doorY = trapDoor.m_TrapDoor.transform.position.y;
+		Hold(true);
+		m_Scene.Seconds(1.5f);
+		Hold(false);
+		m_Scene.AssertNoExceptions();
+		Assert.False(trapDoor.m_TrapDoor.isKinematic);
+		Assert.True(trapDoor.m_TrapDoor.transform.position.y < doorY - 1f);
+		Assert.False(counter.collider2D.enabled);
+	}
+
+	[Fact]
+	public void OneWayPlatformCarriesAHorseLandingOnItAndHorseRaisePushesUp()
+	{
+		Horse horse = m_Scene.StartRun();
+		GameObject platform = Ahead("One Way Platform", 0f, 4f);
+		horse.transform.position += new Vector3(0f, 6f, 0f);
+		m_Scene.Seconds(1f);
+		Assert.Equal(Horse.SurfaceState.Island, horse.CurrentSurfaceState);
+		Assert.True(horse.transform.position.y > platform.transform.position.y);
+		horse.transform.position -= new Vector3(0f, 5f, 0f);
+		m_Scene.Seconds(1f);
+		Ahead("Horse Raise", 3f, 0f);
+		float y = horse.transform.position.y;
+		Hold(true);
+		m_Scene.Seconds(0.5f);
+		Hold(false);
+		m_Scene.AssertNoExceptions();
+		Assert.True(horse.transform.position.y > y + 1f);
+	}
 }

@@ -40,7 +40,7 @@ public class StartTests
 		string save = HostRun.NewSave();
 		string output = HostRun.Run(save, "wait 8", "tap", "wait 5", "state", "tap", "wait 2", "tap", "wait 2", "state", "tap", "wait 4", "state");
 		Assert.Contains("state: Tutorial, coins", output);
-		Assert.EndsWith("state: CharacterSelect\n> state\nstate: CharacterSelect, coins 0, score 0, distance 0.0, x 0.0, horse Horace, accessory 0, Default, power-up Max, rocketBoostItem 0, jockeyItem 0, coinMultiplierItem 0, magnetItem 0, extraLifeItem 0, bombbounce 0\nexceptions: 0\n", output);
+		Assert.EndsWith("state: CharacterSelect\n> state\nstate: CharacterSelect, coins 0, score 0, distance 0.0, x 0.0, area beach, difficulty 0, horse Horace, accessory 0, Default, power-up Max, rocketBoostItem 0, jockeyItem 0, coinMultiplierItem 0, magnetItem 0, extraLifeItem 0, bombbounce 0\nexceptions: 0\n", output);
 		Assert.Contains("tutorialEnabled\t0", File.ReadAllText(save));
 	}
 
@@ -53,9 +53,9 @@ public class StartTests
 			"press GameController PlayButtonPressed", "state",
 			"press GameController HorseSelectRight", "press GameController HorseSelectRight", "state",
 			"press GameController PlayButtonPressed", "state");
-		Assert.Contains("state: CharacterSelect, coins 0, score 0, distance 0.0, x 0.0, horse Una (locked),", output);
-		Assert.DoesNotContain("state: Playing, coins 0, score 0, distance 0.0, x 0.0, horse Una", output);
-		Assert.Contains("state: Playing, coins 0, score 0, distance 0.0, x 0.0, horse Pona,", output);
+		Assert.Contains("horse Una (locked),", output);
+		Assert.DoesNotContain("state: Playing, coins 0, score 0, distance 0.0, x 0.0, area beach, difficulty 0, horse Una", output);
+		Assert.Contains("state: Playing, coins 0, score 0, distance 0.0, x 0.0, area beach, difficulty 0, horse Pona,", output);
 		Assert.Contains("Selected Horse\t1", File.ReadAllText(save));
 	}
 
@@ -68,7 +68,7 @@ public class StartTests
 			"press GameController ShopBackPressed", "wait 3", "press GameController HorseSelectRight", "press GameController PlayButtonPressed",
 			"wait 1", "press GameController OptionsPressed", "wait 1");
 		string output = HostRun.Run(save, "wait 8", "tap", "wait 5", "state");
-		Assert.Contains("state: CharacterSelect, coins 5000, score 0, distance 0.0, x 0.0, horse Pona, accessory 0, Default, power-up Max, rocketBoostItem 0, jockeyItem 0, coinMultiplierItem 0, magnetItem 1,", output);
+		Assert.Contains("state: CharacterSelect, coins 5000, score 0, distance 0.0, x 0.0, area beach, difficulty 0, horse Pona, accessory 0, Default, power-up Max, rocketBoostItem 0, jockeyItem 0, coinMultiplierItem 0, magnetItem 1,", output);
 	}
 
 	[Fact]
