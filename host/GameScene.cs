@@ -182,6 +182,11 @@ public static class GameScene
 			pooled.name = type;
 			pooled.maxIntances = 4;
 			pooled.prefab = type == "MovementTrail" ? Prefab(type, typeof(TrailRenderer)) : Prefab(type, typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(MeshRenderer));
+			if (type == "Cannon Ball" || type == "MonkeyMine")
+			{
+				// Fired and dropped by the monkey ship; they blow up on what they hit.
+				pooled.prefab.AddComponent<ExplodeScript>().m_ExplodeEffect = "Mine Explosion";
+			}
 			pool.m_PooledObjectTypes.Add(pooled);
 		}
 		Make("WarningManager", null, typeof(WarningManager));
@@ -221,7 +226,10 @@ public static class GameScene
 		sky.m_BackgroundObject = Make("Background", sky.transform, typeof(MeshRenderer));
 		sky.m_DistantBackgroundObject = Make("Distant Background", sky.transform, typeof(MeshRenderer));
 		sky.m_WorldColorObject = Make("World Color", sky.transform, typeof(MeshRenderer));
-		Make("MonkeyShip", null, typeof(MonkeyShip), typeof(OceanObject), typeof(Rigidbody2D));
+		MonkeyShip ship = Make<MonkeyShip>("MonkeyShip", null, typeof(OceanObject), typeof(Rigidbody2D));
+		GameObject shipChest = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Level/Chest"));
+		shipChest.transform.SetParent(ship.transform, false);
+		ship.m_Chest = shipChest.transform;
 
 		Screens(controller);
 
@@ -382,6 +390,13 @@ public static class GameScene
 		{
 			Need<MeshRenderer>(levels.m_BGObject.transform);
 			Need<MeshRenderer>(levels.m_DistantBGObject.transform);
+		}
+		foreach (Cannon cannon in Scene.Components<Cannon>())
+		{
+			cannon.m_FireRate = 2f;
+			cannon.m_FiringForce = 10f;
+			cannon.m_MinAngle = -90f;
+			cannon.m_MaxAngle = 90f;
 		}
 		foreach (RandomizedSound sound in Scene.Components<RandomizedSound>())
 		{
@@ -607,6 +622,7 @@ public static class GameScene
 		rider.m_Legs = new List<Transform>();
 		rider.m_ExplodingObject = rocket.GetComponent<ExplodeScript>();
 		rider.GetComponent<DistanceJoint2D>().connectedBody = rocket.GetComponent<Rigidbody2D>();
+		rocket.GetComponent<ExplodeScript>().m_IgnoreCollisionParent = rider.gameObject;
 		rocket.m_AttachedMonkey = rider;
 		Resources.Register("Prefabs/Level/Rocket", rocket.gameObject);
 

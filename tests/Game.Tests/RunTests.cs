@@ -273,4 +273,40 @@ public class RunTests
 		m_Scene.AssertNoExceptions();
 		Assert.True(horse.transform.position.y > y + 1f);
 	}
+
+	[Fact]
+	public void MonkeyShipComesWithItsChestOrCannonAndLeaves()
+	{
+		Horse horse = m_Scene.StartRun();
+		MonkeyShip ship = m_Scene.Controller.m_MonkeyShip;
+		m_Scene.Controller.SpawnMonkeyShip(3f, MonkeyShip.BoatType.Chest);
+		m_Scene.Frames(2);
+		Assert.True(ship.gameObject.activeSelf);
+		Assert.True(ship.m_Chest.gameObject.activeSelf);
+		Assert.False(ship.m_Cannon.gameObject.activeSelf);
+		m_Scene.Seconds(2f);
+		Assert.True(ship.transform.position.x > horse.transform.position.x);
+		m_Scene.Seconds(8f);
+		Assert.NotEqual(MonkeyShip.BoatState.TrackPlayer, ship.m_BoatState);
+		m_Scene.Controller.SpawnMonkeyShip(20f, MonkeyShip.BoatType.Cannon);
+		m_Scene.Seconds(10f);
+		m_Scene.AssertNoExceptions();
+		Assert.True(ship.m_Cannon.gameObject.activeSelf);
+		Assert.Contains(Scene.Components<ExplodeScript>(), ball => ball.name.StartsWith("Cannon Ball") && ball.transform.position != Vector3.zero);
+	}
+
+	[Fact]
+	public void RocketPassingCloseCountsANearMissAndHittingKills()
+	{
+		PlayerPrefs.SetInt("popupTextEnabled", 1);
+		Horse horse = m_Scene.StartRun();
+		Ahead("Rocket", 30f, 2.5f);
+		m_Scene.Seconds(4f);
+		m_Scene.AssertNoExceptions();
+		Assert.Contains(Scene.Components<PopupText>(), popup => popup.GetComponent<tk2dTextMesh>().text == "NEAR MISS!");
+		Assert.NotEqual(Horse.ControlState.Dead, horse.CurrentControlState);
+		Ahead("Rocket", 20f, 0.5f);
+		m_Scene.Seconds(4f);
+		Assert.Equal(Horse.ControlState.Dead, horse.CurrentControlState);
+	}
 }
