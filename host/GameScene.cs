@@ -526,6 +526,16 @@ public static class GameScene
 		return balloon;
 	}
 
+	private static List<Transform> Legs(Transform monkey, int count)
+	{
+		List<Transform> legs = new List<Transform>();
+		for (int i = 0; i < count; ++i)
+		{
+			legs.Add(Make("Leg " + i, monkey, typeof(tk2dSprite)).transform);
+		}
+		return legs;
+	}
+
 	private static void Bird(Transform bird, out Transform eyes, out Transform wingLeft, out Transform wingRight, out Pupil pupilLeft, out Pupil pupilRight)
 	{
 		eyes = Make("Eyes", bird, typeof(tk2dSprite)).transform;
@@ -571,7 +581,7 @@ public static class GameScene
 		BalloonMonkey monkey = Body<BalloonMonkey>("Balloon Monkey");
 		monkey.m_IsMonkey = true;
 		monkey.m_MonkeyHead = MonkeyHead(monkey.transform);
-		monkey.m_Legs = new List<Transform> { Make("Leg Left", monkey.transform, typeof(tk2dSprite)).transform, Make("Leg Right", monkey.transform, typeof(tk2dSprite)).transform };
+		monkey.m_Legs = Legs(monkey.transform, 2);
 		monkey.m_Balloon = Balloon(monkey.transform);
 		monkey.m_Balloon.m_AttachedMonkey = monkey;
 		monkey.m_Balloon.GetComponent<DistanceJoint2D>().connectedBody = monkey.GetComponent<Rigidbody2D>();
@@ -619,7 +629,7 @@ public static class GameScene
 		rider.transform.SetParent(rocket.transform, false);
 		rider.m_IsMonkey = true;
 		rider.m_MonkeyHead = MonkeyHead(rider.transform);
-		rider.m_Legs = new List<Transform>();
+		rider.m_Legs = Legs(rider.transform, 2);
 		rider.m_ExplodingObject = rocket.GetComponent<ExplodeScript>();
 		rider.GetComponent<DistanceJoint2D>().connectedBody = rocket.GetComponent<Rigidbody2D>();
 		rocket.GetComponent<ExplodeScript>().m_IgnoreCollisionParent = rider.gameObject;
