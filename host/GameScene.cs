@@ -536,6 +536,20 @@ public static class GameScene
 		return legs;
 	}
 
+	/// <summary>
+	/// A bomb that a monkey holds on a string and that blows up on what it hits but its holder.
+	/// </summary>
+	private static ExplodeScript Bomb(string name, Transform holder, GameObject ignored)
+	{
+		ExplodeScript bomb = Make<ExplodeScript>(name, holder, typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(DistanceJoint2D), typeof(PhysicsObject), typeof(MeshRenderer));
+		bomb.transform.localPosition = new Vector3(0f, -1.5f, 0f);
+		bomb.GetComponent<DistanceJoint2D>().distance = 1.5f;
+		bomb.m_ExplodeEffect = "Mine Explosion";
+		bomb.m_IgnoreCollisionParent = ignored;
+		bomb.m_IgnoreGroundCollisions = true;
+		return bomb;
+	}
+
 	private static void Bird(Transform bird, out Transform eyes, out Transform wingLeft, out Transform wingRight, out Pupil pupilLeft, out Pupil pupilRight)
 	{
 		eyes = Make("Eyes", bird, typeof(tk2dSprite)).transform;
@@ -578,16 +592,20 @@ public static class GameScene
 		island.GetComponent<RageSpline>().m_Points = new Vector3[] { new Vector3(-25f, -1f, 0f), new Vector3(-15f, 2.5f, 0f), new Vector3(0f, 3f, 0f), new Vector3(15f, 2.5f, 0f), new Vector3(25f, -1f, 0f) };
 		Resources.Register("Prefabs/Level/Island", island.gameObject);
 
-		BalloonMonkey monkey = Body<BalloonMonkey>("Balloon Monkey");
+		// A monkey sits at its holder's origin (it resets there when enabled), so the prefab's root
+		// holds it, its balloon and its string.
+		Transform holder = Prefab("Balloon Monkey").transform;
+		BalloonMonkey monkey = Body<BalloonMonkey>("Monkey");
+		monkey.transform.SetParent(holder, false);
 		monkey.m_IsMonkey = true;
 		monkey.m_MonkeyHead = MonkeyHead(monkey.transform);
 		monkey.m_Legs = Legs(monkey.transform, 2);
-		monkey.m_Balloon = Balloon(monkey.transform);
+		monkey.m_Balloon = Balloon(holder);
 		monkey.m_Balloon.m_AttachedMonkey = monkey;
 		monkey.m_Balloon.GetComponent<DistanceJoint2D>().connectedBody = monkey.GetComponent<Rigidbody2D>();
 		monkey.m_Balloon.GetComponent<DistanceJoint2D>().distance = 3f;
 		monkey.GetComponent<Rigidbody2D>().gravityScale = 1f;
-		Resources.Register("Prefabs/Level/Balloon Monkey", monkey.gameObject);
+		Resources.Register("Prefabs/Level/Balloon Monkey", holder.gameObject);
 
 		FlyingBird flyingBird = Body<FlyingBird>("Flying Bird", typeof(tk2dSprite));
 		flyingBird.m_IsBird = true;
@@ -635,6 +653,38 @@ public static class GameScene
 		rocket.GetComponent<ExplodeScript>().m_IgnoreCollisionParent = rider.gameObject;
 		rocket.m_AttachedMonkey = rider;
 		Resources.Register("Prefabs/Level/Rocket", rocket.gameObject);
+
+		// A monkey in a dinghy that throws its bomb at the horse.
+		Transform boat = Prefab("Dinghy Monkey").transform;
+		DinghyMonkey sailor = Body<DinghyMonkey>("Monkey", typeof(DistanceJoint2D));
+		sailor.transform.SetParent(boat, false);
+		sailor.m_IsMonkey = true;
+		sailor.m_MonkeyHead = MonkeyHead(sailor.transform);
+		sailor.m_Legs = Legs(sailor.transform, 4);
+		sailor.m_Dinghy = Make<Dinghy>("Dinghy", boat, typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(tk2dSprite));
+		sailor.m_Dinghy.transform.localPosition = new Vector3(0f, -1f, 0f);
+		sailor.m_Dinghy.GetComponent<Rigidbody2D>().isKinematic = true;
+		sailor.m_Dinghy.m_AttachedMonkey = sailor;
+		sailor.GetComponent<DistanceJoint2D>().connectedBody = sailor.m_Dinghy.GetComponent<Rigidbody2D>();
+		sailor.m_ExplodingObject = Bomb("Bomb", boat, sailor.gameObject);
+		sailor.m_ExplodingObject.GetComponent<DistanceJoint2D>().connectedBody = sailor.GetComponent<Rigidbody2D>();
+		sailor.m_ExplodingObject.m_IgnoreCollisionParent2 = sailor.m_Dinghy.gameObject;
+		sailor.m_BombThrowDistance = 12f;
+		sailor.m_ThrowForce = new Vector2(-400f, 150f);
+		Resources.Register("Prefabs/Level/Dinghy Monkey", boat.gameObject);
+
+		// A monkey's plane that drops its mine on the horse below; like the monkeys, it sits at its
+		// holder's origin.
+		Transform flight = Prefab("Monkey Plane").transform;
+		MonkeyPlane plane = Make<MonkeyPlane>("Plane", flight, typeof(Rigidbody2D), typeof(PhysicsObject), typeof(BoxCollider2D), typeof(MeshRenderer), typeof(AudioSource));
+		plane.m_SmokeParticles = Make("Smoke", plane.transform).transform;
+		plane.m_SmokeParticleSystem = Make<ParticleSystem>("Exhaust", plane.transform);
+		plane.m_MonkeyHead = MonkeyHead(plane.transform);
+		plane.m_Propellor = Make("Propellor", plane.transform, typeof(tk2dSprite)).transform;
+		plane.m_ExplodeObject = Bomb("Plane Mine", flight, plane.gameObject);
+		plane.m_Speed = 6f;
+		plane.m_MineDropDistance = 10f;
+		Resources.Register("Prefabs/Level/Monkey Plane", flight.gameObject);
 
 		TrapDoorButton trapDoor = Prefab<TrapDoorButton>("Trap Door", typeof(BoxCollider2D));
 		trapDoor.GetComponent<BoxCollider2D>().isTrigger = true;

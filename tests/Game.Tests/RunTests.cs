@@ -309,4 +309,20 @@ public class RunTests
 		m_Scene.Seconds(4f);
 		Assert.Equal(Horse.ControlState.Dead, horse.CurrentControlState);
 	}
+
+	[Fact]
+	public void DinghyMonkeysBombAndThePlanesMineKillTheHorse()
+	{
+		Horse horse = m_Scene.StartRun();
+		Ahead("Dinghy Monkey", 4f, 2f);
+		m_Scene.Seconds(2f);
+		m_Scene.AssertNoExceptions();
+		Assert.Equal(Horse.ControlState.Dead, horse.CurrentControlState);
+
+		horse = m_Scene.StartRun();
+		Ahead("Monkey Plane", 3f, 4f);
+		m_Scene.Seconds(2f);
+		m_Scene.AssertNoExceptions();
+		Assert.Equal(Horse.ControlState.Dead, horse.CurrentControlState);
+	}
 }
