@@ -104,6 +104,7 @@ public class RunTests
 		Transform coins = CoinManager.Instance.SpawnCoins(null, Vector3.zero, "i");
 		coins.position = horse.transform.position + new Vector3(4f, 1.5f, 0f);
 		coins.gameObject.SetActive(true);
+		m_Scene.Placed.Add(coins.gameObject);
 		m_Scene.Frames(1);
 		Hold(true);
 		m_Scene.Seconds(2f);
@@ -324,5 +325,34 @@ public class RunTests
 		m_Scene.Seconds(2f);
 		m_Scene.AssertNoExceptions();
 		Assert.Equal(Horse.ControlState.Dead, horse.CurrentControlState);
+	}
+
+	[Fact]
+	public void MagnetPullsCoinsOutOfReachToTheHorse()
+	{
+		Horse horse = m_Scene.StartRun();
+		Transform coins = CoinManager.Instance.SpawnCoins(null, Vector3.zero, "i");
+		coins.position = horse.transform.position + new Vector3(2f, 6f, 0f);
+		coins.gameObject.SetActive(true);
+		m_Scene.Placed.Add(coins.gameObject);
+		m_Scene.Seconds(1f);
+		Assert.Equal(0, horse.Score);
+		horse.ApplyPowerUp(ChestScript.PowerupType.Magnet);
+		m_Scene.Seconds(2f);
+		m_Scene.AssertNoExceptions();
+		Assert.True(horse.Score > 0);
+	}
+
+	[Fact]
+	public void NextAreaRaisesTheDifficultyAndChangesTheSky()
+	{
+		m_Scene.StartRun();
+		int difficulty = m_Scene.Controller.CurrentDifficulty;
+		m_Scene.Controller.MoveToNextArea();
+		m_Scene.Controller.UpdateSky();
+		m_Scene.Seconds(1f);
+		Assert.Equal(difficulty + 1, m_Scene.Controller.CurrentDifficulty);
+		FieldInfo dest = typeof(GradientSky).GetField("m_DestSkySettings", BindingFlags.Instance | BindingFlags.NonPublic);
+		Assert.Equal(m_Scene.Controller.CurrentAreaType.ToString(), ((GradientSky.SkySettings)dest.GetValue(m_Scene.Controller.m_Sky)).m_Name);
 	}
 }
