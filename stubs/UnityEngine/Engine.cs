@@ -91,9 +91,8 @@ namespace UnityEngine
 
 	public static class Random
 	{
-		private static System.Random sm_Random = new System.Random(0);
+		private static readonly System.Random sm_Random = new System.Random(0);
 
-		public static int seed { set { sm_Random = new System.Random(value); } }
 		public static float value { get { return (float)sm_Random.NextDouble(); } }
 		public static float Range(float min, float max) { return min + (max - min) * value; }
 		public static int Range(int min, int max) { return max <= min ? min : sm_Random.Next(min, max); }
