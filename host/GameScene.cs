@@ -292,13 +292,13 @@ public static class GameScene
 	}
 
 	/// <summary>
-	/// A power-up button on its own anchor, named after its store item, e.g. "rocketBoostItem Button".
+	/// A power-up button on its own anchor, named after its store item, e.g. "rocketBoostItemButton".
 	/// </summary>
 	private static PowerupButton MakePowerupButton(PowerupButton.PowerUpType type)
 	{
-		GameObject anchor = Make(PowerupItemIds[(int)type] + " Anchor", null, typeof(UIAnchor));
+		GameObject anchor = Make(PowerupItemIds[(int)type] + "Anchor", null, typeof(UIAnchor));
 		anchor.GetComponent<UIAnchor>().m_ValidGameState = GameController.GameState.Playing;
-		PowerupButton button = Make<PowerupButton>(PowerupItemIds[(int)type] + " Button", anchor.transform, typeof(tk2dButton));
+		PowerupButton button = Make<PowerupButton>(PowerupItemIds[(int)type] + "Button", anchor.transform, typeof(tk2dButton));
 		button.m_PowerupType = type;
 		button.GetComponent<tk2dButton>().messageName = "Toggle";
 		button.GetComponent<tk2dButton>().targetObject = button.gameObject;
