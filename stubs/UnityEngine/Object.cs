@@ -54,8 +54,6 @@ namespace UnityEngine
 			return copy;
 		}
 
-		public static T Instantiate<T>(T original) where T : Object { return (T)Scene.Instantiate(original); }
-
 		public static void Destroy(Object obj) { Scene.Destroy(obj, 0f); }
 		public static void Destroy(Object obj, float t) { Scene.Destroy(obj, t); }
 		public static void DestroyImmediate(Object obj) { Scene.DestroyNow(obj); }
@@ -128,8 +126,6 @@ namespace UnityEngine
 			m_ActiveSelf = value;
 			Scene.OnActivationChanged(this, before);
 		}
-
-		public bool CompareTag(string value) { return tag == value; }
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
@@ -212,24 +208,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-
-		public void BroadcastMessage(string methodName, object value, SendMessageOptions options)
-		{
-			bool received = false;
-			foreach (GameObject go in Scene.Tree(this))
-			{
-				if (go.activeInHierarchy)
-				{
-					received |= Scene.Send(go, methodName, value);
-				}
-			}
-			if (!received && options == SendMessageOptions.RequireReceiver)
-			{
-				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-			}
-		}
-
 		public static GameObject Find(string name)
 		{
 			foreach (GameObject go in Scene.sm_GameObjects)
@@ -277,11 +255,8 @@ namespace UnityEngine
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 		public Rigidbody2D rigidbody2D { get { return GetComponent<Rigidbody2D>(); } }
 		public Collider2D collider2D { get { return GetComponent<Collider2D>(); } }
-		public Camera camera { get { return GetComponent<Camera>(); } }
-		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
 		public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
 
-		public bool CompareTag(string value) { return m_GameObject.tag == value; }
 		public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
 		public T GetComponent<T>() where T : class { return m_GameObject.GetComponent<T>(); }
 		public T[] GetComponents<T>() where T : class { return m_GameObject.GetComponents<T>(); }
@@ -291,7 +266,6 @@ namespace UnityEngine
 		public void SendMessage(string methodName) { m_GameObject.SendMessage(methodName); }
 		public void SendMessage(string methodName, object value) { m_GameObject.SendMessage(methodName, value); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { m_GameObject.SendMessage(methodName, value, options); }
-		public void BroadcastMessage(string methodName) { m_GameObject.BroadcastMessage(methodName); }
 	}
 
 	public class Behaviour : Component
