@@ -109,14 +109,10 @@ namespace Soomla.Store
 
 	public class VirtualItem
 	{
-		public readonly string Name;
-		public readonly string Description;
 		private readonly string m_ItemId;
 
 		protected VirtualItem(string name, string description, string itemId)
 		{
-			Name = name;
-			Description = description;
 			m_ItemId = itemId;
 		}
 
@@ -279,12 +275,10 @@ namespace Soomla.Store
 
 	public class VirtualCategory
 	{
-		public readonly string Name;
 		private readonly List<string> m_GoodItemIds;
 
 		public VirtualCategory(string name, List<string> goodItemIds)
 		{
-			Name = name;
 			m_GoodItemIds = goodItemIds;
 		}
 

@@ -202,7 +202,6 @@ namespace UnityEngine
 		public Collider2D collider;
 		public Rigidbody2D rigidbody;
 		public GameObject gameObject;
-		public Transform transform;
 		public ContactPoint2D[] contacts;
 		public Vector2 relativeVelocity;
 	}
@@ -399,7 +398,6 @@ namespace UnityEngine
 			collision.collider = other;
 			collision.rigidbody = otherBody;
 			collision.gameObject = other.gameObject;
-			collision.transform = other.transform;
 			ContactPoint2D contact = new ContactPoint2D();
 			contact.point = point;
 			contact.normal = ((Vector2)(self.transform.position - other.transform.position)).normalized;
