@@ -37,6 +37,17 @@ public class RunTests
 		return go;
 	}
 
+	/// <summary>
+	/// A coin string placed ahead of the horse, as a level component's Coins element spawns it.
+	/// </summary>
+	private void CoinsAhead(float dx, float dy)
+	{
+		Transform coins = CoinManager.Instance.SpawnCoins(null, Vector3.zero, "i");
+		coins.position = m_Scene.Controller.PlayerHorse.transform.position + new Vector3(dx, dy, 0f);
+		coins.gameObject.SetActive(true);
+		m_Scene.Placed.Add(coins.gameObject);
+	}
+
 	[Fact]
 	public void PlayStartsARunWithAnEmptyScoreAndLoadsTheLevelAhead()
 	{
@@ -101,10 +112,7 @@ public class RunTests
 	public void CoinsAddToTheScoreAndItsTextAndTheMultiplierDoublesThem()
 	{
 		Horse horse = m_Scene.StartRun();
-		Transform coins = CoinManager.Instance.SpawnCoins(null, Vector3.zero, "i");
-		coins.position = horse.transform.position + new Vector3(4f, 1.5f, 0f);
-		coins.gameObject.SetActive(true);
-		m_Scene.Placed.Add(coins.gameObject);
+		CoinsAhead(4f, 1.5f);
 		m_Scene.Frames(1);
 		Hold(true);
 		m_Scene.Seconds(2f);
@@ -331,10 +339,7 @@ public class RunTests
 	public void MagnetPullsCoinsOutOfReachToTheHorse()
 	{
 		Horse horse = m_Scene.StartRun();
-		Transform coins = CoinManager.Instance.SpawnCoins(null, Vector3.zero, "i");
-		coins.position = horse.transform.position + new Vector3(2f, 6f, 0f);
-		coins.gameObject.SetActive(true);
-		m_Scene.Placed.Add(coins.gameObject);
+		CoinsAhead(2f, 6f);
 		m_Scene.Seconds(1f);
 		Assert.Equal(0, horse.Score);
 		horse.ApplyPowerUp(ChestScript.PowerupType.Magnet);
