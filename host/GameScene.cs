@@ -247,8 +247,8 @@ public static class GameScene
 	}
 
 	/// <summary>
-	/// The menus: shop, options, and game over with its stats and rank wheel. Screens that read the
-	/// store start inactive; the game-over screen starts active and the intro hides it.
+	/// The menus: shop, options, trophies with the leaderboard list, and game over with its stats and
+	/// rank wheel. Screens that read the store start inactive; the game-over screen starts active and the intro hides it.
 	/// </summary>
 	private static void Screens(GameController controller)
 	{
@@ -274,6 +274,10 @@ public static class GameScene
 		controller.m_OptionsScreen = Make("Options", null);
 		List("Options List", controller.m_OptionsScreen.transform, shopRow, "Lists/Options");
 		controller.m_OptionsScreen.SetActive(false);
+
+		controller.m_TrophiesScreen = Make("Trophies", null, typeof(LeaderboardScreen)).transform;
+		List("Leaderboard", controller.m_TrophiesScreen, shopRow, null).GetComponent<ShopObjectList>().m_IsLeaderboard = true;
+		controller.m_TrophiesScreen.gameObject.SetActive(false);
 
 		controller.m_GameOverScreen = Make("Game Over", null).transform;
 		PostGameStatList stats = Make<PostGameStatList>("Post Game Stats", controller.m_GameOverScreen);
@@ -401,6 +405,11 @@ public static class GameScene
 		foreach (RandomizedSound sound in Scene.Components<RandomizedSound>())
 		{
 			sound.m_AudioClips = new AudioClip[] { new AudioClip() };
+		}
+		foreach (SFXManager sfx in Scene.Components<SFXManager>())
+		{
+			sfx.m_MenuClick.clip = new AudioClip();
+			sfx.m_MenuError.clip = new AudioClip();
 		}
 	}
 

@@ -1,6 +1,6 @@
 // The start: does the engine's part (GameScene builds the scene), then runs frames at 60 per
 // simulated second and reads typed commands from standard input, one a line:
-//   wait SECONDS | hold [X Y] | release | tap | press NAME METHOD | state | quit
+//   wait SECONDS | hold [X Y] | release | tap | press NAME METHOD | state | rows | quit
 // It prints each game-state change and what the game logs.
 using System;
 using System.Globalization;
@@ -79,6 +79,9 @@ public static class Program
 			case "state":
 				PrintState();
 				break;
+			case "rows":
+				PrintRows();
+				break;
 			case "quit":
 				return;
 			default:
@@ -154,10 +157,42 @@ public static class Program
 			+ ", horse " + controller.SelectedHorse + (controller.IsCurrentHorseUnlocked() ? "" : " (locked)")
 			+ (horse != null ? ", accessory " + horse.SelectedAccessoriesIndex : "")
 			+ (horse != null ? ", " + horse.CurrentControlState + ", power-up " + horse.PowerUpState : "");
+		if (controller.m_UnlockScreen.IsActive)
+		{
+			line += ", unlock screen " + controller.m_UnlockScreen.m_PurchasedText.text;
+		}
 		foreach (string item in new string[] { "rocketBoostItem", "jockeyItem", "coinMultiplierItem", "magnetItem", "extraLifeItem", "bombbounce" })
 		{
 			line += ", " + item + " " + Soomla.Store.StoreInfo.GetItemByItemId(item).GetBalance();
 		}
 		Console.WriteLine(line);
+	}
+
+	/// <summary>
+	/// Prints what the shown list rows show (position, name, cost or value, item count,
+	/// description) and the shop's coin balance.
+	/// </summary>
+	private static void PrintRows()
+	{
+		foreach (ShopScreen shop in Scene.Components<ShopScreen>())
+		{
+			if (shop.gameObject.activeInHierarchy)
+			{
+				Console.WriteLine("shop coins: " + shop.m_CoinStashText.text);
+			}
+		}
+		foreach (ShopObject row in Scene.Components<ShopObject>())
+		{
+			if (row.gameObject.activeInHierarchy)
+			{
+				Console.WriteLine("row " + Shown(row.m_PositionOrdinal) + " " + Shown(row.m_ObjectName) + " | " + Shown(row.m_ObjectCost)
+					+ " | " + Shown(row.m_ItemCount) + " | " + Shown(row.m_ObjectDescription));
+			}
+		}
+	}
+
+	private static string Shown(tk2dTextMesh text)
+	{
+		return text.gameObject.activeInHierarchy ? text.text : "";
 	}
 }

@@ -57,6 +57,11 @@ namespace UnityEngine
 
 		public static ILocalUser localUser { get { return sm_LocalUser; } }
 
+		/// <summary>
+		/// For tests only: the local user is signed out, as a declined sign-in leaves it.
+		/// </summary>
+		public static void SignOutForTest() { sm_LocalUser.authenticated = false; }
+
 		public static void LoadAchievements(Action<IAchievement[]> callback)
 		{
 			callback(new List<IAchievement>(sm_Achievements.Values).ToArray());

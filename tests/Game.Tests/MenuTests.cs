@@ -1,4 +1,3 @@
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -13,19 +12,6 @@ public class MenuTests
 	public MenuTests(SceneFixture scene)
 	{
 		m_Scene = scene;
-	}
-
-	private ShopObject Row(string saveGameId)
-	{
-		FieldInfo id = typeof(ShopObject).GetField("m_SaveGameID", BindingFlags.Instance | BindingFlags.NonPublic);
-		foreach (ShopObject row in Scene.Components<ShopObject>())
-		{
-			if (row.gameObject.activeInHierarchy && (string)id.GetValue(row) == saveGameId)
-			{
-				return row;
-			}
-		}
-		return null;
 	}
 
 	[Fact]
@@ -72,14 +58,14 @@ public class MenuTests
 		m_Scene.Controller.SetGameState(GameController.GameState.Options);
 		m_Scene.Frames(2);
 		int popup = PlayerPrefs.GetInt("popupTextEnabled");
-		Row("popupTextEnabled").SendMessage("Clicked");
+		m_Scene.Row("popupTextEnabled").SendMessage("Clicked");
 		Assert.Equal(1 - popup, PlayerPrefs.GetInt("popupTextEnabled"));
-		Assert.Equal(popup == 1 ? "Off\t" : "On", Row("popupTextEnabled").m_ObjectCost.text);
+		Assert.Equal(popup == 1 ? "Off\t" : "On", m_Scene.Row("popupTextEnabled").m_ObjectCost.text);
 		int volume = PlayerPrefs.GetInt("sfxVolume", 100);
-		Row("sfxVolume").SendMessage("Clicked");
+		m_Scene.Row("sfxVolume").SendMessage("Clicked");
 		int stepped = volume - 10 < 0 ? 100 : volume - 10;
 		Assert.Equal(stepped, PlayerPrefs.GetInt("sfxVolume"));
-		Assert.Equal(stepped + "%", Row("sfxVolume").m_ObjectCost.text);
+		Assert.Equal(stepped + "%", m_Scene.Row("sfxVolume").m_ObjectCost.text);
 		Assert.Equal(stepped / 100f, SFXManager.SharedManager.SFXVolume, 3);
 	}
 
@@ -90,12 +76,12 @@ public class MenuTests
 		m_Scene.Controller.SetGameState(GameController.GameState.Options);
 		m_Scene.Frames(2);
 		PlayerPrefs.SetInt("lowQualityGFX", 1);
-		Row("ClearSaveConfirm").SendMessage("Clicked");
+		m_Scene.Row("ClearSaveConfirm").SendMessage("Clicked");
 		Assert.True(GameController.IsDisplayingMessageBox);
 		Assert.True(m_Scene.Controller.m_MessageBox.m_NoButton.Press());
 		Assert.False(GameController.IsDisplayingMessageBox);
 		Assert.Equal(1, PlayerPrefs.GetInt("lowQualityGFX"));
-		Row("ClearSaveConfirm").SendMessage("Clicked");
+		m_Scene.Row("ClearSaveConfirm").SendMessage("Clicked");
 		Assert.True(m_Scene.Controller.m_MessageBox.m_YesButton.Press());
 		Assert.False(PlayerPrefs.HasKey("lowQualityGFX"));
 		m_Scene.Seconds(3f);
@@ -108,7 +94,7 @@ public class MenuTests
 		m_Scene.Controller.SetGameState(GameController.GameState.CharacterSelect);
 		m_Scene.Controller.SetGameState(GameController.GameState.Options);
 		m_Scene.Frames(2);
-		Row("ReplayTutorial").SendMessage("Clicked");
+		m_Scene.Row("ReplayTutorial").SendMessage("Clicked");
 		m_Scene.Seconds(3f);
 		Assert.Equal(GameController.GameState.Tutorial, GameController.CurrentGameState);
 	}

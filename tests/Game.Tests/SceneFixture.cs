@@ -25,6 +25,22 @@ public class SceneFixture
 		Frames(10);
 	}
 
+	/// <summary>
+	/// The shown list row whose save-game id is given.
+	/// </summary>
+	public ShopObject Row(string saveGameId)
+	{
+		System.Reflection.FieldInfo id = typeof(ShopObject).GetField("m_SaveGameID", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+		foreach (ShopObject row in Scene.Components<ShopObject>())
+		{
+			if (row.gameObject.activeInHierarchy && (string)id.GetValue(row) == saveGameId)
+			{
+				return row;
+			}
+		}
+		return null;
+	}
+
 	private int m_Exceptions;
 
 	/// <summary>
