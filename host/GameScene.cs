@@ -248,7 +248,8 @@ public static class GameScene
 
 	/// <summary>
 	/// The menus: shop, options, trophies with the leaderboard list, and game over with its stats and
-	/// rank wheel. Screens that read the store start inactive; the game-over screen starts active and the intro hides it.
+	/// rank wheel. Screens that read the store start inactive; the game-over screen starts active and
+	/// the intro hides it.
 	/// </summary>
 	private static void Screens(GameController controller)
 	{
@@ -408,7 +409,6 @@ public static class GameScene
 		}
 		foreach (SFXManager sfx in Scene.Components<SFXManager>())
 		{
-			sfx.m_MenuClick.clip = new AudioClip();
 			sfx.m_MenuError.clip = new AudioClip();
 		}
 	}
