@@ -167,6 +167,9 @@ public static class GameScene
 		for (int i = 0; i < popups.m_TextObjects.Length; ++i)
 		{
 			popups.m_TextObjects[i] = Make<PopupText>("Popup Text " + i, popups.transform, typeof(tk2dTextMesh));
+			popups.m_TextObjects[i].m_ActivationSpeed = 4f;
+			popups.m_TextObjects[i].m_PauseDuration = 1f;
+			popups.m_TextObjects[i].m_DeactivateSpeed = 4f;
 		}
 		CoinManager coins = Make<CoinManager>("CoinManager", null);
 		coins.m_OriginalCoin = Prefab("Coin", typeof(Collectable), typeof(MeshRenderer), typeof(CircleCollider2D), typeof(Rigidbody2D));

@@ -1,7 +1,7 @@
 // The start: does the engine's part (GameScene builds the scene), then runs frames at 60 per
 // simulated second and reads typed commands from standard input, one a line:
 //   wait SECONDS | hold [X Y] | release | tap | press NAME METHOD | state | rows | quit
-// It prints each game-state change and what the game logs.
+// It prints each game-state change, each popup text and what the game logs.
 using System;
 using System.Globalization;
 using System.IO;
@@ -28,6 +28,8 @@ public static class Program
 		controller.m_DeveloperMode = Array.IndexOf(args, "developer") > 0;
 		sm_State = GameController.CurrentGameState;
 		Console.WriteLine("state: " + sm_State);
+		// The first frame starts the scene (the store among it), as the engine does before any input.
+		Frames(1);
 		Run(Console.In);
 		PlayerPrefs.Save();
 		Console.WriteLine("exceptions: " + Debug.sm_ExceptionCount);
@@ -101,6 +103,27 @@ public static class Program
 				sm_State = GameController.CurrentGameState;
 				Console.WriteLine("state: " + sm_State);
 			}
+			PrintPopups();
+		}
+	}
+
+	private static readonly System.Collections.Generic.HashSet<PopupText> sm_ShownPopups = new System.Collections.Generic.HashSet<PopupText>();
+
+	/// <summary>
+	/// Prints each popup text as it appears.
+	/// </summary>
+	private static void PrintPopups()
+	{
+		foreach (PopupText popup in PopupTextManager.sm_PopupTextManager.m_TextObjects)
+		{
+			if (!popup.gameObject.activeSelf)
+			{
+				sm_ShownPopups.Remove(popup);
+			}
+			else if (sm_ShownPopups.Add(popup))
+			{
+				Console.WriteLine("popup: " + popup.GetComponent<tk2dTextMesh>().text);
+			}
 		}
 	}
 
@@ -161,6 +184,10 @@ public static class Program
 		{
 			line += ", unlock screen " + controller.m_UnlockScreen.m_PurchasedText.text;
 		}
+		if (controller.m_MessageBox.gameObject.activeInHierarchy)
+		{
+			line += ", message " + controller.m_MessageBox.m_MessageText.text.Replace("\n", " ");
+		}
 		foreach (string item in new string[] { "rocketBoostItem", "jockeyItem", "coinMultiplierItem", "magnetItem", "extraLifeItem", "bombbounce" })
 		{
 			line += ", " + item + " " + Soomla.Store.StoreInfo.GetItemByItemId(item).GetBalance();
@@ -170,7 +197,7 @@ public static class Program
 
 	/// <summary>
 	/// Prints what the shown list rows show (position, name, cost or value, item count,
-	/// description) and the shop's coin balance.
+	/// description), the shop's coin balance and the game-over stat rows (name, value, multiplier).
 	/// </summary>
 	private static void PrintRows()
 	{
@@ -187,6 +214,13 @@ public static class Program
 			{
 				Console.WriteLine("row " + Shown(row.m_PositionOrdinal) + " " + Shown(row.m_ObjectName) + " | " + Shown(row.m_ObjectCost)
 					+ " | " + Shown(row.m_ItemCount) + " | " + Shown(row.m_ObjectDescription));
+			}
+		}
+		foreach (PostGameStat stat in Scene.Components<PostGameStat>())
+		{
+			if (stat.gameObject.activeInHierarchy)
+			{
+				Console.WriteLine("stat " + Shown(stat.m_ObjectName) + " | " + Shown(stat.m_ObjectCost) + " | " + Shown(stat.m_ObjectMultiplier));
 			}
 		}
 	}
