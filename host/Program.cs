@@ -180,11 +180,11 @@ public static class Program
 			+ ", horse " + controller.SelectedHorse + (controller.IsCurrentHorseUnlocked() ? "" : " (locked)")
 			+ (horse != null ? ", accessory " + horse.SelectedAccessoriesIndex : "")
 			+ (horse != null ? ", " + horse.CurrentControlState + ", power-up " + horse.PowerUpState : "");
-		if (controller.m_UnlockScreen.IsActive)
+		if (controller.m_UnlockScreen.IsActive && controller.m_UnlockScreen.gameObject.activeInHierarchy)
 		{
 			line += ", unlock screen " + controller.m_UnlockScreen.m_PurchasedText.text;
 		}
-		if (controller.m_MessageBox.gameObject.activeInHierarchy)
+		if (GameController.IsDisplayingMessageBox)
 		{
 			line += ", message " + controller.m_MessageBox.m_MessageText.text.Replace("\n", " ");
 		}

@@ -251,8 +251,8 @@ public class GameController : MonoBehaviour
     // Use this for initialization
     void Awake()
     {
-        // Clearing happens before the version check, so a cleared save is re-stamped with the
-        // current version right after.
+        // Clearing happens before the version check, which a cleared save passes, as the clear
+        // stamps the current version.
         if(m_ClearSave)
         {
             ClearSaveData();
@@ -362,7 +362,7 @@ public class GameController : MonoBehaviour
 
     void OnItemPurchased(PurchasableVirtualItem item, string info)
     {
-
+        UpdateUnlockedHorses();
     }
 
     //////////////////////////////////////////////////////////////////
@@ -385,6 +385,7 @@ public class GameController : MonoBehaviour
         m_TotalCoins = 0;
 
         PlayerPrefs.DeleteAll();
+        PlayerPrefs.SetInt("saveGameVersion", sm_SaveGameVersion);
         PlayerPrefs.Save();
 
         // After a clear, the tutorial flag is set to off. This stops Awake from turning the

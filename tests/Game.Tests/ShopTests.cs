@@ -67,6 +67,34 @@ public class ShopTests
 	}
 
 	[Fact]
+	public void AHorseBoughtWhileItsCrateShowsIsShownAfterGoingBackAndRides()
+	{
+		m_Scene.Controller.SetGameState(GameController.GameState.CharacterSelect);
+		m_Scene.Controller.SendMessage("HorseSelectLeft");
+		m_Scene.Frames(1);
+		Assert.Equal(GameController.HorseType.Una, m_Scene.Controller.SelectedHorse);
+		Assert.True(m_Scene.Controller.PlayerHorse == null);
+		m_Scene.Controller.SendMessage("ShopPressed");
+		m_Scene.Seconds(3f);
+		m_Scene.Controller.m_Shop.SendMessage("OnHorseButtonPressed");
+		CurrencyStoreAssets.COIN_CURRENCY.Give(40000);
+		m_Scene.Row("una_unlock_ID").SendMessage("Clicked");
+		m_Scene.Frames(2);
+		m_Scene.Controller.SendMessage("ShopBackPressed");
+		m_Scene.Seconds(3f);
+		Assert.Equal(GameController.GameState.CharacterSelect, GameController.CurrentGameState);
+		Assert.True(m_Scene.Controller.PlayerHorse != null);
+		m_Scene.Controller.SendMessage("PlayButtonPressed");
+		m_Scene.Seconds(0.5f);
+		Input.SetMouse(true, new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f));
+		m_Scene.Seconds(2f);
+		Input.SetMouse(false, Vector3.zero);
+		Assert.True(m_Scene.Controller.PlayerHorse.transform.position.x > 10f);
+		m_Scene.Controller.SetGameState(GameController.GameState.CharacterSelect);
+		m_Scene.Controller.SendMessage("HorseSelectRight");
+	}
+
+	[Fact]
 	public void WithoutEnoughCoinsNothingIsBoughtAndTheErrorSoundPlays()
 	{
 		OpenShop(100, 0, "OnHorseButtonPressed");

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>
@@ -69,6 +70,18 @@ public class StartTests
 			"wait 1", "press GameController OptionsPressed", "wait 1");
 		string output = HostRun.Run(save, "wait 8", "tap", "wait 5", "state");
 		Assert.Contains("state: CharacterSelect, coins 5000, score 0, distance 0.0, x 0.0, area beach, difficulty 0, horse Pona, accessory 0, Default, power-up Max, rocketBoostItem 0, jockeyItem 0, coinMultiplierItem 0, magnetItem 1,", output);
+	}
+
+	[Fact]
+	public void CoinsEarnedAfterClearingTheSaveSurviveARestart()
+	{
+		string save = HostRun.NewSave("tutorialEnabled\t0", "soomla.balance.coin_currency_ID\t20000");
+		string output = HostRun.Run(save, "wait 8", "tap", "wait 5", "press GameController OptionsPressed", "wait 2",
+			"press ClearSaveConfirm Clicked", "press YesButton ClearSaveConfirmed", "wait 3",
+			"press GameController PlayButtonPressed", "wait 1", "hold", "wait 40", "release", "wait 14", "state");
+		string coins = Regex.Match(output, "state: GameOver, coins ([1-9][0-9]*),").Groups[1].Value;
+		Assert.NotEqual("", coins);
+		Assert.Contains("state: CharacterSelect, coins " + coins + ",", HostRun.Run(save, "wait 8", "tap", "wait 5", "state"));
 	}
 
 	[Fact]
