@@ -110,7 +110,10 @@ public static class GameScene
 		Make("Legal Text Shadow", controller.m_LegalText.transform, typeof(MeshRenderer));
 		controller.m_BigFontMaterial = new Material((Shader)null);
 		controller.m_SmallFontMaterial = new Material((Shader)null);
+		// The first game's control hints, on an anchor shown while playing.
 		controller.m_Tutorial = Make("Tutorial Anchor", null, typeof(UIAnchor));
+		controller.m_Tutorial.GetComponent<UIAnchor>().m_ValidGameState = GameController.GameState.Playing;
+		Make("Tutorial Text", controller.m_Tutorial.transform, typeof(tk2dTextMesh), typeof(TutorialText));
 		controller.m_AccessorySprite = Make<tk2dSprite>("Accessory Image", Make("Accessory Selector", null).transform);
 		controller.m_MessageBox = Make<GameMessageBox>("Message Box", null);
 		controller.m_MessageBox.m_MessageText = Make<tk2dTextMesh>("Message", controller.m_MessageBox.transform);
@@ -192,7 +195,9 @@ public static class GameScene
 			}
 			pool.m_PooledObjectTypes.Add(pooled);
 		}
-		Make("WarningManager", null, typeof(WarningManager));
+		WarningManager warnings = Make<WarningManager>("WarningManager", null);
+		warnings.m_BaseIconObject = Prefab("Warning Icon", typeof(MeshRenderer), typeof(WarningIcon));
+		warnings.m_MaxWarningIcons = 4;
 		Make("GameCenterInit", null, typeof(GameCenterInit));
 		LevelComponentManager levels = Make<LevelComponentManager>("LevelComponentManager", null);
 		controller.m_LevelComponentManager = levels;
@@ -229,10 +234,17 @@ public static class GameScene
 		sky.m_BackgroundObject = Make("Background", sky.transform, typeof(MeshRenderer));
 		sky.m_DistantBackgroundObject = Make("Distant Background", sky.transform, typeof(MeshRenderer));
 		sky.m_WorldColorObject = Make("World Color", sky.transform, typeof(MeshRenderer));
-		MonkeyShip ship = Make<MonkeyShip>("MonkeyShip", null, typeof(OceanObject), typeof(Rigidbody2D));
+		MonkeyShip ship = Make<MonkeyShip>("MonkeyShip", null, typeof(MonkeyShip), typeof(OceanObject), typeof(Rigidbody2D));
 		GameObject shipChest = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Level/Chest"));
 		shipChest.transform.SetParent(ship.transform, false);
 		ship.m_Chest = shipChest.transform;
+		// The intro: the ship sails in from the left to where the camera's later steps look, and
+		// away to the right with its chest.
+		ship.transform.position = new Vector3(-30f, 0f, 0f);
+		ship.m_IntroShipPosition = Make("Intro Ship Position", null).transform;
+		ship.m_IntroShipPosition.position = new Vector3(40f, 0f, 0f);
+		ship.m_IntroApproachSpeed = 10f;
+		ship.m_IntroEscapeSpeed = 10f;
 
 		Screens(controller);
 
@@ -250,9 +262,9 @@ public static class GameScene
 	}
 
 	/// <summary>
-	/// The menus: shop, options, trophies with the leaderboard list, and game over with its stats and
-	/// rank wheel. Screens that read the store start inactive; the game-over screen starts active and
-	/// the intro hides it.
+	/// The menus: shop, options, the pause menu's list, trophies with the leaderboard list, and game
+	/// over with its stats and rank wheel. Screens that read the store start inactive; the game-over
+	/// screen starts active and the intro hides it.
 	/// </summary>
 	private static void Screens(GameController controller)
 	{
@@ -278,6 +290,9 @@ public static class GameScene
 		controller.m_OptionsScreen = Make("Options", null);
 		List("Options List", controller.m_OptionsScreen.transform, shopRow, "Lists/Options");
 		controller.m_OptionsScreen.SetActive(false);
+
+		controller.m_PauseMenu = Make("Pause Menu", null).transform;
+		List("Pause List", controller.m_PauseMenu, shopRow, "Lists/PauseOptions");
 
 		controller.m_TrophiesScreen = Make("Trophies", null, typeof(LeaderboardScreen)).transform;
 		List("Leaderboard", controller.m_TrophiesScreen, shopRow, null).GetComponent<ShopObjectList>().m_IsLeaderboard = true;
@@ -418,12 +433,12 @@ public static class GameScene
 
 	/// <summary>
 	/// The intro's camera path: a long skippable opening (it starts under the legal screens), a step
-	/// that waits for a tap, and the ship's approach.
+	/// that waits for a tap, the ship's approach, a monkey's jump aboard and the ship's escape.
 	/// </summary>
 	private static ScriptedCameraSequence IntroSequence()
 	{
 		ScriptedCameraSequence sequence = Make<ScriptedCameraSequence>("Intro Camera Sequence", null);
-		sequence.m_CameraPositions = new ScriptedCameraSequence.CameraPostion[3];
+		sequence.m_CameraPositions = new ScriptedCameraSequence.CameraPostion[5];
 		for (int i = 0; i < sequence.m_CameraPositions.Length; ++i)
 		{
 			ScriptedCameraSequence.CameraPostion step = new ScriptedCameraSequence.CameraPostion();
@@ -439,10 +454,14 @@ public static class GameScene
 		sequence.m_CameraPositions[0].m_Skippable = true;
 		sequence.m_CameraPositions[0].m_StateTime = 12f;
 		sequence.m_CameraPositions[1].m_TapToAdvance = true;
-		ScriptedCameraSequence.SequenceEvent approach = new ScriptedCameraSequence.SequenceEvent();
-		approach.m_EventName = "approach";
-		approach.m_TimeFraction = 0.5f;
-		sequence.m_CameraPositions[2].m_SequenceEvents = new ScriptedCameraSequence.SequenceEvent[] { approach };
+		string[] events = { "approach", "jump", "escape" };
+		for (int i = 0; i < events.Length; ++i)
+		{
+			ScriptedCameraSequence.SequenceEvent story = new ScriptedCameraSequence.SequenceEvent();
+			story.m_EventName = events[i];
+			story.m_TimeFraction = 0.5f;
+			sequence.m_CameraPositions[2 + i].m_SequenceEvents = new ScriptedCameraSequence.SequenceEvent[] { story };
+		}
 		return sequence;
 	}
 

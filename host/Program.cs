@@ -180,6 +180,16 @@ public static class Program
 			+ ", horse " + controller.SelectedHorse + (controller.IsCurrentHorseUnlocked() ? "" : " (locked)")
 			+ (horse != null ? ", accessory " + horse.SelectedAccessoriesIndex : "")
 			+ (horse != null ? ", " + horse.CurrentControlState + ", power-up " + horse.PowerUpState : "");
+		MonkeyShip ship = controller.m_MonkeyShip;
+		if (ship.gameObject.activeInHierarchy && ship.m_BoatState != MonkeyShip.BoatState.Idle)
+		{
+			line += ", ship " + ship.m_BoatState + " at x " + ship.transform.position.x.ToString("0.0", CultureInfo.InvariantCulture);
+		}
+		UIAnchor hints = controller.m_Tutorial.GetComponent<UIAnchor>();
+		if ((bool)typeof(UIAnchor).GetField("m_IsActive", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(hints))
+		{
+			line += ", hint " + controller.m_Tutorial.GetComponentInChildren<tk2dTextMesh>().text;
+		}
 		if (controller.m_UnlockScreen.IsActive && controller.m_UnlockScreen.gameObject.activeInHierarchy)
 		{
 			line += ", unlock screen " + controller.m_UnlockScreen.m_PurchasedText.text;

@@ -49,7 +49,7 @@ public class DataTests
 		{
 			Assert.Contains(item, rows);
 		}
-		Assert.DoesNotContain("CoinCheat", rows);
+		Assert.Contains("CoinCheat", rows);
 		Assert.Equal(5, Scene.Components<PostGameStat>().Count);
 	}
 }

@@ -100,12 +100,12 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void DebugCameraKeepsTimeFrozenAndPansWithADrag()
+	public void DebugCameraRowOfThePauseMenuKeepsTimeFrozenAndADragPans()
 	{
 		m_Scene.StartRun();
 		m_Scene.Seconds(1f);
-		PlayerPrefs.SetInt("DebugCameraEnabled", 1);
 		m_Scene.Controller.SendMessage("PauseButtonPressed");
+		m_Scene.Row("DebugCameraEnabled").SendMessage("Clicked");
 		m_Scene.Controller.SendMessage("PauseButtonPressed");
 		Assert.Equal(0f, Time.timeScale);
 		Transform camera = Camera.main.transform;

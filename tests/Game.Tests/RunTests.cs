@@ -92,6 +92,32 @@ public class RunTests
 		Assert.True(horse.transform.position.x > 100f);
 	}
 
+	[Fact]
+	public void TheHintFollowsTheControlState()
+	{
+		m_Scene.StartRun();
+		tk2dTextMesh hint = m_Scene.Controller.m_Tutorial.GetComponentInChildren<tk2dTextMesh>();
+		Assert.Equal("Hold to accelerate!", hint.text);
+		Hold(true);
+		m_Scene.Seconds(1f);
+		Assert.Equal("Release to jump!", hint.text);
+		Hold(false);
+		m_Scene.Seconds(0.3f);
+		Assert.Equal("Touch to hover!", hint.text);
+	}
+
+	[Fact]
+	public void AnIncomingRocketGetsAWarningMarker()
+	{
+		m_Scene.StartRun();
+		GameObject rocket = Ahead("Rocket", 60f, 2f);
+		m_Scene.Seconds(0.5f);
+		WarningIcon marker = WarningManager.Instance.m_ActiveObjects.Find(icon => icon.m_ParentObject == rocket.transform);
+		Assert.NotNull(marker);
+		Assert.True(marker.transform.localScale.x > 0f);
+		m_Scene.AssertNoExceptions();
+	}
+
 	private static List<string> CompletedAchievements()
 	{
 		List<string> completed = new List<string>();

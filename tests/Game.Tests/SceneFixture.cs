@@ -7,7 +7,7 @@ using Xunit;
 
 /// <summary>
 /// The game's scene, built once by the start's own GameScene in this test process (the game's
-/// singletons allow one scene a process), with its save in a temporary file.
+/// singletons allow one scene a process), in developer mode, with its save in a temporary file.
 /// </summary>
 public class SceneFixture
 {
@@ -22,6 +22,9 @@ public class SceneFixture
 	{
 		PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid() + ".txt");
 		Controller = GameScene.Build();
+		// In developer mode, as the start's "developer" argument sets it, so the lists hold their
+		// developer rows.
+		Controller.m_DeveloperMode = true;
 		Frames(10);
 	}
 

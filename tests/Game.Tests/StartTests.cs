@@ -18,11 +18,15 @@ public class StartTests
 	}
 
 	[Fact]
-	public void IntroWaitsForATapThenEndsInTheTutorialAndReportsWatchIntro()
+	public void IntroWaitsForATapThenPlaysTheShipsStoryEndsInTheTutorialAndReportsWatchIntro()
 	{
-		string output = HostRun.Run(HostRun.NewSave(), "wait 16", "state", "tap", "wait 5", "state");
+		string output = HostRun.Run(HostRun.NewSave(), "wait 16", "state", "tap", "wait 1.5", "state", "wait 1.5", "state",
+			"wait 2", "state", "wait 0.5", "state", "wait 3", "state");
 		Assert.Contains("> wait 16\n", output);
 		Assert.Contains("state: Intro, coins", output);
+		Match story = Regex.Match(output, "ship IntroApproaching[\\s\\S]*ship MonkeyJumping[\\s\\S]*ship IntroEscaping at x ([-0-9.]+)[\\s\\S]*ship IntroEscaping at x ([-0-9.]+)");
+		Assert.True(story.Success);
+		Assert.True(float.Parse(story.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture) > float.Parse(story.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture));
 		Assert.Contains("at 100%", output);
 		Assert.Contains("state: Tutorial, coins", output);
 	}
@@ -67,7 +71,7 @@ public class StartTests
 		HostRun.Run(save, "wait 8", "tap", "wait 5", "press GameController ShopPressed", "wait 3",
 			"press pona_unlock_ID Clicked", "wait 1", "press ItemsTab OnItemButtonPressed", "press magnetItem Clicked", "wait 1",
 			"press GameController ShopBackPressed", "wait 3", "press GameController HorseSelectRight", "press GameController PlayButtonPressed",
-			"wait 1", "press GameController OptionsPressed", "wait 1");
+			"wait 1", "press GameController OptionsPressed", "wait 1", "press CoinCheat Clicked");
 		string output = HostRun.Run(save, "wait 8", "tap", "wait 5", "state");
 		Assert.Contains("state: CharacterSelect, coins 5000, score 0, distance 0.0, x 0.0, area beach, difficulty 0, horse Pona, accessory 0, Default, power-up Max, rocketBoostItem 0, jockeyItem 0, coinMultiplierItem 0, magnetItem 1,", output);
 	}
