@@ -717,6 +717,43 @@ public static class GameScene
 		plane.m_MineDropDistance = 10f;
 		Resources.Register("Prefabs/Level/Monkey Plane", flight.gameObject);
 
+		// A monkey in a tree that may hold a bomb to throw at the horse; leaves in front of it swap
+		// behind it when it falls. Like the other monkeys, it sits at its holder's origin.
+		Transform tree = Prefab("Tree Monkey").transform;
+		TreeMonkey treeMonkey = Body<TreeMonkey>("Monkey");
+		treeMonkey.transform.SetParent(tree, false);
+		treeMonkey.m_IsMonkey = true;
+		treeMonkey.m_MonkeyHead = MonkeyHead(treeMonkey.transform);
+		treeMonkey.m_Legs = Legs(treeMonkey.transform, 4);
+		treeMonkey.m_ExplodingObject = Bomb("Bomb", tree, treeMonkey.gameObject);
+		treeMonkey.m_ExplodingObject.GetComponent<DistanceJoint2D>().connectedBody = treeMonkey.GetComponent<Rigidbody2D>();
+		treeMonkey.m_ThrowForce = new Vector2(-400f, 150f);
+		Make<TreeMonkeyLayerSwapper>("Leaves", tree, typeof(MeshRenderer)).m_ParentMonkey = treeMonkey;
+		Resources.Register("Prefabs/Level/Tree Monkey", tree.gameObject);
+
+		// A monkey hanging on a rope from a fixed point above it.
+		Transform swing = Prefab("Swinging Monkey").transform;
+		Rigidbody2D ropeAnchor = Make<Rigidbody2D>("Rope Anchor", swing);
+		ropeAnchor.isKinematic = true;
+		SwingingMonkeyBody swinger = Body<SwingingMonkeyBody>("Monkey", typeof(DistanceJoint2D));
+		swinger.transform.SetParent(swing, false);
+		swinger.transform.localPosition = new Vector3(0f, -3f, 0f);
+		swinger.m_IsMonkey = true;
+		swinger.m_Head = MonkeyHead(swinger.transform);
+		swinger.m_Legs = Legs(swinger.transform, 2);
+		swinger.GetComponent<Rigidbody2D>().gravityScale = 1f;
+		swinger.GetComponent<DistanceJoint2D>().connectedBody = ropeAnchor;
+		swinger.GetComponent<DistanceJoint2D>().distance = 3f;
+		swinger.m_AwakeForce = new Vector2(100f, 0f);
+		swinger.m_MineDropDistance = 6f;
+		SwingingMonkey rope = Make<SwingingMonkey>("Rope", swing, typeof(tk2dSprite));
+		rope.m_ParentObject = swinger.transform;
+		rope.m_ParentMonkey = swinger;
+		Resources.Register("Prefabs/Level/Swinging Monkey", swing.gameObject);
+
+		// A tentacle out of the water that may carry a mine from the pool.
+		Resources.Register("Prefabs/Level/Tentacle", Prefab("Tentacle", typeof(Tentacle), typeof(tk2dSprite)));
+
 		TrapDoorButton trapDoor = Prefab<TrapDoorButton>("Trap Door", typeof(BoxCollider2D));
 		trapDoor.GetComponent<BoxCollider2D>().isTrigger = true;
 		trapDoor.m_WheelTransform = Make("Wheel", trapDoor.transform, typeof(tk2dSprite)).transform;

@@ -362,6 +362,56 @@ public class RunTests
 	}
 
 	[Fact]
+	public void TreeAndSwingingMonkeysFallWhenHitAndCountAsHits()
+	{
+		Horse horse = m_Scene.StartRun();
+		int hits = m_Scene.Controller.MonkeysHit;
+		GameObject tree = Ahead("Tree Monkey", 2f, 0.5f);
+		SwingingMonkeyBody swinger = Ahead("Swinging Monkey", 10f, 3.5f).GetComponentInChildren<SwingingMonkeyBody>();
+		Hold(true);
+		m_Scene.Seconds(2f);
+		Hold(false);
+		m_Scene.AssertNoExceptions();
+		Assert.Equal(hits + 2, m_Scene.Controller.MonkeysHit);
+		// The fall shows the legs hidden while it sat in the tree.
+		Assert.True(tree.transform.Find("Monkey/Leg 2").gameObject.activeSelf);
+		Assert.True(swinger.m_IsFalling);
+		Assert.False(swinger.GetComponent<DistanceJoint2D>().enabled);
+	}
+
+	[Fact]
+	public void TheTreeMonkeysBombAndTheTentaclesMineKillTheHorse()
+	{
+		Horse horse = m_Scene.StartRun();
+		for (int i = 0; i < 3; ++i)
+		{
+			m_Scene.Controller.MoveToNextArea();
+		}
+		// It holds a bomb at this difficulty more often than not.
+		GameObject tree = Ahead("Tree Monkey", 4f, 2f);
+		for (int i = 0; i < 20 && !tree.GetComponentInChildren<ExplodeScript>().GetComponent<DistanceJoint2D>().enabled; ++i)
+		{
+			Object.Destroy(tree);
+			tree = Ahead("Tree Monkey", 4f, 2f);
+		}
+		m_Scene.Seconds(2f);
+		m_Scene.AssertNoExceptions();
+		Assert.Equal(Horse.ControlState.Dead, horse.CurrentControlState);
+
+		horse = m_Scene.StartRun();
+		for (int i = 0; i < 3; ++i)
+		{
+			m_Scene.Controller.MoveToNextArea();
+		}
+		Ahead("Tentacle", 4f, 0.5f);
+		Hold(true);
+		m_Scene.Seconds(1f);
+		Hold(false);
+		m_Scene.AssertNoExceptions();
+		Assert.Equal(Horse.ControlState.Dead, horse.CurrentControlState);
+	}
+
+	[Fact]
 	public void MagnetPullsCoinsOutOfReachToTheHorse()
 	{
 		Horse horse = m_Scene.StartRun();
