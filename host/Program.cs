@@ -3,6 +3,7 @@
 //   wait SECONDS | hold [X Y] | release | tap | press NAME METHOD | state | rows | quit
 // It prints each game-state change, each popup text and what the game logs.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
@@ -107,7 +108,7 @@ public static class Program
 		}
 	}
 
-	private static readonly System.Collections.Generic.HashSet<PopupText> sm_ShownPopups = new System.Collections.Generic.HashSet<PopupText>();
+	private static readonly HashSet<PopupText> sm_ShownPopups = new HashSet<PopupText>();
 
 	/// <summary>
 	/// Prints each popup text as it appears.
