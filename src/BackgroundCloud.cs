@@ -31,6 +31,13 @@ public class BackgroundCloud : MonoBehaviour
 	}
 
 	//---------------------------------------------------
+	void OnDestroy()
+	{
+		GameCamera.OnCameraUpdate -= OnCameraUpdate;
+		GradientSky.ColoursChanged -= OnColorsChanged;
+	}
+
+	//---------------------------------------------------
 	void OnCameraUpdate()
 	{
 		Vector3 localPos = m_Transform.position;

@@ -250,9 +250,8 @@ public class BirdManager : MonoBehaviour {
 							
 							if( tempBirdConfig.isOceanObject )
 							{
-								// Reads the ocean height at the transform's old x, before pos is
-								// applied.
-								pos.y = GameController.SharedController.Ocean.GetHeightAtPoint( birdTransform.position.x, true );
+								// Reads the ocean height at the spawn x.
+								pos.y = GameController.SharedController.Ocean.GetHeightAtPoint( pos.x, true );
 							}						
 							birdTransform.position = pos;
 							birdTransform.gameObject.SetActive(true);

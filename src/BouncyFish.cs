@@ -97,10 +97,10 @@ public class BouncyFish : MonoBehaviour
                 }
                 break;
             case SquashState.Squashing:
-                // Pan values outside [-1, 1] are off screen, so no sound plays; this check runs on
-                // every squashing frame.
+                // Pan values outside [-1, 1] are off screen, so no sound plays; the sound starts on
+                // the squash's first frame only.
                 float panValue = GameController.SharedController.CalculateUnClampedSoundPan(m_Transform.position.x);
-                if(panValue >= -1.0f && panValue <= 1.0f)
+                if(m_Timer == 0.0f && panValue >= -1.0f && panValue <= 1.0f)
                 {
                     SFXManager.SharedManager.m_BounceSound.Play(SFXManager.SharedManager.SFXVolume,panValue,null);
                 }

@@ -227,7 +227,7 @@ public class ChestScript : MonoBehaviour
                     m_RayParticles.Simulate(Time.fixedDeltaTime, true, false);
                     m_RayParticles.Play();
                 }
-                if (m_Confetti.isPlaying && Time.timeScale == 0.0f)
+                if (m_Confetti && m_Confetti.isPlaying && Time.timeScale == 0.0f)
                 {
                     m_Confetti.Simulate(Time.fixedDeltaTime, true, false);
                     m_Confetti.Play();

@@ -205,7 +205,7 @@ public class ClothScript : MonoBehaviour
 		// calculate the amount of time that's "left over" since we last updated the cloth physics
 		// we need to keep track of this otherwise the cloth will move faster or slower depending on
 		// how many times we've updated the cloth in the previous frame
-		m_LeftOverDeltaTime = (int)deltaTime - (fixedUpdateCount * s_FixedDeltaTime);
+		m_LeftOverDeltaTime = (int)(deltaTime + m_LeftOverDeltaTime) - (fixedUpdateCount * s_FixedDeltaTime);
 
 		// update cloth physics
 		for (int updateCount = 1; updateCount <= fixedUpdateCount; updateCount++)

@@ -33,6 +33,7 @@ public class CoinLayout : MonoBehaviour
                 Transform coin = m_CoinManager.SpawnCoins(null, Vector3.zero, m_CoinString);
                 coin.parent = m_Transform.parent;
                 coin.position = m_Transform.position;
+                coin.gameObject.SetActive(true);
                 
                 m_FirstUpdate = false;
             }

@@ -270,9 +270,8 @@ public class CoinManager : MonoBehaviour
                 int x = i % arrayWidth;
                 int y = (i - x) / arrayWidth;
 
-                // Dequeue on an empty pool throws, so the layout needs no more coins than remain
-                // pooled.
-                Transform coin = m_Coins.Dequeue();
+                // An empty pool gives no coin, which is logged below.
+                Transform coin = m_Coins.Count > 0 ? m_Coins.Dequeue() : null;
                 if (coin != null)
                 {
                     coin.parent = parentObject;

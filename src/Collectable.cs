@@ -95,6 +95,9 @@ public class Collectable : MonoBehaviour {
 		if (m_SpriteAnimator != null && !m_HasPhysics) {
 			m_SpriteAnimator.StopAndResetFrame();
 		}
+		if(GameController.SharedController != null && GameController.SharedController.PlayerHorse != null) {
+			GameController.SharedController.PlayerHorse.OnPowerupApply -= OnPowerupApply;
+		}
 	}
 	
 	private IEnumerator UpdateMagnet () {

@@ -85,6 +85,7 @@ public class DinghyMonkey : PhysicsObject {
         m_Transform.localPosition = UnityEngine.Vector3.zero;
         m_Dinghy.transform.position = m_Transform.position + m_DinghyOffset;
         m_HasFallen = false;
+        m_RigidBody.fixedAngle = true;
         if (m_ExplodingObject) {
             m_ExplodingObject.transform.position = m_Transform.position + m_ExplodingObjectOffset;
             // Re-enabling the joint re-arms the throw, since Update requires the joint to be

@@ -167,6 +167,8 @@ public class ExplodeScript : MonoBehaviour {
 		m_EnableTime = Time.time;
 		
 		m_HasExploded = false;
+		m_HasFallen = false;
+		m_HasHitWater = false;
 		
 		if(m_Renderer != null) {
 			m_Renderer.enabled = true;
@@ -264,6 +266,7 @@ public class ExplodeScript : MonoBehaviour {
 		
 		m_Balloon.DistanceJoint.enabled = false;
 		gameObject.layer = GameController.s_PhysicsObjectCollidedLayer;
+		m_HasFallen = true;
 	}
 	
 	private void HandleCollision (GameObject gameObject, Vector2 position) {

@@ -44,6 +44,11 @@ public class FadeToWhite : MonoBehaviour
 		}
 	}
 	
+	void OnDestroy()
+	{
+		ScriptedCameraSequence.OnScriptedCameraSequenceEvent -= OnScriptedEvent;
+	}
+	
 	void Update()
 	{
 		if (m_DelayTimer > 0f)
@@ -107,6 +112,8 @@ public class FadeToWhite : MonoBehaviour
 		
 		m_FadeState = FadeState.FadeToWhite;
 		m_TargetState = targetState;
+		// A cap left by FadeToFraction would stop the fade short of the state switch.
+		m_TargetFraction = -1f;
 	}
 	
 	public void FadeToFraction(float fraction)

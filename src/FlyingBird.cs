@@ -306,8 +306,8 @@ public class FlyingBird : PhysicsObject
 		if( !m_HasCollided|| !m_MonkeyHead )
 		{
 			// Birds carrying a monkey head stop flapping after a hit; the rest keep flapping. It
-			// steps by fixed delta scaled by timeScale.
-			m_WingFlapOscillator.Update( Time.fixedDeltaTime * Time.timeScale );	
+			// steps by the frame's scaled time.
+			m_WingFlapOscillator.Update( Time.deltaTime );	
 		}
 		
 		if( m_BirdState == BirdState.Flying )
@@ -322,9 +322,9 @@ public class FlyingBird : PhysicsObject
 
                     // Wraparound to allow for bird flocking
                     Vector3 tempPosition = m_InitialPosition;
-                    // The path moves left by m_FlySpeed per fixed step, and each frame's position
+                    // The path moves left at m_FlySpeed per second, and each frame's position
                     // is the previous base point plus the flap bob, one step behind.
-                    m_InitialPosition.x -= m_FlySpeed * Time.fixedDeltaTime;
+                    m_InitialPosition.x -= m_FlySpeed * Time.deltaTime;
                     // Intro birds wrap from 2 units past the left edge to 10 units beyond the
                     // right edge, so a flock loops endlessly.
                     if( m_InitialPosition.x < worldStartPos - 2)
@@ -342,7 +342,7 @@ public class FlyingBird : PhysicsObject
                 {
                     // move straight line
                     Vector3 tempPosition = m_InitialPosition;
-				    m_InitialPosition.x -= m_FlySpeed * Time.fixedDeltaTime;
+				    m_InitialPosition.x -= m_FlySpeed * Time.deltaTime;
 				    tempPosition.y += m_WingFlapOscillator.Offset * m_WingFlapOscillatorMovementScale;
 				    m_RigidBody.MovePosition(tempPosition);
 				    m_RigidBody.MoveRotation( m_DefaultRotation );
@@ -430,7 +430,7 @@ public class FlyingBird : PhysicsObject
         {
             if( GameController.SharedController.ShouldTriggerParticleEffect( position.x ) )
             {
-                float particleAngle = Vector2.Angle( new Vector2( 0, 1 ), otherObject.rigidbody2D.velocity.normalized );
+                float particleAngle = Vector2.Angle( new Vector2( 0, 1 ), otherObject.rigidbody2D ? otherObject.rigidbody2D.velocity.normalized : Vector2.zero );
                 ParticleManager.SharedManager.TriggerEffect( s_FeathersEffectIndex, m_Transform.position, Color.white, false, (int)particleAngle );
             }
         }

@@ -549,20 +549,20 @@ public class GameCamera : MonoBehaviour
                                 // Each motion blur axis moves toward zero at 30 times the scale
                                 // per second without crossing it. Once both axes reach zero, the
                                 // effect turns off.
-                                GameController.SharedController.m_PostProcessRenderer.m_MotionBlurX = Mathf.Max(0.0f, GameController.SharedController.m_PostProcessRenderer.m_MotionBlurX + (30.0f * m_MotionBlurScale) * Time.deltaTime);
+                                GameController.SharedController.m_PostProcessRenderer.m_MotionBlurX = Mathf.Min(0.0f, GameController.SharedController.m_PostProcessRenderer.m_MotionBlurX + (30.0f * m_MotionBlurScale) * Time.deltaTime);
                             }
                             else
                             {
-                                GameController.SharedController.m_PostProcessRenderer.m_MotionBlurX = Mathf.Min(0.0f, GameController.SharedController.m_PostProcessRenderer.m_MotionBlurX - (30.0f * m_MotionBlurScale) * Time.deltaTime);
+                                GameController.SharedController.m_PostProcessRenderer.m_MotionBlurX = Mathf.Max(0.0f, GameController.SharedController.m_PostProcessRenderer.m_MotionBlurX - (30.0f * m_MotionBlurScale) * Time.deltaTime);
                             }
 
                             if (GameController.SharedController.m_PostProcessRenderer.m_MotionBlurY < 0.0f)
                             {
-                                GameController.SharedController.m_PostProcessRenderer.m_MotionBlurY = Mathf.Max(0.0f, GameController.SharedController.m_PostProcessRenderer.m_MotionBlurY + (30.0f * m_MotionBlurScale) * Time.deltaTime);
+                                GameController.SharedController.m_PostProcessRenderer.m_MotionBlurY = Mathf.Min(0.0f, GameController.SharedController.m_PostProcessRenderer.m_MotionBlurY + (30.0f * m_MotionBlurScale) * Time.deltaTime);
                             }
                             else
                             {
-                                GameController.SharedController.m_PostProcessRenderer.m_MotionBlurY = Mathf.Min(0.0f, GameController.SharedController.m_PostProcessRenderer.m_MotionBlurY - (30.0f * m_MotionBlurScale) * Time.deltaTime);
+                                GameController.SharedController.m_PostProcessRenderer.m_MotionBlurY = Mathf.Max(0.0f, GameController.SharedController.m_PostProcessRenderer.m_MotionBlurY - (30.0f * m_MotionBlurScale) * Time.deltaTime);
                             }
 
                             if (GameController.SharedController.m_PostProcessRenderer.m_MotionBlurX == 0 && GameController.SharedController.m_PostProcessRenderer.m_MotionBlurY == 0)

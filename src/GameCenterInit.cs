@@ -130,9 +130,10 @@ public class GameCenterInit : MonoBehaviour
 				{					
 					if (!achievement.completed)
 					{					
-						// The cached percentage is not changed here, so calls before the next load
-						// all add to the same base.
-						Social.ReportProgress (achievementText, achievement.percentCompleted + valueIncrease, ProcessAchievement);	        
+						// The cached percentage grows with each report, so calls before the next load
+						// add up.
+						achievement.percentCompleted += valueIncrease;
+						Social.ReportProgress (achievementText, achievement.percentCompleted, ProcessAchievement);	        
 					}
 					
 					// Completed achievements are skipped without reporting.

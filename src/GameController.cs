@@ -201,6 +201,7 @@ public class GameController : MonoBehaviour
     bool                        m_IsFirstGame = false;
     bool                        m_PauseOnChestSequenceFinish;
     bool                        m_AuthenticatingForTrophies = false;
+    bool                        m_AuthenticatingForAchievements = false;
     
     /// <summary>
     /// The static state accessors fall back to Inactive or Playing when there is no controller, so
@@ -561,12 +562,12 @@ public class GameController : MonoBehaviour
 
         UpdateChestOpenSequence();
 
-        // Hit Pause
-        if(m_HitPauseTimer > 0f)
+        // Hit Pause, held while the pause menu keeps time stopped
+        if(m_HitPauseTimer > 0f && !sm_Paused)
         {
             Time.timeScale = m_HitPauseTimeScale;
             if (Time.timeScale > 0f)
-                Time.fixedDeltaTime = (1f / 60f) / Time.timeScale;
+                Time.fixedDeltaTime = (1f / 60f) * Time.timeScale;
 
             if(!sm_Paused)
             {
@@ -1070,6 +1071,7 @@ public class GameController : MonoBehaviour
             Handheld.SetActivityIndicatorStyle(AndroidActivityIndicatorStyle.Large);
             tk2dButton.sm_AllButtonsInvalid = true;
             m_AuthenticatingForTrophies = true;
+            m_AuthenticatingForAchievements = true;
             GameCenterInit.BeginAuthentication();
         }
         else
@@ -1088,6 +1090,7 @@ public class GameController : MonoBehaviour
             Handheld.SetActivityIndicatorStyle(AndroidActivityIndicatorStyle.Large);
             tk2dButton.sm_AllButtonsInvalid = true;
             m_AuthenticatingForTrophies = true;
+            m_AuthenticatingForAchievements = false;
             GameCenterInit.BeginAuthentication();
         }
         else
@@ -1109,7 +1112,9 @@ public class GameController : MonoBehaviour
             m_AuthenticatingForTrophies = false;
             Handheld.StopActivityIndicator();
 
-            if (Social.localUser.authenticated)
+            if (Social.localUser.authenticated && m_AuthenticatingForAchievements)
+                Social.ShowAchievementsUI();
+            else if (Social.localUser.authenticated)
                 Social.ShowLeaderboardUI();
             else
                 SFXManager.SharedManager.PlayError();

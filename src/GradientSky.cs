@@ -174,14 +174,24 @@ public class GradientSky : MonoBehaviour {
 		LerpColors();
 		ApplyColors();
 		
-		// This subscribes to a static event and is never unsubscribed in this class, so this
-		// object stays referenced after it is destroyed.
+		// Static and controller events; OnDestroy unsubscribes them.
 		GameCamera.OnCameraUpdate += OnCameraUpdate;
 
 		if(GameController.SharedController)
 		{
 			GameController.SharedController.OnAreaTypeChanged += OnAreaTypeChanged;
 			GameController.SharedController.OnStartSkyInterpolation += OnStartSkyInterpolation;
+		}
+	}
+
+	void OnDestroy()
+	{
+		GameCamera.OnCameraUpdate -= OnCameraUpdate;
+
+		if(GameController.SharedController)
+		{
+			GameController.SharedController.OnAreaTypeChanged -= OnAreaTypeChanged;
+			GameController.SharedController.OnStartSkyInterpolation -= OnStartSkyInterpolation;
 		}
 	}
 
@@ -433,8 +443,8 @@ public class GradientSky : MonoBehaviour {
 			if(settings.m_Name != m_DestSkySettings.m_Name || force)
 			{
 				// The source is copied field by field from the current blended colours, so a new
-				// blend starts from whatever is on screen mid-transition. The space colours and
-				// the rain flag are not copied here.
+				// blend starts from whatever is on screen mid-transition. The rain flag comes from
+				// the sky blended to last.
 				m_SourceSkySettings.m_OceanColorBottom = m_CurrentSkySettings.m_OceanColorBottom;
 				m_SourceSkySettings.m_BGSpriteColor = m_CurrentSkySettings.m_BGSpriteColor;
 				m_SourceSkySettings.m_DistantBGSpriteColor = m_CurrentSkySettings.m_DistantBGSpriteColor;
@@ -445,6 +455,9 @@ public class GradientSky : MonoBehaviour {
 				m_SourceSkySettings.m_TopColor = m_CurrentSkySettings.m_TopColor;
 				m_SourceSkySettings.m_WorldColor = m_CurrentSkySettings.m_WorldColor;
 				m_SourceSkySettings.m_BGGreyscale = m_CurrentSkySettings.m_BGGreyscale;
+				m_SourceSkySettings.m_SpaceColorTop = m_CurrentSkySettings.m_SpaceColorTop;
+				m_SourceSkySettings.m_SpaceColorBottom = m_CurrentSkySettings.m_SpaceColorBottom;
+				m_SourceSkySettings.m_HasRain = m_DestSkySettings.m_HasRain;
 				
 				m_DestSkySettings = settings;
 

@@ -89,16 +89,16 @@ public class IslandScript : MonoBehaviour
 			m_NumPoints = 0;
 			
 			// This samples Length+1 positions for t from 0 to 1, but at most Length are kept,
-			// since m_NumPoints == Length no longer passes the checks.
+			// since a full array no longer passes the checks.
 			for(int i = 0; i <= numOceanPoints; ++i)
 			{
 				Vector3 wavePoint = m_RageSpline.GetPositionWorldSpace((float)i / numOceanPoints);
 				// The first point is always kept; after that a point is kept only if it lies at
 				// least m_MinVertexDistance to the right of the last kept point. This thins the
 				// outline and drops points that go backwards.
-				if(m_NumPoints == 0
-				  ||  m_NumPoints == numOceanPoints
-				  || wavePoint.x - m_IslandSplinePoints[m_NumPoints - 1].x >= m_MinVertexDistance)
+				if(m_NumPoints < numOceanPoints
+				  && (m_NumPoints == 0
+				  || wavePoint.x - m_IslandSplinePoints[m_NumPoints - 1].x >= m_MinVertexDistance))
 				{
 					
 					m_IslandSplinePoints[m_NumPoints] = wavePoint;

@@ -7,8 +7,13 @@ public class LeaderboardScreen : MonoBehaviour
 	
 	void Start()
 	{
-		// The handler is never removed, so a destroyed screen stays subscribed.
+		// OnDestroy removes the handler.
 		GameCenterInit.OnAuthenticationComplete += OnAuthenticationComplete;
+	}
+	
+	void OnDestroy()
+	{
+		GameCenterInit.OnAuthenticationComplete -= OnAuthenticationComplete;
 	}
 	
 	

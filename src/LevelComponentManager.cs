@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Linq;
@@ -126,21 +127,21 @@ public class LevelComponentManager : MonoBehaviour
 			// Parse the document
 			foreach (XmlAttribute attr in doc.DocumentElement.Attributes)
 			{
-				// Unknown attributes are ignored. Parsing is culture-sensitive, so values such as
-				// "1.5" need a '.' decimal separator under the device culture.
+				// Unknown attributes are ignored. Decimals are read with a '.' separator whatever
+				// the device culture.
 				switch (attr.Name)
 				{
 				case "Width":
-					component.m_Width = float.Parse(attr.Value);
+					component.m_Width = float.Parse(attr.Value, CultureInfo.InvariantCulture);
 					break;
 				case "HeightAboveOcean":
-					component.m_HeightAboveOcean = float.Parse(attr.Value);
+					component.m_HeightAboveOcean = float.Parse(attr.Value, CultureInfo.InvariantCulture);
 					break;
 				case "BirdTriggerValid":
 					component.m_BirdTriggerValid = bool.Parse(attr.Value);
 					break;
 				case "MonkeyShipTime":
-					component.m_MonkeyShipTime = float.Parse(attr.Value);
+					component.m_MonkeyShipTime = float.Parse(attr.Value, CultureInfo.InvariantCulture);
 					break;
 				case "Difficulty":
 					component.m_Difficulty = int.Parse( attr.Value );
@@ -153,7 +154,7 @@ public class LevelComponentManager : MonoBehaviour
 						= (MonkeyShip.BoatType)Enum.Parse( typeof(MonkeyShip.BoatType), attr.Value );
 					break;
 				case "BirdTriggerCoords":
-					component.m_BirdTriggerCoords = float.Parse(attr.Value);
+					component.m_BirdTriggerCoords = float.Parse(attr.Value, CultureInfo.InvariantCulture);
 					break;
 				case "Type":
 					component.m_ComponentType 
@@ -494,15 +495,14 @@ public class LevelComponentManager : MonoBehaviour
 
 		for( int i = 0 ; i < m_LevelComponentQueues.Length ; ++i )
 		{
-	        // The upper bound of the integer Random.Range is exclusive, so randomIndex is always
-	        // below count-1 and an element never stays in place. With 2 items they are always
-	        // swapped.
+	        // The upper bound of the integer Random.Range is exclusive, so randomIndex runs up to
+	        // count-1 and an element may stay in place.
 	        var count = m_LevelComponentQueues[ i ].Count;
 	        
 	        while (count > 1)
 	        {
 	            // Unfortunately our random library isn't up here yet
-	            int randomIndex = UnityEngine.Random.Range(0, count - 1);
+	            int randomIndex = UnityEngine.Random.Range(0, count);
 	            --count;
 	            LevelComponentDef temp = m_LevelComponentQueues[ i ][ count ];
 	            m_LevelComponentQueues[ i ][ count ] 		= m_LevelComponentQueues[ i ][ randomIndex ];

@@ -61,9 +61,8 @@ public class LevelComponentParams : MonoBehaviour
 			{
 				if (!enclosed)
 				{
-					// Builds the first box from its extents, so it is half the renderer's size.
-					// For example, a 4-wide renderer starts a 2-wide box.
-					bounds = new Bounds(renderer.bounds.center, renderer.bounds.extents);
+					// Builds the first box from the renderer's own bounds.
+					bounds = renderer.bounds;
 					enclosed = true;
 				}
 				else
@@ -79,7 +78,7 @@ public class LevelComponentParams : MonoBehaviour
 				{
 					if (!enclosed)
 					{
-						bounds = new Bounds(childRenderer.bounds.center, childRenderer.bounds.extents);
+						bounds = childRenderer.bounds;
 						enclosed = true;
 					}
 					else

@@ -181,7 +181,7 @@ public class MathHelpers {
 	public static float GetSineFast(float value) {
 		
 		//wrap value to between +/- PI
-		value = (Mathf.Abs(value) + Mathf.PI) % (Mathf.PI * 2) - Mathf.PI;
+		value = Mathf.Repeat(value + Mathf.PI, Mathf.PI * 2) - Mathf.PI;
 		
 		// Parabolic sine approximation, exact at 0, PI/2 and PI. At PI/2 it gives 2 - 1 = 1.
 		float y = 4*invPi*value - 4*invPi2*value*Mathf.Abs(value);

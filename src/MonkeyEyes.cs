@@ -114,6 +114,9 @@ public class MonkeyEyes : UnityEngine.MonoBehaviour {
             m_Pupils[0].gameObject.SetActive(!eyesClosed);
             m_Pupils[1].gameObject.SetActive(!eyesClosed);
             m_EyeState = newState;
+            if (!eyesClosed) {
+                m_DefaultEyeState = newState;
+            }
         }
     }
 
@@ -128,8 +131,7 @@ public class MonkeyEyes : UnityEngine.MonoBehaviour {
     private void UpdateBlinking() {
         if (m_BlinkDuration > 0.0f) {
             m_BlinkDuration -= UnityEngine.Time.deltaTime;
-            // A blink ends by restoring m_DefaultEyeState, which is never assigned here and so
-            // keeps the enum default of eyesOpen.
+            // A blink ends by restoring m_DefaultEyeState, the last state set with the eyes open.
             if (m_BlinkDuration <= 0.0f) {
                 SetEyeState(m_DefaultEyeState);
             }

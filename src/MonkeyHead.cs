@@ -288,6 +288,7 @@ public class MonkeyHead : UnityEngine.MonoBehaviour
             case MonkeyHead.MonkeyHeadState.Laughing:
                 SetMouthState(MonkeyHead.MouthState.mouthGrin);
                 m_LaughOscillator.m_Active = true;
+                m_LaughIndex = 0;
 
                 // Select a pan range based on the current game state to ensure that monkeys aren't laughing at invisible players
                 if (GameController.SharedController != null) {

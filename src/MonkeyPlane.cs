@@ -167,9 +167,9 @@ public class MonkeyPlane : MonoBehaviour
         // with the oscillator added on top as a vertical offset.
         if (m_HasExploded == false && m_EngineOn == true)
         {
-            m_ForceOscillator.Update(Time.fixedDeltaTime);
+            m_ForceOscillator.Update(Time.deltaTime);
             Vector3 position = m_InitialPosition;
-            m_InitialPosition.x -= m_Speed * Time.fixedDeltaTime;
+            m_InitialPosition.x -= m_Speed * Time.deltaTime;
             position.y += m_ForceOscillator.Offset;
             m_RigidBody.MovePosition(position);
 
@@ -178,6 +178,11 @@ public class MonkeyPlane : MonoBehaviour
             {
                 m_ExplodeObjectRigidBody.MovePosition(position + m_ExplodeTransformOffset);
             }
+        }
+
+        if (GameController.SharedController == null)
+        {
+            return;
         }
 
         Vector3 cameraPos = GameController.SharedController.GameCameraTransform.position;
@@ -204,7 +209,7 @@ public class MonkeyPlane : MonoBehaviour
             m_AudioSource.pitch = 1.1f;
         }
         
-        m_AudioSource.pan = Mathf.Clamp01(x);
+        m_AudioSource.pan = Mathf.Clamp(x, -1.0f, 1.0f);
         // The volume fades in over the first 0.25 s of engine time and is muted while the game is
         // paused.
         m_AudioSource.volume = Mathf.Clamp01(m_EngineTimeActive / 0.25f) * 0.6f * SFXManager.SharedManager.SFXVolume * (GameController.IsPaused ? 0.0f : 1.0f) * volDampen;

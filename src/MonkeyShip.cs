@@ -94,7 +94,7 @@ public class MonkeyShip : MonoBehaviour
         m_RockArms.gameObject.SetActive(false);
         m_Chest.gameObject.SetActive(false);
         m_OceanObject                    = GetComponent<OceanObject>();
-        // Subscribes to a static event; Awake never removes this handler.
+        // Subscribes to a static event; OnDestroy removes this handler.
         ScriptedCameraSequence.OnScriptedCameraSequenceEvent += OnScriptedEvent;
         m_RigidBody                      = GetComponent<Rigidbody2D>();
     }
@@ -106,6 +106,11 @@ public class MonkeyShip : MonoBehaviour
         {
             m_PhysicsBody.gameObject.SetActive(false);
         }
+    }
+
+    void OnDestroy()
+    {
+        ScriptedCameraSequence.OnScriptedCameraSequenceEvent -= OnScriptedEvent;
     }
 
     public void Update()

@@ -113,7 +113,8 @@ public class ObjectPool : MonoBehaviour
         {
             OrphanedObject orphanedObject;
             orphanedObject.m_Transform                 = objectTransform;
-            orphanedObject.m_PositionCheckTransform    = positionCheckTransform;
+            // Without a position check transform the object's own position is checked.
+            orphanedObject.m_PositionCheckTransform    = positionCheckTransform ? positionCheckTransform : objectTransform;
 
             // The indexer throws for an unknown type hash, unlike the TryGetValue lookups
             // elsewhere.
@@ -138,8 +139,6 @@ public class ObjectPool : MonoBehaviour
         while (index < m_OrphanedObjects.Count)
         {
             OrphanedObject orphanedObject = m_OrphanedObjects[index];
-            // The position check transform must be non-null here, even though the parameter
-            // defaults to null.
             if (GameController.SharedController.ShouldCleanupPhysicsObject(orphanedObject.m_PositionCheckTransform.position))
             {
                 ReturnPooledObject(ref orphanedObject.m_FreeObjectQueue, orphanedObject.m_Transform);

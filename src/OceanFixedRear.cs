@@ -20,17 +20,15 @@ public class OceanFixedRear : MonoBehaviour
 		m_Mesh = new Mesh();
 		m_Mesh.name = "Ocean Fixed Rear Mesh";
 
-		// Subscribed here and never removed, so the static event holds this object after it is
-		// destroyed.
+		// Subscribed here and removed in OnDestroy.
 		GradientSky.ColoursChanged += OnColorsChanged;
 
 		List<Vector3> vertices = new List<Vector3>();
 		List<Color> colors = new List<Color>();
 		List<int> indicies = new List<int>();
 
-		// Each division adds a bottom and top vertex; with 10 divisions the last column sits at
-		// 0.4 of the width right of centre, not at the edge.
-		for(int nIter = 0; nIter < m_HorizontalDivisions; ++nIter)
+		// Each division adds a bottom and top vertex; the last column sits at the right edge.
+		for(int nIter = 0; nIter <= m_HorizontalDivisions; ++nIter)
 		{
 			float xPosition = -m_MeshWidth * 0.5f + ((m_MeshWidth / m_HorizontalDivisions) * nIter);
 			float waveAmount = m_Height + m_SineWaveHeight * Mathf.Sin((2.0f * Mathf.PI) * ((float)nIter / (float)m_HorizontalDivisions) * m_SineWaveFreq);
@@ -60,6 +58,11 @@ public class OceanFixedRear : MonoBehaviour
 
         GetComponent<MeshFilter>().mesh = m_Mesh;
     }
+
+	void OnDestroy()
+	{
+		GradientSky.ColoursChanged -= OnColorsChanged;
+	}
 	
 	void OnColorsChanged(GradientSky.SkySettings currentSettings)
     {

@@ -90,6 +90,7 @@ public class OceanScript : MonoBehaviour
 	private Camera m_MainCamera;
 	private Vector3 m_Position;
 	private float m_InverseArraySizeX;
+	private float m_GridStepRate;
 	private float m_WaveTimer;
 	
     //***** propertries *****/
@@ -331,9 +332,10 @@ public class OceanScript : MonoBehaviour
             OceanGridPoint seedPoint = m_GridPoints[0];
 
             float fIndex = (xCoord - seedPoint.m_Position.x) * m_InverseArraySizeX;
-            // Clamped to Count - 2 so that CeilToInt still has a valid right neighbour. This needs
-            // at least two points; with only one, the Ceil index reaches 1 and is out of range.
-            fIndex = Mathf.Clamp(fIndex * (m_GridPoints.Count - 2), 0, m_GridPoints.Count - 2);
+            // Scaled by Count - 1 like FindClosestGridPoint, and clamped to Count - 2 so that
+            // CeilToInt still has a valid right neighbour. This needs at least two points; with
+            // only one, the Ceil index reaches 1 and is out of range.
+            fIndex = Mathf.Clamp(fIndex * (m_GridPoints.Count - 1), 0, m_GridPoints.Count - 2);
 
             int index1 = Mathf.FloorToInt(fIndex);
             int index2 = Mathf.CeilToInt(fIndex);
@@ -378,6 +380,17 @@ public class OceanScript : MonoBehaviour
         }
         // extend surfaces:
         float stepRate = m_MainCamera.orthographicSize > 10.0f ? m_OceanNodeStepRate * 4.0f : m_OceanNodeStepRate;
+        // Points laid out at another step rate go back to the free queue, so the points stay
+        // evenly spaced.
+        if (stepRate != m_GridStepRate)
+        {
+            m_GridStepRate = stepRate;
+            foreach (OceanGridPoint point in m_GridPoints)
+            {
+                m_FreeGridPoints.Enqueue(point);
+            }
+            m_GridPoints.Clear();
+        }
 
         float xLeft = 0.0f;
         float xRight = stepRate;
@@ -583,10 +596,8 @@ public class OceanScript : MonoBehaviour
 	                }
 	                else
 	                {
-	                    // Uses falloffScalar, which is still 1 here, not the distance, so the far
-	                    // tail height is constant: with an inverse distance of 0.2 and a scalar of
-	                    // 1, it is 0.8.
-	                    falloffScalar = 1.0f - Mathf.Clamp01(falloffScalar * ws.invDistanceFromBody * ws.fallOffScalar);
+	                    // Past the ramp the height tapers with the distance behind the body.
+	                    falloffScalar = 1.0f - Mathf.Clamp01(distanceFromWaveBody * ws.invDistanceFromBody * ws.fallOffScalar);
 	                    filterScalar *= ws.fallOffFilterScalar;
 	                }
 

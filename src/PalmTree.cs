@@ -48,7 +48,9 @@ public class PalmTree : MonoBehaviour
 	void Awake()
 	{
 		m_MeshFilter = GetComponent<MeshFilter>();
-		m_OriginalVertices = new Vector3[m_MeshFilter.sharedMesh.vertexCount];
+		// Reading mesh gives this object its own copy of the mesh asset, which it then bends
+		// alone.
+		m_OriginalVertices = new Vector3[m_MeshFilter.mesh.vertexCount];
 		m_CurrentVertices = new Vector3[m_MeshFilter.sharedMesh.vertexCount];
 		
 		// The original vertices stay untouched as the rest pose; each frame is rebuilt from them,

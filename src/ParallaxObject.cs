@@ -101,6 +101,7 @@ public class ParallaxObject : MonoBehaviour {
 		position.y = m_StartHeight + Random.Range(-m_RandomHeight, m_RandomHeight);
 		m_Transform.position = position;
 		m_PreviousPosition = position;
+		m_PreviousCameraPosition = m_CameraTransform.position;
 		
 		// Randomize toggles the GameObject off and on, which is harmless here because this Awake
 		// has already run.
@@ -126,6 +127,7 @@ public class ParallaxObject : MonoBehaviour {
 		else {
 			GameController.SharedController.OnGameStateChanged -= OnGameStateChanged;
 		}
+		GameController.SharedController.OnAreaTypeChanged -= OnAreaTypeChanged;
 		
 		ParallaxObjectManager.sm_ParallaxObjects.Remove(this);
 	}
@@ -338,7 +340,8 @@ public class ParallaxObject : MonoBehaviour {
 	private void OnGameRandomizeRequest() {
 		float cameraHeight = 2f * m_Camera.orthographicSize;
 		float cameraWidth = cameraHeight * m_Camera.aspect;
-		Vector3 position = m_Transform.position;
+		// Starts from the stored position, which holds neither the intro offset nor the drop.
+		Vector3 position = m_PreviousPosition;
 		position.x = m_Camera.transform.position.x + Random.Range(-cameraWidth * 0.5f, cameraWidth * 0.5f);
 		m_Transform.position = position;
 		// Without this, the next UpdateParallax would start from the old stored position and undo

@@ -191,10 +191,8 @@ public class PhysicsObject : MonoBehaviour {
         if(GameController.SharedController.m_MonkeyShip.gameObject.activeSelf)
         {
             Vector3 monkeyShipPos = GameController.SharedController.m_MonkeyShip.CachedTransform.position;
-            // Compares the ship's x against kickVector.x, which is still zero on entry, so the
-            // ship is chosen whenever it is right of the world origin rather than right of this
-            // object.
-            if(monkeyShipPos.x > kickVector.x) {
+            // The ship is chosen only when it is ahead of this object.
+            if(monkeyShipPos.x > currentPos.x) {
                 targetPos = monkeyShipPos;
                 foundTarget = true;
             }

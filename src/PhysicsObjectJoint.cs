@@ -90,6 +90,7 @@ public class PhysicsObjectJoint : MonoBehaviour
             if(m_ObjectTransform)
             {
                 m_PhysicsObject.OnCollisionEvent -= OnCollision;
+                m_PhysicsObject.SendDetachRequest -= Detach;
                 ObjectPool.sm_ObjectPool.ReturnPooledObject(m_ObjectTypeHash, m_ObjectTransform);
                 m_ObjectTransform = null;
             }
@@ -99,6 +100,7 @@ public class PhysicsObjectJoint : MonoBehaviour
             if(m_ObjectTransform)
             {
                 m_PhysicsObject.OnCollisionEvent -= OnCollision;
+                m_PhysicsObject.SendDetachRequest -= Detach;
                 ObjectPool.sm_ObjectPool.OrphanPooledObject(m_ObjectTypeHash, m_ObjectTransform, m_PhysicsObject.transform);
                 m_ObjectTransform = null;
             }

@@ -75,8 +75,9 @@ public class PostGameStatList : MonoBehaviour
 			pos.y = -i * m_Spacing;
 			transform.localPosition = pos;
 			transform.localScale = new Vector3(m_ObjectScale, m_ObjectScale, 1.0f);
-			go.SetActive(true);
+			// Init comes first, so the row's OnEnable computes the value of its own stat.
 			go.GetComponent<PostGameStat>().Init(m_PostGameStatData[i]);
+			go.SetActive(true);
 			m_ListObjects.Add(transform);
 			
 			var postGameStat = transform.GetComponent<PostGameStat>();
@@ -117,7 +118,7 @@ public class PostGameStatList : MonoBehaviour
 	void Scroll(float amount)
 	{
 		const int numAtTop = 3;
-		m_TotalScroll -= amount * m_ScrollSpeedScalar;
+		m_TotalScroll += amount * m_ScrollSpeedScalar;
 		// Scrolling stops once the last three rows are at the top; with 10 rows and spacing 40 the
 		// range is 0 to 280.
 		m_TotalScroll = Mathf.Clamp(m_TotalScroll, 0, (m_ListObjects.Count - numAtTop) * m_Spacing);

@@ -111,7 +111,8 @@ public class PowerupButton : MonoBehaviour
 			m_VirtualGood.Take(1);
 			UpdateText();
 			m_IsActive = m_VirtualGood.GetBalance() > 0 ? true : false;
-			m_ActiveFraction = m_IsActive ? 1.0f : 0.0f;
+			// Full either way: the last one fades to grey from here in ToggleOff.
+			m_ActiveFraction = 1.0f;
 			UpdateColors();
 			// When the last one is used the anchor is forced inactive and the button fades to
 			// grey.

@@ -94,6 +94,14 @@ public class Pupil : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        if(m_ParentEye)
+        {
+            m_ParentEye.OnParentEyeUpdate -= ParentEyeUpdated;
+        }
+    }
+
 	// Update is called once per frame
 	void Update () 
     {
@@ -136,14 +144,14 @@ public class Pupil : MonoBehaviour
                     filterFactor = Mathf.Clamp01(m_StateTimer * 2.0f);
                     break;
                 case Looktype.SpinAntiClockwise:
-                    lookDirection = new Vector3(-Mathf.Cos(m_EyeTimer * 20.0f),-Mathf.Sin(m_EyeTimer * 20.0f),0) * m_EyeRadius;
+                    lookDirection = new Vector3(Mathf.Cos(m_EyeTimer * 20.0f),-Mathf.Sin(m_EyeTimer * 20.0f),0) * m_EyeRadius;
                     filterFactor = Mathf.Clamp01(m_StateTimer * 2.0f);
                     break;
                 case Looktype.Explicit:
                     lookDirection = m_ExplicitLookDirection * m_EyeRadius;
                     break;
                 case Looktype.Player:
-                    playerPos = m_Transform.TransformPoint(m_InitialPos);          
+                    playerPos = m_ParentTransform.TransformPoint(m_InitialPos);          
                     // Matching z keeps depth out of the direction, so only the on-screen offset
                     // counts.
                     playerPos.z = GameController.CurrentPlayerPosition.z;

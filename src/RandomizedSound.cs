@@ -60,7 +60,7 @@ public class RandomizedSound : MonoBehaviour
 			return null;
 		}
 
-		int index = Random.Range(0, m_AudioClips.Length - 1);
+		int index = Random.Range(0, m_AudioClips.Length);
 
 		// Avoids playing the same clip twice in a row by stepping to the next index, which wraps
 		// at the array end.

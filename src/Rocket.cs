@@ -130,11 +130,9 @@ public class Rocket : MonoBehaviour
 			m_RigidBody.gravityScale = 0.0f;
 			if(m_EngineOn)
 			{
-				// Uses fixedDeltaTime inside Update, so drift speed per second depends on frame
-				// rate.
-				m_IntialPosition.x -= m_Speed * Time.fixedDeltaTime;
+				m_IntialPosition.x -= m_Speed * Time.deltaTime;
 
-				m_ForceOscillator.Update(Time.fixedDeltaTime);
+				m_ForceOscillator.Update(Time.deltaTime);
 				Vector3 targetPosition = m_IntialPosition;
                 targetPosition.y += m_ForceOscillator.Offset;
 
@@ -168,7 +166,7 @@ public class Rocket : MonoBehaviour
 			scaleDown = Mathf.Min(1.0f, scaleDown * 1.5f);
 			m_AudioSource.pitch = 1.1f;
 		}
-		m_AudioSource.pan = Mathf.Clamp01(cameraScale);
+		m_AudioSource.pan = Mathf.Clamp(cameraScale, -1.0f, 1.0f);
 		m_AudioSource.volume = Mathf.Clamp01(m_EngineTimeActive / 0.5f) * SFXManager.SharedManager.SFXVolume * (GameController.IsPaused ? 0.0f : 1.0f) * scaleDown;
 	}
 

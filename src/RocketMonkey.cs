@@ -78,6 +78,7 @@ public class RocketMonkey : PhysicsObject
 			m_ExplodingObjectJoint.enabled = true;
 			
 			m_ExplodingObjectRigidBody.fixedAngle = true;
+			m_RigidBody.fixedAngle = true;
 		}
 
 		for (int loop = 0; loop < m_Legs.Count; ++loop)
@@ -132,7 +133,7 @@ public class RocketMonkey : PhysicsObject
 	{
 		// Hits from its own exploding object are ignored; only the first other collision counts
 		// because of m_HasFallenOff.
-		if (collision.gameObject != m_ExplodingObject.gameObject &&
+		if ((!m_ExplodingObject || collision.gameObject != m_ExplodingObject.gameObject) &&
 		    !m_HasFallenOff)
 		{
 			if(collision.gameObject == GameController.SharedController.PlayerHorse.gameObject) {

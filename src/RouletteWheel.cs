@@ -8,7 +8,8 @@ using System.Collections.Generic;
 public class RouletteWheel : MonoBehaviour
 {
 	/// <summary>
-	/// Static, so spokes from every enabled wheel instance accumulate in one list.
+	/// Static, so spokes from every wheel instance share one list; a destroyed wheel takes its own
+	/// out.
 	/// </summary>
 	public static List<RouletteSpoke> m_RouletteSpokes = new List<RouletteSpoke>();
 	public struct RouletteSpoke
@@ -42,6 +43,15 @@ public class RouletteWheel : MonoBehaviour
 			m_RouletteSpokes.Add(spoke);
 		}
 		
+	}
+	
+	void OnDestroy()
+	{
+		for(int i = 0; i < m_Transform.childCount; i++)
+		{
+			tk2dTextMesh text = m_Transform.GetChild(i).GetChild(0).GetComponent<tk2dTextMesh>();
+			m_RouletteSpokes.RemoveAll(spoke => spoke.m_Text == text);
+		}
 	}
 	
 	void OnEnable()

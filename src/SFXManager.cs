@@ -258,7 +258,7 @@ public class SFXManager : MonoBehaviour
 		{
 			// The rocket loop ramps up by 4 per second while the rocket powerup lasts, limited by
 			// the SFX and pause volumes.
-			m_RocketLoopSound.volume = Mathf.Clamp01((m_RocketLoopSound.volume + Time.deltaTime * 4f) * m_SFXVolume * m_PauseVolume);
+			m_RocketLoopSound.volume = Mathf.Min(m_RocketLoopSound.volume + Time.deltaTime * 4f, Mathf.Clamp01(m_SFXVolume * m_PauseVolume));
 
 			yield return null;	
 		}

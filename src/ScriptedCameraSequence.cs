@@ -176,9 +176,10 @@ public class ScriptedCameraSequence : MonoBehaviour
         if(currentCameraPosition.m_Skippable && Input.GetMouseButtonDown(0) && GameController.CurrentGameState == GameController.GameState.Intro)
         {
             SFXManager.SharedManager.FadeOutIntro();
-            // Called without a null check, so a subscriber must exist whenever a skippable step
-            // can be tapped.
-            OnScriptedCameraSequenceEvent("introskip");
+            if (OnScriptedCameraSequenceEvent != null)
+            {
+                OnScriptedCameraSequenceEvent("introskip");
+            }
         }
 
         if(m_Timer > m_CameraPositions[m_CurrentCameraPosition].m_StateTime)
@@ -246,7 +247,10 @@ public class ScriptedCameraSequence : MonoBehaviour
     {
         if(GameController.CurrentGameState == GameController.GameState.CharacterSelect || GameController.CurrentGameState == GameController.GameState.Tutorial)
         {
-            OnScriptedCameraSequenceEvent("reset");
+            if (OnScriptedCameraSequenceEvent != null)
+            {
+                OnScriptedCameraSequenceEvent("reset");
+            }
             base.gameObject.SetActive(false);
         }
     }

@@ -175,8 +175,8 @@ public class Shoal : MonoBehaviour
 
 	void SetInactive()
 	{
-		// The time is compared with m_Timer, which is never reset, so after the first cycle
-		// respawn can happen right away.
+		// The time is compared with m_Timer, which restarts here, so the respawn waits 5 to 8 s.
+		m_Timer = 0;
 		m_SpawnTime = 5 + (3 * Random.Range(0f, 1f));
 		// Speed falls in the range -max to 0, so the shoal always moves left. Moving left also
 		// flips the shoal 180 degrees around Y.

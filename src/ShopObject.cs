@@ -56,9 +56,13 @@ public class ShopObject : MonoBehaviour
 	}
 
 	void Start() {
-		// The handler is added on every Start and never removed here, so every row hears every
-		// purchase and filters by its own ID.
+		// Every row hears every purchase and filters by its own ID; OnDestroy removes the
+		// handler.
 		Soomla.Store.StoreEvents.OnItemPurchased += OnItemPurchased;
+	}
+
+	void OnDestroy() {
+		Soomla.Store.StoreEvents.OnItemPurchased -= OnItemPurchased;
 	}
 
 	void OnItemPurchased(Soomla.Store.PurchasableVirtualItem item, string info) {
@@ -128,8 +132,9 @@ public class ShopObject : MonoBehaviour
 				Soomla.Store.VirtualGood item = Soomla.Store.StoreInfo.GetItemByItemId(m_SaveGameID) as Soomla.Store.VirtualGood;
 				// Single items can be bought once; stackable ones up to a balance of 3.
 				if (item.GetBalance () == 0 || (m_CanOwnMultiple && item.GetBalance() < 3)) {
-					item.Buy (m_SaveGameID);
+					// Set before Buy, which may raise the purchase event before it returns.
 					m_AwaitingPurchase = true;
+					item.Buy (m_SaveGameID);
 				} else if (m_CanOwnMultiple && item.GetBalance() >= 3) {
 					// bounce item count instead
 					SFXManager.SharedManager.PlayError();
@@ -332,9 +337,8 @@ public class ShopObject : MonoBehaviour
 			m_ObjectCost.gameObject.SetActive (true);
 		}
 		if (m_ItemCount) {
-			// Uses the stackable flag from the previous data, because m_CanOwnMultiple is only
-			// updated further down.
-			m_ItemCount.gameObject.SetActive (m_CanOwnMultiple);
+			// Uses the new data's stackable flag; m_CanOwnMultiple is only updated further down.
+			m_ItemCount.gameObject.SetActive (data.canOwnMultiple);
 		}
 
 		// Undoes the move made in OnPurchased before the sold state is cleared.

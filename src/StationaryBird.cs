@@ -260,8 +260,11 @@ public class StationaryBird : PhysicsObject
                     m_FootOscillator.Active = false;
                     m_WingFlapOscillator.Active = false;
 
-                    m_PupilLeft.m_LookType = Pupil.Looktype.Player;
-                    m_PupilRight.m_LookType = Pupil.Looktype.Player;
+                    if(m_PupilLeft)
+                    {
+                        m_PupilLeft.m_LookType = Pupil.Looktype.Player;
+                        m_PupilRight.m_LookType = Pupil.Looktype.Player;
+                    }
                     break;
                 case BirdState.Chattering:
                     m_BeakChatterOscillator.Active = true;
@@ -270,9 +273,12 @@ public class StationaryBird : PhysicsObject
                     // Lets the struck bird tumble; Flying had locked its rotation.
                     m_RigidBody.fixedAngle = false;
 
-                    m_PupilLeft.m_LookType = Pupil.Looktype.SpinAntiClockwise;
-                    m_PupilRight.m_LookType = Pupil.Looktype.SpinClockwise;
-                    m_PupilRight.m_AllowParentControl = false;
+                    if(m_PupilLeft)
+                    {
+                        m_PupilLeft.m_LookType = Pupil.Looktype.SpinAntiClockwise;
+                        m_PupilRight.m_LookType = Pupil.Looktype.SpinClockwise;
+                        m_PupilRight.m_AllowParentControl = false;
+                    }
 
                     // Gives back the gravity that m_StationaryBeforeFlight had turned off, so the
                     // bird falls.

@@ -96,8 +96,13 @@ public class SwingingMonkeyBody : PhysicsObject
 			    playerPos.y < monkeyPos.y &&
 			    distance < (m_MineDropDistance * m_MineDropDistance))
 			{
-				// Only the drop flags are set here; limbs and head stay in their hanging state.
+				// Only the joints and drop flags are set here; limbs and head stay in their hanging
+				// state.
 				m_DistanceJoint.enabled		= false;
+				if (m_ChildDistanceJoint)
+				{
+					m_ChildDistanceJoint.enabled	= false;
+				}
 				m_HasDropped				= true;
 				
 				m_IsFalling 				= true;

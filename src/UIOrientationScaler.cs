@@ -23,7 +23,7 @@ public class UIOrientationScaler : MonoBehaviour
 	
 	private void OnEnable ()
 	{
-		UpdateOrientation ();
+		StartCoroutine ();
 	}
 	
 	private void StartCoroutine ()

@@ -187,14 +187,18 @@ public class UnlockScreen : MonoBehaviour
 	
 	void Update () 
 	{
-		// Flags are cleared once acted on, so each set starts one run.
+		// Flags are cleared once acted on, so each set starts one run and ends the one before.
 		if(m_ForcePlay)
 		{
+			StopCoroutine("Activate");
+			StopCoroutine("DeActivate");
 			StartCoroutine("Activate");
 			m_ForcePlay = false;
 		}
 		if(m_ForceStop)
 		{
+			StopCoroutine("Activate");
+			StopCoroutine("DeActivate");
 			StartCoroutine("DeActivate");
 			m_ForceStop = false;
 		}

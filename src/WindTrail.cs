@@ -144,7 +144,7 @@ public class WindTrail : MonoBehaviour
 
   /// <summary>
   /// Trail time 0 drops the old trail before the jump, and Randomize restores a length frames
-  /// later, so no streak is drawn. Update stays paused meanwhile.
+  /// later, after the transform has moved, so no streak is drawn. Update stays paused meanwhile.
   /// </summary>
   IEnumerator ResetTrail()
   {
@@ -152,6 +152,8 @@ public class WindTrail : MonoBehaviour
     m_TrailRenderer.time = 0.0f;
     yield return new WaitForEndOfFrame();
     ResetPosition();
+    m_BasePosition.y = m_YCoord + (Mathf.Sin(m_Time) * m_OscillationSize);
+    m_Transform.localPosition = m_BasePosition + m_LoopVector;
     yield return new WaitForEndOfFrame();
     Randomize();
     yield return new WaitForEndOfFrame();

@@ -10,7 +10,7 @@ namespace UnityEngine.SocialPlatforms
 	public interface IAchievement
 	{
 		string id { get; }
-		double percentCompleted { get; }
+		double percentCompleted { get; set; }
 		bool completed { get; }
 	}
 
@@ -64,7 +64,13 @@ namespace UnityEngine
 
 		public static void LoadAchievements(Action<IAchievement[]> callback)
 		{
-			callback(new List<IAchievement>(sm_Achievements.Values).ToArray());
+			// Each load hands out copies, as a service's answer would be.
+			List<IAchievement> loaded = new List<IAchievement>();
+			foreach (Achievement achievement in sm_Achievements.Values)
+			{
+				loaded.Add(new Achievement { id = achievement.id, percentCompleted = achievement.percentCompleted });
+			}
+			callback(loaded.ToArray());
 		}
 
 		public static void ReportProgress(string achievementId, double progress, Action<bool> callback)
