@@ -436,4 +436,157 @@ public class RunTests
 		FieldInfo dest = typeof(GradientSky).GetField("m_DestSkySettings", BindingFlags.Instance | BindingFlags.NonPublic);
 		Assert.Equal(m_Scene.Controller.CurrentAreaType.ToString(), ((GradientSky.SkySettings)dest.GetValue(m_Scene.Controller.m_Sky)).m_Name);
 	}
+	private static int Playing(AudioClip clip)
+	{
+		int playing = 0;
+		foreach (AudioSource source in Scene.Components<AudioSource>())
+		{
+			if (source.clip == clip && source.isPlaying)
+			{
+				++playing;
+			}
+		}
+		return playing;
+	}
+
+	[Fact]
+	public void ABouncyFishSquashPlaysOneBounceSound()
+	{
+		m_Scene.StartRun();
+		BouncyFish fish = Ahead("Bouncy Fish", 6f, 6f).GetComponent<BouncyFish>();
+		// Long enough for a bounce sound from before to end.
+		m_Scene.Seconds(1.1f);
+		fish.TriggerBounce();
+		m_Scene.Frames(12);
+		Assert.Equal(1, Playing(SFXManager.SharedManager.m_BounceSound.m_AudioClips[0]));
+	}
+
+	[Fact]
+	public void MonkeysThatFellSitLockedAgainWhenReused()
+	{
+		m_Scene.StartRun();
+		GameObject boat = Ahead("Dinghy Monkey", 20f, 2f);
+		GameObject rocket = Ahead("Rocket", 40f, 8f);
+		DinghyMonkey sailor = boat.GetComponentInChildren<DinghyMonkey>();
+		RocketMonkey rider = rocket.GetComponentInChildren<RocketMonkey>();
+		sailor.TriggerMonkeyFall();
+		rider.TriggerMonkeyFall();
+		m_Scene.Frames(1);
+		boat.SetActive(false);
+		rocket.SetActive(false);
+		boat.SetActive(true);
+		rocket.SetActive(true);
+		m_Scene.Frames(1);
+		Assert.True(sailor.rigidbody2D.fixedAngle);
+		Assert.True(rider.rigidbody2D.fixedAngle);
+	}
+
+	[Fact]
+	public void ABirdHittingSceneryWithoutABodyShedsFeathers()
+	{
+		m_Scene.StartRun();
+		FlyingBird bird = Ahead("Flying Bird", 5f, 6f).GetComponent<FlyingBird>();
+		GameObject rock = new GameObject("Rock");
+		m_Scene.Placed.Add(rock);
+		bird.HandleCollisionEvent(bird, rock, bird.transform.position);
+		m_Scene.Frames(1);
+		m_Scene.AssertNoExceptions();
+	}
+
+	[Fact]
+	public void BirdsPlanesAndRocketsFlyAtTheirSpeedPerSecondWhateverThePhysicsStep()
+	{
+		m_Scene.StartRun();
+		float fixedStep = Time.fixedDeltaTime;
+		// A 50 Hz physics step under 60 frames a second.
+		Time.fixedDeltaTime = 0.02f;
+		try
+		{
+			FlyingBird bird = Ahead("Flying Bird", 14f, 10f).GetComponent<FlyingBird>();
+			bird.m_FlySpeed = 5f;
+			MonkeyPlane plane = Ahead("Monkey Plane", 14f, 16f).GetComponentInChildren<MonkeyPlane>();
+			Rocket rocket = Ahead("Rocket", 14f, 22f).GetComponent<Rocket>();
+			m_Scene.Seconds(0.5f);
+			float birdX = bird.transform.position.x, planeX = plane.transform.position.x, rocketX = rocket.transform.position.x;
+			m_Scene.Seconds(2f);
+			Assert.InRange((birdX - bird.transform.position.x) / 2f, 4.75f, 5.25f);
+			Assert.InRange((planeX - plane.transform.position.x) / 2f, 0.95f * plane.m_Speed, 1.05f * plane.m_Speed);
+			Assert.InRange((rocketX - rocket.transform.position.x) / 2f, 0.95f * rocket.m_Speed, 1.05f * rocket.m_Speed);
+		}
+		finally
+		{
+			Time.fixedDeltaTime = fixedStep;
+		}
+	}
+
+	private static Pupil MakePupil(Pupil parent)
+	{
+		GameObject go = new GameObject("Pupil");
+		go.SetActive(false);
+		go.transform.position = Camera.main.transform.position + new Vector3(0f, 0f, 10f);
+		go.AddComponent<MeshRenderer>();
+		Pupil pupil = go.AddComponent<Pupil>();
+		pupil.m_ParentEye = parent;
+		go.SetActive(true);
+		return pupil;
+	}
+
+	[Fact]
+	public void PupilsSpinEachWayAndADestroyedChildLeavesItsParentEye()
+	{
+		m_Scene.Controller.SetGameState(GameController.GameState.CharacterSelect);
+		m_Scene.Seconds(1f);
+		Pupil pupil = MakePupil(null);
+		Vector3 rest = pupil.transform.localPosition;
+		float[] turns = new float[2];
+		Pupil.Looktype[] spins = { Pupil.Looktype.SpinClockwise, Pupil.Looktype.SpinAntiClockwise };
+		for (int i = 0; i < 2; ++i)
+		{
+			pupil.m_LookType = spins[i];
+			m_Scene.Seconds(0.6f);
+			Vector3 a = pupil.transform.localPosition - rest;
+			m_Scene.Frames(1);
+			Vector3 b = pupil.transform.localPosition - rest;
+			turns[i] = a.x * b.y - a.y * b.x;
+		}
+		Assert.True(turns[0] * turns[1] < 0f);
+
+		Pupil child = MakePupil(pupil);
+		Assert.NotNull(pupil.OnParentEyeUpdate);
+		Object.Destroy(child.gameObject);
+		m_Scene.Frames(1);
+		Assert.Null(pupil.OnParentEyeUpdate);
+		Object.Destroy(pupil.gameObject);
+	}
+
+	[Fact]
+	public void AGrinningMonkeysEyesStayEvilAfterABlink()
+	{
+		m_Scene.StartRun();
+		GameObject monkey = Ahead("Balloon Monkey", 30f, 12f);
+		MonkeyEyes eyes = monkey.GetComponentInChildren<MonkeyEyes>();
+		MonkeyHead.MonkeyHeadState head = MonkeyHead.MonkeyHeadState.Normal;
+		monkey.GetComponentInChildren<MonkeyHead>().OnMonkeyHeadStateChanged += state => head = state;
+		// The head grins now and then by itself; a blink that starts and ends within a grin is
+		// watched.
+		bool blinking = false;
+		for (int i = 0; i < 1800; ++i)
+		{
+			m_Scene.Frames(1);
+			if (head != MonkeyHead.MonkeyHeadState.Grinning)
+			{
+				blinking = false;
+			}
+			else if (eyes.m_EyeState == MonkeyEyes.EyeState.eyesClosed)
+			{
+				blinking = true;
+			}
+			else if (blinking)
+			{
+				Assert.Equal(MonkeyEyes.EyeState.eyesEvil, eyes.m_EyeState);
+				return;
+			}
+		}
+		Assert.Fail("No blink within a grin");
+	}
 }
