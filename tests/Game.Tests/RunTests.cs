@@ -589,4 +589,49 @@ public class RunTests
 		}
 		Assert.Fail("No blink within a grin");
 	}
+	[Fact]
+	public void AnAimedKickGoesAheadPastTheShipBehindIt()
+	{
+		m_Scene.StartRun();
+		m_Scene.Controller.SpawnMonkeyShip(10f, MonkeyShip.BoatType.Chest);
+		PhysicsObject kicked = Ahead("Stationary Bird", 40f, 12f).GetComponent<PhysicsObject>();
+		Ahead("Stationary Bird", 60f, 12f);
+		m_Scene.Frames(2);
+		Assert.True(m_Scene.Controller.m_MonkeyShip.transform.position.x < kicked.transform.position.x);
+		object[] kick = { Vector3.zero };
+		Assert.True((bool)typeof(PhysicsObject).GetMethod("GetKickVector", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(kicked, kick));
+		Assert.True(((Vector3)kick[0]).x > 0f);
+	}
+
+	[Fact]
+	public void TheRocketLoopRisesToTheSoundVolumeSetting()
+	{
+		Horse horse = m_Scene.StartRun();
+		SFXManager.SharedManager.SetSFXVolume(0.5f);
+		try
+		{
+			horse.ApplyPowerUp(ChestScript.PowerupType.Rocket);
+			m_Scene.Seconds(1f);
+			Assert.Equal(ChestScript.PowerupType.Rocket, horse.PowerUpState);
+			Assert.Equal(0.5f, SFXManager.SharedManager.m_RocketLoopSound.volume, 2);
+		}
+		finally
+		{
+			SFXManager.SharedManager.SetSFXVolume(1f);
+		}
+	}
+
+	[Fact]
+	public void ACoinReusedWithoutTheMagnetListensForItOnce()
+	{
+		Horse horse = m_Scene.StartRun();
+		CoinsAhead(30f, 6f);
+		Collectable coin = m_Scene.Placed[m_Scene.Placed.Count - 1].GetComponentInChildren<Collectable>();
+		for (int i = 0; i < 3; ++i)
+		{
+			coin.gameObject.SetActive(false);
+			coin.gameObject.SetActive(true);
+		}
+		Assert.Single(horse.OnPowerupApply.GetInvocationList(), handler => handler.Target == coin);
+	}
 }
