@@ -52,6 +52,22 @@ public class MenuTests
 	}
 
 	[Fact]
+	public void PausingDuringAHitPauseStopsTimeUntilResumed()
+	{
+		m_Scene.StartRun();
+		m_Scene.Controller.TriggerHitPause(false);
+		m_Scene.Frames(1);
+		Assert.True(m_Scene.Controller.IsHitPaused);
+		m_Scene.Controller.SendMessage("PauseButtonPressed");
+		m_Scene.Frames(3);
+		Assert.Equal(0f, Time.timeScale);
+		m_Scene.Controller.SendMessage("PauseButtonPressed");
+		m_Scene.Seconds(0.5f);
+		Assert.False(m_Scene.Controller.IsHitPaused);
+		Assert.Equal(1f, Time.timeScale);
+	}
+
+	[Fact]
 	public void OptionRowsToggleStepSaveAndShowTheirValues()
 	{
 		m_Scene.Controller.SetGameState(GameController.GameState.CharacterSelect);

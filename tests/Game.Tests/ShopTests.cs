@@ -177,7 +177,10 @@ public class ShopTests
 		}
 		Assert.True(Social.localUser.authenticated);
 		Assert.False(tk2dButton.sm_AllButtonsInvalid);
-		Assert.StartsWith("Social: leaderboard", log.ToString());
+		// The sign-in lists the loaded achievements first, then the leaderboard shows, not the
+		// achievements.
+		Assert.Contains("Social: leaderboard", log.ToString());
+		Assert.DoesNotContain("Social: achievements", log.ToString());
 	}
 
 	[Fact]
@@ -195,6 +198,37 @@ public class ShopTests
 		m_Scene.Controller.m_TrophiesScreen.gameObject.SetActive(false);
 		m_Scene.Frames(1);
 		Assert.Empty(m_Scene.Controller.m_TrophiesScreen.GetComponentsInChildren<ShopObject>(true));
+		// The dropped rows no longer hear purchases.
+		Assert.DoesNotContain(StoreEvents.OnItemPurchased.GetInvocationList(), handler => handler.Target is ShopObject && !(ShopObject)handler.Target);
+	}
+
+	private static double Progress(string achievement)
+	{
+		double progress = 0.0;
+		Social.LoadAchievements(all =>
+		{
+			foreach (UnityEngine.SocialPlatforms.IAchievement a in all)
+			{
+				if (a.id == achievement)
+				{
+					progress = a.percentCompleted;
+				}
+			}
+		});
+		return progress;
+	}
+
+	[Fact]
+	public void AchievementIncrementsBeforeTheNextLoadAddUp()
+	{
+		string id = GameCenterInit.GetAchievementString(GameCenterInit.AchievementType.CrabJuggler);
+		GameCenterInit.IncrementAchievementScore(GameCenterInit.AchievementType.CrabJuggler, 10f);
+		// Signing in loads the achievements the game then adds to.
+		GameCenterInit.BeginAuthentication();
+		double before = Progress(id);
+		GameCenterInit.IncrementAchievementScore(GameCenterInit.AchievementType.CrabJuggler, 10f);
+		GameCenterInit.IncrementAchievementScore(GameCenterInit.AchievementType.CrabJuggler, 10f);
+		Assert.Equal(before + 20.0, Progress(id), 3);
 	}
 }
 
