@@ -193,7 +193,7 @@ public class Pupil : MonoBehaviour
                     break;
                 case Looktype.CurrentTouch:
                     Vector3 mousePos = Input.mousePosition;
-                    playerPos = m_Transform.TransformPoint(m_InitialPos);
+                    playerPos = m_ParentTransform.TransformPoint(m_InitialPos);
                     if(m_Camera)
                     {
                         Vector3 posOnScreen = m_Camera.WorldToScreenPoint(playerPos);
