@@ -135,19 +135,19 @@ public class BalloonMonkey : PhysicsObject
             float mineLiveChance = 0;
             switch (GameController.SharedController.CurrentDifficulty)
             {
-                case 0:
+                case GameController.DifficultyType.Easy:
                     {
                         mineDropChance = 0.25f;
                         mineLiveChance = 1f;
                     }
                     break;
-                case 1:
+                case GameController.DifficultyType.Normal:
                     {
                         mineDropChance = 0.5f;
                         mineLiveChance = 0.25f;
                     }
                     break;
-                case 2:
+                case GameController.DifficultyType.Hard:
                     {
                         mineDropChance = 0.75f;
                     }

@@ -122,9 +122,9 @@ public class BirdManager : MonoBehaviour {
 
 	public void Reset()
 	{
-		// The literal 6 matches BirdType.Max; it indexes every slot, so every type needs at least
-		// one config or this throws on a null list.
-		for( int type = 0; type < 6; ++type )
+		// Every slot is visited, so every type needs at least one config or this throws on a null
+		// list.
+		for( int type = 0; type < (int)BirdType.Max; ++type )
 		{
 			List<BirdData> birds = m_BirdData[type];
 			for( int birdIndex = 0; birdIndex < birds.Count; ++birdIndex )

@@ -212,7 +212,7 @@ public class ExplodeScript : MonoBehaviour {
 				m_RigidBody2D.velocity *= 0.5f;
 				m_RigidBody2D.angularVelocity *= 0.5f;
 				
-				Vector3 localPosition = m_Transform.position;
+				Vector3 position = m_Transform.position;
 				
 				m_HasHitWater = true;
 		
@@ -222,15 +222,15 @@ public class ExplodeScript : MonoBehaviour {
 				
 				// Captured before gravity and velocity changes, so the splash decision uses the
 				// state at impact.
-				bool canSplash = GameController.SharedController != null && GameController.SharedController.ShouldTriggerParticleEffect(localPosition.x) && m_Renderer && m_Renderer.enabled;
+				bool canSplash = GameController.SharedController != null && GameController.SharedController.ShouldTriggerParticleEffect(position.x) && m_Renderer && m_Renderer.enabled;
 			
 				m_RigidBody2D.gravityScale = 0.0f;
 				
 				// Only objects still moving faster than 1 unit per second make a splash and a
 				// sound.
 				if(m_RigidBody2D.velocity.sqrMagnitude > 1.0f) {
-					if(GameController.SharedController && GameController.SharedController.ShouldTriggerParticleEffect(localPosition.x)) {
-						float soundPan = GameController.SharedController.CalculateSoundPan(localPosition.x);
+					if(GameController.SharedController && GameController.SharedController.ShouldTriggerParticleEffect(position.x)) {
+						float soundPan = GameController.SharedController.CalculateSoundPan(position.x);
 						SFXManager.SharedManager.m_SplashMedium.Play(SFXManager.SharedManager.SFXVolume, soundPan);
 					}
 					

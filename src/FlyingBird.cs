@@ -133,8 +133,8 @@ public class FlyingBird : PhysicsObject
 		
 		if( m_RandomizeColor && !s_HasInitializedSprites )
 		{
-			tk2dSprite spriteManager = GetComponent<tk2dSprite>();
-			InitAlternativeSprites( spriteManager );
+			tk2dSprite sprite = GetComponent<tk2dSprite>();
+			InitAlternativeSprites( sprite );
 			s_HasInitializedSprites = true;
 		}
 

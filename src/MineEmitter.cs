@@ -12,14 +12,14 @@ public class MineEmitter : MonoBehaviour
     public bool   m_MineEmitterActive;
     public float  m_MineTorque;
 
-    Queue<Transform> m_ActiveCoins;
+    Queue<Transform> m_ActiveMines;
     Transform        m_Transform;
     float            m_Timer;
 
     void Awake()
     {
         m_Transform = transform;
-        m_ActiveCoins = new Queue<Transform>(40);
+        m_ActiveMines = new Queue<Transform>(40);
     }
     
     void Update()
@@ -32,16 +32,16 @@ public class MineEmitter : MonoBehaviour
             // even when frames are long.
             if (m_Timer > m_SpawnRate)
             {
-                Transform newCoin = ObjectPool.sm_ObjectPool.GetFreeObject(m_ParticleName);
+                Transform newMine = ObjectPool.sm_ObjectPool.GetFreeObject(m_ParticleName);
                 // An empty pool returns null; that tick is skipped but the timer still advances.
-                if (newCoin)
+                if (newMine)
                 {
-                    newCoin.parent             = null;
-                    newCoin.position           = m_Transform.position;
-                    newCoin.gameObject.SetActive(true);
-                    newCoin.rigidbody2D.AddTorque(m_MineTorque);
-                    newCoin.localEulerAngles = new Vector3(0.0f, 0.0f, -25.0f);
-                    m_ActiveCoins.Enqueue(newCoin);
+                    newMine.parent             = null;
+                    newMine.position           = m_Transform.position;
+                    newMine.gameObject.SetActive(true);
+                    newMine.rigidbody2D.AddTorque(m_MineTorque);
+                    newMine.localEulerAngles = new Vector3(0.0f, 0.0f, -25.0f);
+                    m_ActiveMines.Enqueue(newMine);
                 }
                 
                 m_Timer -= m_SpawnRate;
@@ -50,11 +50,11 @@ public class MineEmitter : MonoBehaviour
 
         // Mines are spawned in order and move left, so only the oldest one can leave the screen
         // first; at most one is returned per frame.
-        if (m_ActiveCoins.Count > 0)
+        if (m_ActiveMines.Count > 0)
         {
-            if (m_ActiveCoins.Peek().position.x < GameController.SharedController.GameCameraTransform.position.x - GameController.SharedController.CameraWidth * 0.5f)
+            if (m_ActiveMines.Peek().position.x < GameController.SharedController.GameCameraTransform.position.x - GameController.SharedController.CameraWidth * 0.5f)
             {
-                ObjectPool.sm_ObjectPool.ReturnPooledObject(m_ParticleName, m_ActiveCoins.Dequeue());
+                ObjectPool.sm_ObjectPool.ReturnPooledObject(m_ParticleName, m_ActiveMines.Dequeue());
             }
         }
     }

@@ -70,8 +70,8 @@ public class MonkeyPlane : MonoBehaviour
     /// </summary>
     public static void InitClass()
     {
-        string s = "Explosion";
-        s_PlaneExplodeEffectIndex = ParticleManager.SharedManager.GetEffectIndex(s.GetHashCode());
+        string effectName = "Explosion";
+        s_PlaneExplodeEffectIndex = ParticleManager.SharedManager.GetEffectIndex(effectName.GetHashCode());
     }
 
     /// <summary>

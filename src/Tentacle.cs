@@ -24,13 +24,13 @@ public class Tentacle : MonoBehaviour
 		// always gives a mine.
 		switch (GameController.SharedController.CurrentDifficulty)
 		{
-		case 0:
+		case GameController.DifficultyType.Easy:
 			bombChance = 0f;
 			break;
-		case 1:
+		case GameController.DifficultyType.Normal:
 			bombChance = 0.25f;
 			break;
-		case 2:
+		case GameController.DifficultyType.Hard:
 			bombChance = 0.75f;
 			break;
 		default:

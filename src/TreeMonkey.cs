@@ -119,13 +119,13 @@ public class TreeMonkey : PhysicsObject
 			float explodeChance = 0.0f;
 			switch(GameController.SharedController.CurrentDifficulty)
 			{
-			case 0:
+			case GameController.DifficultyType.Easy:
 				explodeChance = 0.0f;
 				break;
-			case 1:
+			case GameController.DifficultyType.Normal:
 				explodeChance = 0.2f;
 				break;
-			case 2:
+			case GameController.DifficultyType.Hard:
 				explodeChance = 0.4f;
 				break;
 			default:

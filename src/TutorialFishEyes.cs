@@ -105,7 +105,7 @@ public class TutorialFishEyes : MonoBehaviour
 		lookDirection *= 0.9f; // The pupils are set back a bit and it looks unnatural when
 								// the fish is looking way off to the side.
 		
-		m_Pupils[0].m_ExplicitLookDirection = (Vector3)lookDirection;
+		m_Pupils[0].m_ExplicitLookDirection = lookDirection;
 	}
 	
 	public enum EyeState

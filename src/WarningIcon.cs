@@ -49,7 +49,6 @@ public class WarningIcon : MonoBehaviour
         // 0 at the game camera's bottom, 1 at its top. Camera height 10 with the parent 2.5 above
         // the bottom gives 0.25. Clamped so the marker stays on screen.
         float fractionalY = (parentY - cameraBottomY) / GameController.SharedController.CameraHeight;
-        Vector3 UICameraPosition = GameController.SharedController.UICameraTransform.position;
         float UICameraWidthHalf = GameController.SharedController.UICameraWidth * 0.5f;
         float UICameraHeightHalf = GameController.SharedController.UICameraHeight * 0.5f;
         Vector3 adjustment = Vector3.zero;
