@@ -84,9 +84,8 @@ public class HorseHead : MonoBehaviour {
 	
 	private void OnHorsePowerupApply()
 	{
-	    ChestScript.PowerupType finalPowerUpState = m_ParentHorse.PowerUpState;
 
-		switch (finalPowerUpState)
+		switch (m_ParentHorse.PowerUpState)
 		{
 			case ChestScript.PowerupType.Rocket:
 			if (m_ParentHorse.m_IsEngineOn)

@@ -33,8 +33,8 @@ public class LevelComponentManager : MonoBehaviour
 	public bool m_ForceSpawnBGParallax;
 	
 	// bg stuff
-	public ParallaxObject[] m_BGParallaxObjects = new ParallaxObject[4];
-	public ParallaxObject[] m_DistantBGParallaxObjects = new ParallaxObject[4];
+	public ParallaxObject[] m_BGParallaxObjects = new ParallaxObject[(int)GameController.AreaType.Max];
+	public ParallaxObject[] m_DistantBGParallaxObjects = new ParallaxObject[(int)GameController.AreaType.Max];
 	public GameObject m_BGObject;
 	public GameObject m_DistantBGObject;
 	private Material m_DistantBGObjectMaterial;
@@ -180,9 +180,6 @@ public class LevelComponentManager : MonoBehaviour
 							levelObject.m_CoinString = attr.Value;
 							break;
 						case "Path":
-							int hashValue 			= attr.Value.GetHashCode();
-							// Looked up by the path string itself; the hashValue above is never
-							// read.
 							LevelObjectPool pool 	= m_LevelObjectPoolHashTable[ attr.Value ] as LevelObjectPool;
 							if( pool == null )
 							{
@@ -380,11 +377,11 @@ public class LevelComponentManager : MonoBehaviour
 
 	public void ForceComponentToggled( tk2dUIItem parameter )
 	{
-		tk2dUIToggleControl tgContol = parameter.GetComponent< tk2dUIToggleControl >();
+		tk2dUIToggleControl toggleControl = parameter.GetComponent< tk2dUIToggleControl >();
 
-		if( tgContol != null )
+		if( toggleControl != null )
 		{
-			m_DebugForceComponent = tgContol.IsOn;
+			m_DebugForceComponent = toggleControl.IsOn;
 		}
 	}
 
@@ -698,7 +695,7 @@ public class LevelComponentManager : MonoBehaviour
 			// reaching Max wraps to Obstacle.
 			claimedType	+= ( UnityEngine.Random.Range( 0.0f, 1.0f ) > 0.5f ) ? -1 : +1;
 			
-			if( claimedType < 1 )	claimedType  = (int)LevelComponentParams.ComponentType.EndGamePrepare;
+			if( claimedType < (int)LevelComponentParams.ComponentType.Obstacle )	claimedType  = (int)LevelComponentParams.ComponentType.EndGamePrepare;
 			else if( claimedType >= (int)LevelComponentParams.ComponentType.Max )
 				claimedType  = (int)LevelComponentParams.ComponentType.Obstacle;
 		}
@@ -748,7 +745,6 @@ public class LevelComponentManager : MonoBehaviour
 				
 				float cameraWidth 				= GameController.SharedController.CameraWidth;
 				
-				float xCoord 					= component.m_Width;
 				// Placed just off screen right, or against the last chunk's right edge if that is
 				// further. For example, with the last chunk at x 50, width 20, and a new width of
 				// 10: 50 + 10 + 5 = 65.

@@ -14,11 +14,7 @@ public class MathHelpers {
 	/// </summary>
 	public static float GetYRotFromVec(Vector2 v1) {
 		
-		float angle = 0;
-		
-		angle = Mathf.Atan2(v1.x, v1.y) - (0.5f * Mathf.PI);
-		
-		return angle;
+		return Mathf.Atan2(v1.x, v1.y) - (0.5f * Mathf.PI);
 	}
 	
 	
@@ -184,8 +180,6 @@ public class MathHelpers {
 		value = Mathf.Repeat(value + Mathf.PI, Mathf.PI * 2) - Mathf.PI;
 		
 		// Parabolic sine approximation, exact at 0, PI/2 and PI. At PI/2 it gives 2 - 1 = 1.
-		float y = 4*invPi*value - 4*invPi2*value*Mathf.Abs(value);
-		
-		return y;
+		return 4*invPi*value - 4*invPi2*value*Mathf.Abs(value);
 	}
 }

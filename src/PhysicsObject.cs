@@ -246,21 +246,21 @@ public class PhysicsObject : MonoBehaviour {
         s_BodyLayer = LayerMask.NameToLayer("Horse Body");
         s_LegLayer = LayerMask.NameToLayer("Horse Leg");
         s_OceanLayer = LayerMask.NameToLayer("Ocean");
-        string effectNameHash = "MonkeySmoke";
-        sm_MonkeySmokeEffectIndex = ParticleManager.SharedManager.GetEffectIndex(effectNameHash.GetHashCode());
-        string waterBubblesHash = "Water Bubbles";
-        s_WaterBubbleEffectIndex = ParticleManager.SharedManager.GetEffectIndex(waterBubblesHash.GetHashCode());
-        string hitMarkerHash = "Hit Marker";
-        s_HitMarkerEffectIndex = ParticleManager.SharedManager.GetEffectIndex(hitMarkerHash.GetHashCode());
-        string hitMarkerPlayerHash = "Hit Marker Player";
-        s_HitMarkerEffectIndexPlayer = ParticleManager.SharedManager.GetEffectIndex(hitMarkerPlayerHash.GetHashCode());
-        string featherHash = "Feathers";
-        s_FeathersEffectIndex = ParticleManager.SharedManager.GetEffectIndex(featherHash.GetHashCode());
+        string monkeySmokeName = "MonkeySmoke";
+        sm_MonkeySmokeEffectIndex = ParticleManager.SharedManager.GetEffectIndex(monkeySmokeName.GetHashCode());
+        string waterBubblesName = "Water Bubbles";
+        s_WaterBubbleEffectIndex = ParticleManager.SharedManager.GetEffectIndex(waterBubblesName.GetHashCode());
+        string hitMarkerName = "Hit Marker";
+        s_HitMarkerEffectIndex = ParticleManager.SharedManager.GetEffectIndex(hitMarkerName.GetHashCode());
+        string hitMarkerPlayerName = "Hit Marker Player";
+        s_HitMarkerEffectIndexPlayer = ParticleManager.SharedManager.GetEffectIndex(hitMarkerPlayerName.GetHashCode());
+        string feathersName = "Feathers";
+        s_FeathersEffectIndex = ParticleManager.SharedManager.GetEffectIndex(feathersName.GetHashCode());
 		
-        string trailHash = "MovementTrail";
+        string trailName = "MovementTrail";
         // Only the hash is stored; it is the key used to take and return trail objects from the
         // pool.
-        sm_TrailRendererHash = trailHash.GetHashCode();
+        sm_TrailRendererHash = trailName.GetHashCode();
     }
 	
     /// <summary>
