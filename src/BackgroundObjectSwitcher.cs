@@ -3,7 +3,7 @@ using UnityEngine;
 //-----------------------------------------------------------------
 public class BackgroundObjectSwitcher : MonoBehaviour
 {
-	public GameObject[] m_AreaSpriteObjects = new GameObject[4];
+	public GameObject[] m_AreaSpriteObjects = new GameObject[(int)GameController.AreaType.Max];
 	public bool m_ActiveForIntro = false;
 
 	//------------------------------------------------------------------------

@@ -6,8 +6,8 @@ public class BackgroundSpriteSwitcher : MonoBehaviour
 	/// <summary>
 	/// Each area's collection must contain a sprite with the same name as the starting sprite.
 	/// </summary>
-	public tk2dSpriteCollectionData[] m_AreaSpriteCollections = new tk2dSpriteCollectionData[4];
-	private int[] m_AreaTypeSprites = new int[4];
+	public tk2dSpriteCollectionData[] m_AreaSpriteCollections = new tk2dSpriteCollectionData[(int)GameController.AreaType.Max];
+	private int[] m_AreaTypeSprites = new int[(int)GameController.AreaType.Max];
 	private tk2dSprite m_Sprite;
 	private Renderer m_Renderer;
 
@@ -39,7 +39,7 @@ public class BackgroundSpriteSwitcher : MonoBehaviour
 		// keeps id 0 and is skipped by the null check.
 		string spriteName = m_Sprite.CurrentSprite.name;
 
-		for(int i = 0; i < 4; ++i)
+		for(int i = 0; i < (int)GameController.AreaType.Max; ++i)
 		{
 			if(m_AreaSpriteCollections[i] != null)
 			{

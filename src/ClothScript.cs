@@ -231,7 +231,7 @@ public class ClothScript : MonoBehaviour
 			// Before the interval ends the force stays zero; after it, the gust ramps linearly
 			// from 0 to m_GustStrength over m_GustDuration, blowing left and upward.
 			if(m_WindTimer > m_GustInterval) {
-				float pcDone = ((float)m_WindTimer - m_GustInterval) / m_GustDuration;
+				float pcDone = (m_WindTimer - m_GustInterval) / m_GustDuration;
 				windForce = new Vector2(m_GustStrength * pcDone, (m_GustStrength * pcDone) * 0.75f);
 				windForce.x *= -1;
 

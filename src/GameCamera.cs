@@ -142,7 +142,7 @@ public class GameCamera : MonoBehaviour
     {
         if(useScalars)
         {
-            strength *= (float)m_ScreenshakeScalars[(int)cause];
+            strength *= m_ScreenshakeScalars[(int)cause];
         }
         // Every cause except Collision counts as major and opens the 0.4 s blur window read in
         // UpdateShake.
@@ -522,20 +522,20 @@ public class GameCamera : MonoBehaviour
     /// </summary>
     private Vector3 UpdateShake()
     {
-        Vector3 finalPosition = Vector3.zero;
+        Vector3 shakeOffset = Vector3.zero;
         if (m_ShakeTimer > 0.0f)
         {
             m_ShakeTimer -= Time.unscaledDeltaTime;
             float timeFraction = m_ShakeTimer / m_MaxShake;
-            finalPosition.x = m_ShakeScale * timeFraction * UnityEngine.Random.Range(-1.0f, 1.0f);
-            finalPosition.y = m_ShakeScale * timeFraction * UnityEngine.Random.Range(-1.0f, 1.0f);
+            shakeOffset.x = m_ShakeScale * timeFraction * UnityEngine.Random.Range(-1.0f, 1.0f);
+            shakeOffset.y = m_ShakeScale * timeFraction * UnityEngine.Random.Range(-1.0f, 1.0f);
 
             if (m_BlurOnShake)
             {
                 if (GameController.SharedController.PlayerHorse == null || GameController.SharedController.PlayerHorse.m_IsEngineOn)
                 {
                     //Blur
-                    if (GameController.SharedController.m_PostProcessRenderer.m_RenderMode == PostProcessRenderer.RenderMode.Off && m_ScreenShakeCause != ScreenShakeCause.Rocket && (float)m_ScreenshakeScalars[(int)m_ScreenShakeCause] > 0.0f)
+                    if (GameController.SharedController.m_PostProcessRenderer.m_RenderMode == PostProcessRenderer.RenderMode.Off && m_ScreenShakeCause != ScreenShakeCause.Rocket && m_ScreenshakeScalars[(int)m_ScreenShakeCause] > 0.0f)
                     {
                         GameController.SharedController.m_PostProcessRenderer.SetRenderMode(PostProcessRenderer.RenderMode.Blur, false);
                     }
@@ -622,7 +622,7 @@ public class GameCamera : MonoBehaviour
             }
         }
 
-        return finalPosition;
+        return shakeOffset;
     }
 
 }

@@ -522,11 +522,6 @@ public class OceanScript : MonoBehaviour
 				isJetOn = horse.m_IsEngineOn && (horse.CurrentSurfaceState == Horse.SurfaceState.Ocean || horse.PowerUpState == ChestScript.PowerupType.Rocket);
         }
         
-        float sum = 0;
-        float waveHeight = 0;
-
-        float invMaxDistanceFromBody = 1.0f / m_MaxWakeDistanceFromBody;
-
 		if(horse != null) { 
 			// The craft's wake is driven from the player every update, and its strength follows
 			// the boost ratio.
@@ -557,12 +552,12 @@ public class OceanScript : MonoBehaviour
             float leftDiff = p1.m_SplashHeight - p3.m_SplashHeight;
             float rightDiff = p2.m_SplashHeight - p3.m_SplashHeight;
 
-            leftDiff *= (float)m_SpringConstant;
-            rightDiff *= (float)m_SpringConstant;
+            leftDiff *= m_SpringConstant;
+            rightDiff *= m_SpringConstant;
 
             // A weak pull back to a splash height of zero, so disturbances settle.
             float baselineDiff = (0.0f) - p3.m_SplashHeight;
-            baselineDiff *= (float)m_BaselineSpringConstant;
+            baselineDiff *= m_BaselineSpringConstant;
 
             float totalForce = (leftDiff + rightDiff + baselineDiff);
             float acceleration = totalForce * inverseMass;

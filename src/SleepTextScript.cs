@@ -11,14 +11,14 @@ public class SleepTextScript : MonoBehaviour
 	private Transform m_Transform;
 	private float m_Timer;
 	private bool m_Active;
-	private tk2dSprite m_TextMesh;
+	private tk2dSprite m_Sprite;
 	private Renderer m_Renderer;
 
 	// Use this for initialization
 	private void Awake () 
 	{
 		m_Transform = transform;
-		m_TextMesh = GetComponent<tk2dSprite>();
+		m_Sprite = GetComponent<tk2dSprite>();
 		m_Renderer = renderer;
 		m_Active = false;
 		m_Renderer.enabled = false;
@@ -58,7 +58,7 @@ public class SleepTextScript : MonoBehaviour
 		if (m_Active)
 		{
 			m_Transform.localPosition = modeledPos;
-			m_TextMesh.color = new Color (1.0f, 1.0f, 1.0f, alpha);
+			m_Sprite.color = new Color (1.0f, 1.0f, 1.0f, alpha);
 		}
 	}
 

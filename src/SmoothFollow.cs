@@ -28,12 +28,11 @@ public class SmoothFollow : MonoBehaviour {
 	/// </summary>
 	private void LateUpdate()
 	{
-		// a is the share of the current position kept. At timeScale 1 it equals the smoothing
-		// factor. At timeScale 0 it is 1, so the object holds still.
-		float a = m_SmoothingFactor + ((1 - m_SmoothingFactor)* (1 - Time.timeScale));
+		// keptShare is the share of the current position kept. At timeScale 1 it equals the
+		// smoothing factor. At timeScale 0 it is 1, so the object holds still.
+		float keptShare = m_SmoothingFactor + ((1 - m_SmoothingFactor)* (1 - Time.timeScale));
 		
-		Vector3 tempV = m_Transform.position;
-		m_Transform.position = (tempV * a)
-			+ (m_FollowTransform.position * (1 - a));
+		m_Transform.position = (m_Transform.position * keptShare)
+			+ (m_FollowTransform.position * (1 - keptShare));
 	}
 }

@@ -7,15 +7,15 @@ public class TextureDebugger : MonoBehaviour {
 	void Start () {
 
 		
-		MeshFilter mf = this.GetComponent<MeshFilter>();
+		MeshFilter meshFilter = this.GetComponent<MeshFilter>();
 		
-		Mesh m = mf.sharedMesh;
+		Mesh mesh = meshFilter.sharedMesh;
 		
-		for (int i = 0; i < m.uv.Length; i++) {
+		for (int i = 0; i < mesh.uv.Length; i++) {
 			
-			Debug.Log(m.uv[i]);
+			Debug.Log(mesh.uv[i]);
 			// colors is indexed by the uv count, so the mesh needs vertex colours.
-			Debug.Log(m.colors[i]);			
+			Debug.Log(mesh.colors[i]);			
 		}
 	}
 	
