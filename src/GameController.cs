@@ -207,9 +207,9 @@ public class GameController : MonoBehaviour
     /// The static state accessors fall back to Inactive or Playing when there is no controller, so
     /// callers outside the scene act as if play is running.
     /// </summary>
-    public static ChestOpenSequenceState ChestOpenState { get { return (bool)sm_GameController ? sm_GameController.m_ChestOpenSequenceState : ChestOpenSequenceState.Inactive; } }
-    public static GameState CurrentGameState { get { return (bool)sm_GameController ? sm_GameController.m_GameState : GameState.Playing; } }
-    public static GameState PrevGameState { get { return (bool)sm_GameController ? sm_GameController.m_PrevGameState : GameState.Playing; } }
+    public static ChestOpenSequenceState ChestOpenState { get { return sm_GameController ? sm_GameController.m_ChestOpenSequenceState : ChestOpenSequenceState.Inactive; } }
+    public static GameState CurrentGameState { get { return sm_GameController ? sm_GameController.m_GameState : GameState.Playing; } }
+    public static GameState PrevGameState { get { return sm_GameController ? sm_GameController.m_PrevGameState : GameState.Playing; } }
 
     public static GameController SharedController { get { return sm_GameController; } }
     public static bool IsPaused { get { return sm_Paused; } }
@@ -589,11 +589,11 @@ public class GameController : MonoBehaviour
         // Orthographic height is twice orthographicSize. For example, a size of 5 on a 16:9 screen
         // gives a camera 10 high and about 17.8 wide. The default width assumes a fixed height of
         // 10.
-        m_CameraHeight = (float)2f * m_Camera.orthographicSize;
+        m_CameraHeight = 2f * m_Camera.orthographicSize;
         m_CameraWidth = m_CameraHeight * m_Camera.aspect;
         float normalizedRatio = 10f;
         m_DefaultCameraWidth = normalizedRatio * m_Camera.aspect;
-        m_UICameraHeight = (float)2f * m_UICamera.orthographicSize;
+        m_UICameraHeight = 2f * m_UICamera.orthographicSize;
         m_UICameraWidth = m_UICameraHeight * m_UICamera.aspect;
         
         if (m_PlayerHorse != null && m_LightningBolts.gameObject.activeSelf)
@@ -680,7 +680,6 @@ public class GameController : MonoBehaviour
             float zoomTarget = 1.3f;
 
             float zoomTime = 1f;
-            float zoomTimeNormalized = Mathf.Clamp01(m_ChestOpenSequenceTimer / zoomTime);
             float bounceFraction = MathHelpers.BounceTime(Mathf.Clamp01(m_ChestOpenSequenceTimer / zoomTime));
 
             m_ChestOpenSequenceZoom = Mathf.Lerp(m_ChestOpenSequenceCameraStartZoom, zoomTarget, bounceFraction);
@@ -732,8 +731,6 @@ public class GameController : MonoBehaviour
         else if (m_ChestOpenSequenceState == ChestOpenSequenceState.ZoomOut)
         {
             float zoomOutTime = .3f;
-            float zoomOutFraction = 1f - Mathf.Clamp01(m_ChestOpenSequenceTimer / zoomOutTime);
-
             // Zoom out runs the eased fraction backwards over 0.3 s, from the 1.3 zoom back to the
             // zoom saved at the start. Position is eased the same way from the midpoint back to
             // the saved camera position.
@@ -1729,8 +1726,8 @@ public class GameController : MonoBehaviour
         if (!m_TutorialFish)
         {
             string prefabName = "Prefabs/Tutorial/Tutorial Fish";
-            Object o = Resources.Load(prefabName);
-            m_TutorialFish = (GameObject)Instantiate(o);
+            Object prefab = Resources.Load(prefabName);
+            m_TutorialFish = (GameObject)Instantiate(prefab);
             // The tutorial fish is placed at a fixed offset from the UI camera and flattened to z
             // = 0. Loading it also turns the tutorial flag off, so it plays once unless it is
             // turned back on.
@@ -1794,8 +1791,8 @@ public class GameController : MonoBehaviour
         if(m_UnlockedHorses[(int)m_SelectedHorse])
         {
             string prefabName = "Prefabs/Horses/" + m_SelectedHorse.ToString();
-            Object o = Resources.Load(prefabName);
-            GameObject loadedHorse = (GameObject)Instantiate(o);
+            Object prefab = Resources.Load(prefabName);
+            GameObject loadedHorse = (GameObject)Instantiate(prefab);
             m_PlayerTransform = loadedHorse.transform;
 
             Vector3 spawnPos = m_HorseSpawnPosition.position;
@@ -1817,8 +1814,8 @@ public class GameController : MonoBehaviour
         {
             string prefabLocked = "Prefabs/Horses/Horse Locked Crate";
 
-            Object o = Resources.Load(prefabLocked);
-            m_PlayerCrate = (GameObject)Instantiate(o);
+            Object prefab = Resources.Load(prefabLocked);
+            m_PlayerCrate = (GameObject)Instantiate(prefab);
 
 
             Vector3 spawnPos = m_HorseSpawnPosition.position;
@@ -1933,7 +1930,7 @@ public class GameController : MonoBehaviour
 
     public void GetWorldStartEndPositions(ref float start, ref float end)
     {
-        float orthographicHeight = (float)2f * m_Camera.orthographicSize;
+        float orthographicHeight = 2f * m_Camera.orthographicSize;
         float screenWidth = orthographicHeight * m_Camera.aspect;
         start = m_GameCameraTransform.position.x - screenWidth * 0.5f;
         end = m_GameCameraTransform.position.x + screenWidth * 0.5f;

@@ -72,7 +72,7 @@ public class PopupText : MonoBehaviour
 				if (m_ActivateFraction >= 1f)
 				{
 					// Relies on the enum order Activating, Pausing, Deactivating, Max.
-					m_State = (PopupTextState)(m_State + 1);
+					m_State = m_State + 1;
 				}
 				
 				oscColorScale = m_ActivateFraction * m_ActivationAlphaScale;
@@ -85,7 +85,7 @@ public class PopupText : MonoBehaviour
 				m_PauseTime += Time.unscaledDeltaTime;
 				if (m_PauseTime >= m_PauseDuration)
 				{
-					m_State = (PopupTextState)(m_State + 1);
+					m_State = m_State + 1;
 				}
 			}
 			break;
@@ -95,7 +95,7 @@ public class PopupText : MonoBehaviour
 				m_DeactivateFraction = Mathf.Min(1f, m_DeactivateFraction + Time.unscaledDeltaTime * m_DeactivateSpeed);
 				if (m_DeactivateFraction >= 1f)
 				{
-					m_State = (PopupTextState)(m_State + 1);
+					m_State = m_State + 1;
 				}
 				
 				// A deactivation alpha scale above 1 reaches zero alpha before the movement

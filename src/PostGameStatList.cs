@@ -69,18 +69,18 @@ public class PostGameStatList : MonoBehaviour
 		for (int i = 0; i < m_PostGameStatData.Count; i++)
 		{
 			var go = Instantiate(m_ListItemPrefab) as GameObject;
-			Transform transform = go.transform;
-			transform.parent = this.transform;
+			Transform listObjectTransform = go.transform;
+			listObjectTransform.parent = this.transform;
 			var pos = Vector3.zero;
 			pos.y = -i * m_Spacing;
-			transform.localPosition = pos;
-			transform.localScale = new Vector3(m_ObjectScale, m_ObjectScale, 1.0f);
+			listObjectTransform.localPosition = pos;
+			listObjectTransform.localScale = new Vector3(m_ObjectScale, m_ObjectScale, 1.0f);
 			// Init comes first, so the row's OnEnable computes the value of its own stat.
 			go.GetComponent<PostGameStat>().Init(m_PostGameStatData[i]);
 			go.SetActive(true);
-			m_ListObjects.Add(transform);
+			m_ListObjects.Add(listObjectTransform);
 			
-			var postGameStat = transform.GetComponent<PostGameStat>();
+			var postGameStat = listObjectTransform.GetComponent<PostGameStat>();
 			m_StatComponents.Add(postGameStat);
 			postGameStat.m_ParentList = this;
 		}
@@ -129,7 +129,6 @@ public class PostGameStatList : MonoBehaviour
 	
 	void Update()
 	{
-		const int numAtTop = 3;
 		if (Input.GetMouseButton(0))
 		{
 			var mousePos = (Vector2)Input.mousePosition;

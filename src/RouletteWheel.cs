@@ -86,7 +86,6 @@ public class RouletteWheel : MonoBehaviour
 	
 	void UpdateAlpha()
 	{
-		float angle = m_Transform.localEulerAngles.x;
 		foreach(RouletteSpoke spoke in m_RouletteSpokes)
 		{
 			// Spokes nearer the camera in z get more alpha and a redder tint; m_AlphaDist sets how

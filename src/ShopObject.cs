@@ -470,13 +470,13 @@ public class ShopObject : MonoBehaviour
 				if (GameController.SharedController.CoinTotal >= pack.CurrencyAmount) {
 					OnPurchased();
 				} else {
-					Soomla.Store.MarketItem marketItem = ((Soomla.Store.PurchaseWithMarket)((Soomla.Store.PurchasableVirtualItem)pack).PurchaseType).MarketItem;
+					Soomla.Store.MarketItem marketItem = ((Soomla.Store.PurchaseWithMarket)pack.PurchaseType).MarketItem;
 					if (marketItem != null) {
 						// Price is shown with two decimals, e.g. "0.99 USD" when the market item
 						// has a currency code.
-						m_ObjectCost.text = string.Format("{0:0.00}", float.Parse(((Soomla.Store.PurchasableVirtualItem) pack).PurchaseType.GetPrice())) + " " + marketItem.MarketCurrencyCode;
+						m_ObjectCost.text = string.Format("{0:0.00}", float.Parse(pack.PurchaseType.GetPrice())) + " " + marketItem.MarketCurrencyCode;
 					} else {
-						m_ObjectCost.text = string.Format("{0:0.00}", float.Parse(((Soomla.Store.PurchasableVirtualItem) pack).PurchaseType.GetPrice()));
+						m_ObjectCost.text = string.Format("{0:0.00}", float.Parse(pack.PurchaseType.GetPrice()));
 					}
 				}
 			}

@@ -63,7 +63,7 @@ public class ShopObjectList : MonoBehaviour {
 				LeaderboardEntry le = new LeaderboardEntry();
 				le.score = (100 - i) * 1000;
 				le.playerName = "Player " + (i + 1);
-				le.horseType = (GameController.HorseType) Random.Range(0, 6);
+				le.horseType = (GameController.HorseType) Random.Range(0, (int)GameController.HorseType.Max);
 				m_LeaderboardEntries.Add(le);
 			}
 		}

@@ -23,10 +23,10 @@ public class UIOrientationScaler : MonoBehaviour
 	
 	private void OnEnable ()
 	{
-		StartCoroutine ();
+		StartOrientationUpdate ();
 	}
 	
-	private void StartCoroutine ()
+	private void StartOrientationUpdate ()
 	{
 		if (gameObject.activeInHierarchy)
 		{
