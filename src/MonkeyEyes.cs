@@ -30,7 +30,7 @@ public class MonkeyEyes : UnityEngine.MonoBehaviour {
     private Pupil[] m_Pupils = new Pupil[2];
     private Pupil.Looktype m_DefaultLookType;
     private MonkeyHead m_ParentMonkey;
-    private int[] m_SpriteFrames = new int[3];
+    private int[] m_SpriteFrames = new int[(int)EyeState.Max];
     private MonkeyEyes.EyeState m_DefaultEyeState;
     private tk2dSprite m_Sprite;
 

@@ -14,7 +14,7 @@ public class TutorialFishEyes : MonoBehaviour
 	public float m_BlinkIntervalMax = 4f;
 	private Pupil[] m_Pupils = new Pupil[2];
 	private Pupil.Looktype m_DefaultLookType;
-	private int[] m_SpriteFrames = new int[2];
+	private int[] m_SpriteFrames = new int[(int)EyeState.Max];
 	private EyeState m_DefaultEyeState;
 	private tk2dSprite m_Sprite;
 	private float m_BlinkTimer;
@@ -32,10 +32,9 @@ public class TutorialFishEyes : MonoBehaviour
 		
 		m_DefaultLookType = Pupil.Looktype.Player;
 		
-		// Index order must match EyeState: eyesOpen 0, eyesClosed 1, because SetEyeState indexes
-		// by the enum value.
-		m_SpriteFrames[0] = m_Sprite.Collection.GetSpriteIdByName("GoldfishEyes");
-		m_SpriteFrames[1] = m_Sprite.Collection.GetSpriteIdByName("GoldfishEyesClosed");
+		// Indexed by EyeState, as SetEyeState looks the frames up by the enum value.
+		m_SpriteFrames[(int)EyeState.eyesOpen] = m_Sprite.Collection.GetSpriteIdByName("GoldfishEyes");
+		m_SpriteFrames[(int)EyeState.eyesClosed] = m_Sprite.Collection.GetSpriteIdByName("GoldfishEyesClosed");
 	}
 
 	/// <summary>
